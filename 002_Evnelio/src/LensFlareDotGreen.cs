@@ -1,0 +1,24 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+
+namespace Evnelio
+{
+    /// <summary>
+    /// Green lens-flare dot that differs from its base only in the texture it loads.
+    /// </summary>
+    class LensFlareDotGreen : LensFlare
+    {
+        public LensFlareDotGreen():
+            base()
+        {
+            // Loads through the game's shared ContentManager at construction time, so the screen
+            // manager must already exist.
+            LoadTexture(Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_lensFlareDotGreen"));
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using Evnelio;
+
+namespace Evnelio.Particles
+{
+    /// <summary>
+    /// Particle system for the sparkle shown when a quest item is picked up.
+    /// </summary>
+    class QuestItemFX : ParticleSystem
+    {
+        public QuestItemFX(Microsoft.Xna.Framework.Game game, Microsoft.Xna.Framework.Content.ContentManager content)
+            : base(game, content)
+        { }
+
+        /// <summary>
+        /// Sets up the particle settings for this effect.
+        /// </summary>
+        protected override void InitializeSettings(ParticleSettings settings)
+        {
+            settings.TextureName = "Textures/Effects/tex_itemGet";
+
+            // At 1.5 s lifetime, 50 particles allow about 33 new ones per second before the pool
+            // fills.
+            settings.MaxParticles = 50;
+
+            settings.Duration = System.TimeSpan.FromSeconds(1.5);
+
+            settings.MinHorizontalVelocity = -3;
+            settings.MaxHorizontalVelocity = 3;
+
+            settings.MinVerticalVelocity = -3f;
+            settings.MaxVerticalVelocity = 3f;
+
+            settings.EndVelocity = 0.3f;
+
+            settings.MinRotateSpeed = -3;
+            settings.MaxRotateSpeed = 3;
+
+            settings.MinStartSize = 1.25f;
+            settings.MaxStartSize = 1.75f;
+
+            settings.MinEndSize = 1.25f;
+            settings.MaxEndSize = 1.75f;
+
+            settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
+
+            settings.MinColor = new Microsoft.Xna.Framework.Color(0.8f, 0.8f, 1f);
+            settings.MaxColor = new Microsoft.Xna.Framework.Color(1f, 1f, 1f);
+        }
+    }
+}
