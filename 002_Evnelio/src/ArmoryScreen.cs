@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XMLGameLibrary;
-using XMLGameLibrary.DataTypes;
-using AvatarCustomAnimation;
 using Microsoft.Xna.Framework.GamerServices;
 using Evnelio.SwordViewer;
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System;
 using System.Linq;
-using Primitives3D;
 using Evnelio.Physics;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
-using Evnelio.Screens;
-using Evnelio.Utilities;
 using Evnelio.Physics;
 using Evnelio.Particles;
 

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using System.IO;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using BinaryWriter = System.IO.BinaryWriter;
 using Microsoft.Xna.Framework.Audio;
 using Evnelio.Quests;

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 
 
 using Evnelio.Physics;
-using Evnelio.Misc;
 using Evnelio.Particles;
 
 using XMLGameLibrary;
