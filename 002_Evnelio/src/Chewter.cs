@@ -15,6 +15,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Evnelio.Physics;
+using XNAnimation;
 
 #endregion
 
@@ -448,10 +449,10 @@ namespace Evnelio
 
       RayCastResult result =
         CollisionDetection.RayCast(rayCastLength, rayCastDown,
-        ((Global)Global.Game).ColliderList, m_endCheckBlockers);
+        Global.Game.ColliderList, m_endCheckBlockers);
 
       if (!CollisionDetection.RayCast(m_polygon.Center, rayCastLength,
-        ((Global)Global.Game).ColliderList, m_endCheckBlockers).Intersect)
+        Global.Game.ColliderList, m_endCheckBlockers).Intersect)
       {
         // Find distance to the new ground
         distFromGround = Vector2.

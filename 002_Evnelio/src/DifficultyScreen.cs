@@ -52,8 +52,8 @@ namespace Evnelio
                 ratio *= 0.8f;
 
                 // Set up the texture
-                Texture2D dummyTexture = Game.Content.Load<Texture2D>("Textures/Menus/ButtonBrownWide");
-                Texture2D selectorTexture = Game.Content.Load<Texture2D>("Textures/Menus/ButtonHighlightWide");
+                Texture2D dummyTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonBrownWide");
+                Texture2D selectorTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonHighlightWide");
 
                 MenuEntry normalMenuEntry = new MenuButton(LanguageXML.Strings[70], dummyTexture, selectorTexture, height, width, ratio, titleColor);
                 MenuEntry hardMenuEntry = new MenuButton(LanguageXML.Strings[71], dummyTexture, selectorTexture, height, width, ratio, titleColor);
@@ -86,13 +86,13 @@ namespace Evnelio
             {
                 int height = (int)((float)vH * 0.235f);
                 int width = (int)((float)vH * 0.235f);
-                m_menuItems.Add(new MenuItem("" , Game.Content.Load<Texture2D>("Textures/Menus/Cog1") , height , width , ratio , Color.Black));
+                m_menuItems.Add(new MenuItem("" , ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog1") , height , width , ratio , Color.Black));
                 m_menuItems[0].CenterOrigin();
             }
             {
                 int height = (int)((float)vH * 0.38f);
                 int width = (int)((float)vH * 0.38f);
-                m_menuItems.Add(new MenuItem("" , Game.Content.Load<Texture2D>("Textures/Menus/Cog2") , height , width , ratio , Color.Black));
+                m_menuItems.Add(new MenuItem("" , ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog2") , height , width , ratio , Color.Black));
                 m_menuItems[1].CenterOrigin();
             }
             m_menuItems[0].NewPosition(new Vector2((float)vW * 0.57f, vH * 0.75f));
@@ -102,7 +102,7 @@ namespace Evnelio
             int windowHeight = (int)((float)vH * .468f);
             int windowWidth = (int)((float)vW * .517f);
 
-            Texture2D windowBase = Game.Content.Load<Texture2D>("Textures/Menus/Base/Difficulty");
+            Texture2D windowBase = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/Difficulty");
             Viewport viewBounds = ScreenManager.GraphicsDevice.Viewport;
             MenuItem windowItem = new MenuItem("" , windowBase , windowHeight , windowWidth , ratio , titleColor);
             Vector2 viewportSize = new Vector2(viewBounds.Width, viewBounds.Height);

@@ -263,7 +263,7 @@ namespace Evnelio
                     Vector3 modVector = m_attacks[m_currentAttack].FXPosition;
                     modVector.X = (m_movementFacing == Facing.RIGHT) ? modVector.X : -modVector.X;
                     // DamageBlock returns true when the player blocks, so a hit is its negation.
-                    Boolean hit = !Global.Game.Player.DamageBlock(attack.Damage, m_polygon.Center, m_position3d + modVector);
+                    Boolean hit = !Global.Game.Player.DamageBlock(attack.Damage, m_polygon.Center, m_position3d + modVector, true, false);
                     if (hit)
                     {
                         LaunchQuickFX();
@@ -287,7 +287,7 @@ namespace Evnelio
 
             if (m_animationController.HasFinished)
             {
-                PlayAnimation("Idle");
+                PlayAnimation("Idle", 0f, 1f, true, true);
                 UpdateFacing(Global.Game.Player.Position);
             }
 
@@ -318,7 +318,7 @@ namespace Evnelio
                 m_attackHit = false;
                 m_polygon.Enabled = true;
                 m_dashChargeEndAnimStarted = false;
-                PlayAnimation("DashCharge");
+                PlayAnimation("DashCharge", 0f, 1f, true, true);
                 UpdateFacing(Global.Game.Player.Position);
 
                 
@@ -380,7 +380,7 @@ namespace Evnelio
             }
             else if (m_attackTimer >= m_dashChargeEndAnimStart && !m_dashChargeEndAnimStarted)
             {
-                PlayAnimation("DashChargeEnd", 0.1f);
+                PlayAnimation("DashChargeEnd", 0.1f, 1f, true, true);
                 m_dashChargeEndAnimStarted = true;
                 if (m_dashAmount == 0)
                 {
@@ -413,7 +413,7 @@ namespace Evnelio
                 m_attackCharged = true;
                 m_dashHit = false;
                 m_collideWithPlayer = true;
-                PlayAnimation("DashHit", 0.1f);
+                PlayAnimation("DashHit", 0.1f, 1f, true, true);
 
                 // The fly's own collider is off during the dash so its casts and movement skip its
                 // own body.
@@ -509,7 +509,7 @@ namespace Evnelio
                     m_attackTimer = (_dash.DefHitTime + _dash.DefChargeTime);
                     m_attackHit = true;
                     m_dashChargeEndAnimStarted = false;
-                    PlayAnimation("Idle", 0.3f);
+                    PlayAnimation("Idle", 0.3f, 1f, true, true);
 
                     // Picks a ground point up to 3 units below the dash end, clipped by colliders.
                     // Dash() then drifts toward it.
@@ -540,7 +540,7 @@ namespace Evnelio
 
             if (result.WillIntersect && _dash.Damage > 0 && !m_dashHit)
             {
-                Global.Game.Player.DamageBlock(_dash.Damage, m_dashStart, m_position3d);
+                Global.Game.Player.DamageBlock(_dash.Damage, m_dashStart, m_position3d, true, false);
                 DashHit();
                 // A dash damages at most once. The flag is reset in DashChargeEnd, so a return
                 // dash can hit again.
@@ -569,7 +569,7 @@ namespace Evnelio
 
                 if (m_animationController.AnimationClip.Name != "Idle")
                 {
-                    PlayAnimation("Idle", 0.1f);
+                    PlayAnimation("Idle", 0.1f, 1f, true, true);
                 }
             }
             
@@ -601,7 +601,7 @@ namespace Evnelio
         protected override void ToDead()
         {
             m_currentState = CharState.DEAD;
-            PlayAnimation("Death", 0.01f);
+            PlayAnimation("Death", 0.01f, 1f, true, true);
             m_gravityForce = 0f;
             m_velocity = Vector2.Zero;
             // Health pickup and bounty are resolved when the corpse lands, not when health hits
@@ -726,7 +726,7 @@ namespace Evnelio
             ToIdle();
             m_polygon.Enabled = false;
             m_animationController.Speed = 1;
-            PlayAnimation("DeathFall", 0.6f);
+            PlayAnimation("DeathFall", 0.6f, 1f, true, true);
             // The falling body passes through enemies and the player.
             m_disabledColliders.Add("Enemy");
             m_disabledColliders.Add("Player");

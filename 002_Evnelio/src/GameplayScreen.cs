@@ -834,7 +834,7 @@ namespace Evnelio
             {
                 m_isPaused = true;
                 m_isMessageBox = true;
-                MessageBoxScreen l_messageBox = new MessageBoxScreen(LanguageXML.Strings[(int)LanguageXML.Menu.MBOX_QUEST_2],
+                MessageBoxScreen l_messageBox = new MessageBoxScreen(LanguageXML.Strings[(int)LanguageXML.StringNames.T_KILL_MOBS],
                     false, 2, "Textures/Menus/MessageBoxImages/tutorial2");
                 l_messageBox.Accepted += MessageUnPause;
                 l_messageBox.Cancelled += MessageUnPause;
@@ -844,7 +844,7 @@ namespace Evnelio
             {
                 m_isPaused = true;
                 m_isMessageBox = true;
-                MessageBoxScreen l_messageBox = new MessageBoxScreen(LanguageXML.Strings[(int)LanguageXML.Menu.MBOX_QUEST_END],
+                MessageBoxScreen l_messageBox = new MessageBoxScreen(LanguageXML.Strings[(int)LanguageXML.StringNames.T_MAP_HELP],
                     true, 3, "Textures/Menus/MessageBoxImages/tutorial8");
                 l_messageBox.Accepted += MessageOpenTips;
                 l_messageBox.Cancelled += MessageUnPause;
@@ -864,7 +864,7 @@ namespace Evnelio
                         m_isPaused = true;
                         m_isMessageBox = true;
                         MessageBoxScreen l_messageBox = new MessageBoxScreen(
-                            LanguageXML.Strings[(int)LanguageXML.Menu.MBOX_STANCE + i], false, 0, "");
+                            LanguageXML.Strings[(int)LanguageXML.StringNames.T_COMBO_NUKE + i], false, 0, "");
                         l_messageBox.Accepted += MessageUnPause;
                         l_messageBox.Cancelled += MessageUnPause;
                         ScreenManager.AddScreen(l_messageBox, ControllingPlayer);
@@ -1531,7 +1531,7 @@ namespace Evnelio
                 Global.QuestManager.GameProg = QuestManager.GameProgress.AFTER_KILLS;
                 m_isPaused = true;
                 m_isMessageBox = true;
-                MessageBoxScreen l_messageBox = new MessageBoxScreen(LanguageXML.Strings[(int)LanguageXML.Menu.MBOX_QUEST_3],
+                MessageBoxScreen l_messageBox = new MessageBoxScreen(LanguageXML.Strings[(int)LanguageXML.StringNames.T_CONGRATS],
                     false, 2, "Textures/Menus/MessageBoxImages/tutorial3");
                 l_messageBox.Accepted += MessageUnPause;
                 l_messageBox.Cancelled += MessageUnPause;
@@ -1838,7 +1838,7 @@ namespace Evnelio
                 m_isPaused = true;
                 m_isMessageBox = true;
                 MessageBoxScreen l_messageBox = new MessageBoxScreen(
-                    m_arenaLevel >= m_arenaMobAmounts.Length ? LanguageXML.Strings[(int)LanguageXML.Menu.MBOX_ARENA_END] : LanguageXML.Strings[(int)LanguageXML.Menu.MBOX_ARENA_WAVE],
+                    m_arenaLevel >= m_arenaMobAmounts.Length ? LanguageXML.Strings[(int)LanguageXML.StringNames.END_GOLD_MANT] : LanguageXML.Strings[(int)LanguageXML.StringNames.END_AT_LEAST_3],
                     false, 0, "");
                 l_messageBox.Accepted += ArenaEndConfirmed;
                 l_messageBox.Cancelled += ArenaEndConfirmed;

@@ -51,6 +51,15 @@ namespace Evnelio
         public static float DeltaTime;
 
         /// <summary>
+        /// DrawOrder of effects; PlayerPowerGFX matches the sun dust's 600 in SunDust.
+        /// </summary>
+        public enum DrawPriority
+        {
+            Splatter = 500,
+            PlayerPowerGFX = 600
+        }
+
+        /// <summary>
         /// Full-circle arctangent of Y over X, returning radians in roughly -Pi to Pi. Argument
         /// order is (X, Y), the reverse of Math.Atan2.
         /// </summary>

@@ -802,4 +802,12 @@ namespace Evnelio {
         }
     }
 
+    /// <summary>
+    /// Button numbers for InputState.IsMouseButtonClicked: 0 is the left button (1 the right, as
+    /// the menus pass them), then the wheel steps.
+    /// </summary>
+    public static class MouseButtons {
+        public const int LEFT_BUTTON = 0, WHEEL_DOWN = 2, WHEEL_UP = 3;
+    }
+
 }

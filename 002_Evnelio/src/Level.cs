@@ -20,6 +20,14 @@ namespace Evnelio
         protected const string ALPHA = "tra_";
         protected const string ADDITIVE = "add_";
 
+        /// <summary>
+        /// Values of a prop's Type, set from its mesh name prefix ("tra_" 1, "add_" 2).
+        /// </summary>
+        protected static class DrawType
+        {
+            public const int OPAQUE = 0, ALPHA = 1, ADDITIVE = 2;
+        }
+
         protected Model                     m_baseModels;
         protected XMLGameLibrary.Prop[]     m_props;
         protected AnimatedProp[]            m_propsAnims;
@@ -521,7 +529,7 @@ namespace Evnelio
                     {
                         for (int k = 0; k < m_chunks[i, j].Props.Count; ++k)
                         {
-                            if (m_chunks[i, j].Props[k].Type == Prop.DrawType.OPAQUE)
+                            if (m_chunks[i, j].Props[k].Type == DrawType.OPAQUE)
                             {
                                 // Props flagged IsFirstFrame are drawn even when not Drawable.
                                 if (m_chunks[i, j].Props[k].Drawable || m_chunks[i, j].Props[k].IsFirstFrame)
@@ -536,7 +544,7 @@ namespace Evnelio
                     {
                         for (int k = 0; k < m_chunks[i, j].AnimProps.Count; ++k)
                         {
-                            if (m_chunks[i, j].AnimProps[k].Type == Prop.DrawType.OPAQUE)
+                            if (m_chunks[i, j].AnimProps[k].Type == DrawType.OPAQUE)
                             {
                                 m_chunks[i, j].AnimProps[k].Draw(m_effect);
                             }
@@ -565,7 +573,7 @@ namespace Evnelio
             // Sorry
             for (int i = 0; i < m_chunks[0, 0].Props.Count; i++)
             {
-                if (m_chunks[0, 0].Props[i].Type == Prop.DrawType.OPAQUE)
+                if (m_chunks[0, 0].Props[i].Type == DrawType.OPAQUE)
                 {
                     m_chunks[0, 0].Props[i].Draw();
                 }
@@ -587,7 +595,7 @@ namespace Evnelio
                     {
                         for (int k = 0; k < m_chunks[i, j].Props.Count; ++k)
                         {
-                            if (m_chunks[i, j].Props[k].Type == Prop.DrawType.ALPHA)
+                            if (m_chunks[i, j].Props[k].Type == DrawType.ALPHA)
                             {
                                 m_chunks[i, j].Props[k].Draw();
                             }
@@ -598,7 +606,7 @@ namespace Evnelio
                     {
                         for (int k = 0; k < m_chunks[i, j].AnimProps.Count; ++k)
                         {
-                            if (m_chunks[i, j].AnimProps[k].Type == Prop.DrawType.ALPHA)
+                            if (m_chunks[i, j].AnimProps[k].Type == DrawType.ALPHA)
                             {
                                 m_chunks[i, j].AnimProps[k].Draw(m_effect);
                             }
@@ -610,7 +618,7 @@ namespace Evnelio
             // Sorry
             for (int i = 0; i < m_chunks[0, 0].Props.Count; i++)
             {
-                if (m_chunks[0, 0].Props[i].Type == Prop.DrawType.ALPHA)
+                if (m_chunks[0, 0].Props[i].Type == DrawType.ALPHA)
                 {
                     m_chunks[0, 0].Props[i].Draw();
                 }
@@ -631,7 +639,7 @@ namespace Evnelio
                     {
                         for (int k = 0; k < m_chunks[i, j].Props.Count; ++k)
                         {
-                            if (m_chunks[i, j].Props[k].Type == Prop.DrawType.ADDITIVE)
+                            if (m_chunks[i, j].Props[k].Type == DrawType.ADDITIVE)
                             {
                                 m_chunks[i, j].Props[k].Draw();
                             }
@@ -642,7 +650,7 @@ namespace Evnelio
                     {
                         for (int k = 0; k < m_chunks[i, j].AnimProps.Count; ++k)
                         {
-                            if (m_chunks[i, j].AnimProps[k].Type == Prop.DrawType.ADDITIVE)
+                            if (m_chunks[i, j].AnimProps[k].Type == DrawType.ADDITIVE)
                             {
                                 m_chunks[i, j].AnimProps[k].Draw(m_effect);
                             }
@@ -654,7 +662,7 @@ namespace Evnelio
             // Sorry
             for (int i = 0; i < m_chunks[0, 0].Props.Count; i++)
             {
-                if (m_chunks[0, 0].Props[i].Type == Prop.DrawType.ADDITIVE)
+                if (m_chunks[0, 0].Props[i].Type == DrawType.ADDITIVE)
                 {
                     m_chunks[0, 0].Props[i].Draw();
                 }

@@ -147,7 +147,7 @@ namespace Evnelio
             // once.
             Visible = false;
             // Levels other than these three heal the player but set no quest flag.
-            if (Global.Game.gameLevel == GameplayScreen.GameLevel.NECROPOLIS)
+            if (Global.Game.gameLevel == GameplayScreen.GameLevel.NECRO)
             {
                 Global.QuestManager.LifeNecro = true;
             }

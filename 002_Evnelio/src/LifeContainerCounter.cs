@@ -91,7 +91,7 @@ namespace Evnelio
                 TrailEmitter.Enabled = true;
                 m_speed = 0;
 
-                if (Global.Game.gameLevel == GameplayScreen.GameLevel.CATACOMBS)
+                if (Global.Game.gameLevel == GameplayScreen.GameLevel.NECRO)
                 {
                     // Each launch takes the next slot, 2 apart along X, so the lever count must be
                     // reset elsewhere.

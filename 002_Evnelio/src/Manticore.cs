@@ -44,6 +44,17 @@ namespace Evnelio
         /// </summary>
         protected string[] m_endCheckBlockers = new string[] { "Level" };
 
+        /// <summary>
+        /// Indexes of the manticore's actions in its XML data, in this order.
+        /// </summary>
+        protected new enum Actions
+        {
+            DASH,
+            THROW,
+            HEAVY_SLASH,
+            QUICK_SLASH_2
+        }
+
 
 
 

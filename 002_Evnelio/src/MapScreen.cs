@@ -76,7 +76,7 @@ namespace Evnelio {
                 MenuItem mapItem;
                 // Each map texture has its own size and offset as fractions of the screen, so the
                 // layout holds at any resolution.
-                if (m_currentLevel == GameplayScreen.GameLevel.NECROPOLIS) {
+                if (m_currentLevel == GameplayScreen.GameLevel.NECRO) {
                     height = (int)(screenHeight * 0.391f);
                     width = (int)(screenWidth * 0.357f);
                     Texture2D map = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/MapNecro");
@@ -116,7 +116,7 @@ namespace Evnelio {
                 // The small per-level nudges line the marker up with each map's grid and differ
                 // between wide and narrow screens.
                 if (Global.IsWideScreen) {
-                    if (m_currentLevel == GameplayScreen.GameLevel.NECROPOLIS) {
+                    if (m_currentLevel == GameplayScreen.GameLevel.NECRO) {
                         newPos += new Vector2(screenWidth * -0.005f, screenHeight * -0.002f);
                     }
                     else if (m_currentLevel == GameplayScreen.GameLevel.CASTLE) {
@@ -131,7 +131,7 @@ namespace Evnelio {
                     m_menuItems[1].NewPosition(newPos + new Vector2(screenHeight * 0.025f * chunks[0], screenWidth * 0.014f * chunks[1]));
                 }
                 else {
-                    if (m_currentLevel == GameplayScreen.GameLevel.NECROPOLIS) {
+                    if (m_currentLevel == GameplayScreen.GameLevel.NECRO) {
                         newPos += new Vector2(screenWidth * -0.002f, screenHeight * -0.002f);
                     }
                     else if (m_currentLevel == GameplayScreen.GameLevel.CASTLE) {

@@ -71,6 +71,8 @@ namespace Evnelio
         /// </summary>
         public MessageBoxScreen(string message) : this(message, true, 0, "") { }
 
+        public MessageBoxScreen(string message, bool includeUsageText) : this(message, includeUsageText, 0, "") { }
+
         public MessageBoxScreen(string message, bool includeUsageText, int _type, string _tex) : this(message, includeUsageText, _type, _tex, true) { }
         public MessageBoxScreen(string message, bool includeUsageText, int _type, string _tex, bool _darkBg)
         {

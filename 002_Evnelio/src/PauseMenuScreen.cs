@@ -62,8 +62,8 @@ namespace Evnelio
             m_titleColor = titleColor;
             m_titleScale = ratio;
 
-            Texture2D dummyTexture = Game.Content.Load<Texture2D>("Textures/Menus/Blank");
-            Texture2D selectorTexture = Game.Content.Load<Texture2D>("Textures/Menus/TitlePauseSelector");
+            Texture2D dummyTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Blank");
+            Texture2D selectorTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/TitlePauseSelector");
 
             // Set up items
             {
@@ -125,13 +125,13 @@ namespace Evnelio
                 int width = (int)((float)vH * 0.235f);
                 // The gears must be added first so Items.GEAR_1 and GEAR_2 in Update find them at
                 // indices 0 and 1.
-                m_menuItems.Add(new MenuItem("" , Game.Content.Load<Texture2D>("Textures/Menus/Cog1") , height , width , ratio , Color.Black));
+                m_menuItems.Add(new MenuItem("" , ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog1") , height , width , ratio , Color.Black));
                 m_menuItems[0].CenterOrigin();
             }
             {
                 int height = (int)((float)vH * 0.38f);
                 int width = (int)((float)vH * 0.38f);
-                m_menuItems.Add(new MenuItem("", Game.Content.Load<Texture2D>("Textures/Menus/Cog2"), height, width, ratio, Color.Black));
+                m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog2"), height, width, ratio, Color.Black));
                 m_menuItems[1].CenterOrigin();
             }
             // The short layout raises both gears by 5% of the height to match the shorter window.
@@ -155,13 +155,13 @@ namespace Evnelio
             {
                 windowHeight = (int)((float)vH * .7f);
                 windowWidth = (int)((float)vW * .731f);
-                windowBase = Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePause");
+                windowBase = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePause");
             }
             else
             {
                 windowHeight = (int)((float)vH * .617f);
                 windowWidth = (int)((float)vW * .731f);
-                windowBase = Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePauseSmall");
+                windowBase = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePauseSmall");
             }
 
             MenuItem windowItem = new MenuItem("" , windowBase ,

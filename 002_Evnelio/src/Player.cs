@@ -466,10 +466,10 @@ namespace Evnelio
             m_fireSpell.SetLevel(Global.QuestManager.GetQuestLineLevel(6), m_refine.GetMultiplier());
             m_timeSpell.SetLevel(Global.QuestManager.GetQuestLineLevel(7), m_refine.GetMultiplier());
             m_shadowSpell.SetLevel(Global.QuestManager.GetQuestLineLevel(8), m_refine.GetMultiplier());
-            m_ghostSwordSpell.SetLevel(m_timeSpell.Level > m_shadowSpell.Level ? m_shadowSpell.Level : m_timeSpell.Level);
-            m_nuke.SetLevel(m_strengthen.Level > m_fireSpell.Level ? m_fireSpell.Level : m_strengthen.Level);
-            m_solarSlash.SetLevel(m_sharpen.Level > m_sunDust.Level ? m_sunDust.Level : m_sharpen.Level);
-            m_soulSyphon.SetLevel(m_poisonCoating.Level > m_demonBlood.Level ? m_demonBlood.Level : m_poisonCoating.Level);
+            m_ghostSwordSpell.SetLevel(m_timeSpell.Level > m_shadowSpell.Level ? m_shadowSpell.Level : m_timeSpell.Level, m_ghostSwordSpell.RefineMultiplier);
+            m_nuke.SetLevel(m_strengthen.Level > m_fireSpell.Level ? m_fireSpell.Level : m_strengthen.Level, m_nuke.RefineMultiplier);
+            m_solarSlash.SetLevel(m_sharpen.Level > m_sunDust.Level ? m_sunDust.Level : m_sharpen.Level, m_solarSlash.RefineMultiplier);
+            m_soulSyphon.SetLevel(m_poisonCoating.Level > m_demonBlood.Level ? m_demonBlood.Level : m_poisonCoating.Level, m_soulSyphon.RefineMultiplier);
 
             m_timeFXStart = new TimeFX();
             m_timeFXEnd = new TimeEndFX();
@@ -1375,7 +1375,7 @@ namespace Evnelio
                 {
                     Vector2 targetF = new Vector2(target.X, target.Y + 0.78f * i + JUMP_LERP_START);
                     Vector2 posF = new Vector2(m_position.X, m_position.Y + 0.78f * i + JUMP_LERP_START);
-                    DashCastResult result = DashCast(posF, targetF);
+                    DashCastResult result = DashCast(posF, targetF, false);
 
                     if (Vector2.DistanceSquared(posF, result.intersectionPoint) < distanceCheck)
                     {

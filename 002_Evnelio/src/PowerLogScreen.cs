@@ -70,8 +70,8 @@ namespace Evnelio
             m_titleScale = scale;
 
             scale *= 0.6f;
-            Texture2D brownBkg = Game.Content.Load<Texture2D>("Textures/Menus/Blank");
-            Texture2D menu = Game.Content.Load<Texture2D>("Textures/Menus/BlueSelector");
+            Texture2D brownBkg = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Blank");
+            Texture2D menu = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/BlueSelector");
             // The grid is indexed [column, row]. X moves across the three power lines and Y across
             // the three powers within a line.
             m_menuEntries = new MenuEntry[3, 3]; // Create menu entries
@@ -90,7 +90,7 @@ namespace Evnelio
             // Window
             menuEntryHeight = (int)((float)height * 0.8f);
             menuEntryWidth = (int)((float)width * 0.8f);
-            Texture2D wdoh = Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePowerLog");
+            Texture2D wdoh = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePowerLog");
             MenuItem window = new MenuItem("", wdoh, menuEntryHeight, menuEntryWidth, scale, color);
             // Buttons
             // Back button
@@ -129,7 +129,7 @@ namespace Evnelio
             m_menuItems[(int)Items.POWER_STATS].Bold = true;
 
             // Load dot images
-            Texture2D dot = Game.Content.Load<Texture2D>("Textures/Menus/GreenDot");
+            Texture2D dot = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/GreenDot");
             menuEntryHeight = (int)((float)height * 0.077f * 0.5f);
             menuEntryWidth = (int)((float)width * 0.043f * 0.5f);
             MenuDot[,] dotset = new MenuDot[3, 3];
@@ -150,7 +150,7 @@ namespace Evnelio
                 }
             }
             // Progress bar
-            Texture2D progbar = Game.Content.Load<Texture2D>("Textures/Menus/ProgbarYellow");
+            Texture2D progbar = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ProgbarYellow");
             menuEntryHeight = (int)((float)height * 0.04f);
             menuEntryWidth = (int)((float)width * 0.012f);
             // Create each progress bar

@@ -373,7 +373,7 @@ namespace Evnelio
             if (success && !returnToStart)
             {
                 // This reads GameProg as set by the code above, not the stored progress directly.
-                if (Global.QuestManager.GameProg == QuestManager.GameProgress.BEGIN)
+                if (Global.QuestManager.GameProg == QuestManager.GameProgress.BEFORE_COMMANDER)
                 {
                     ScreenManager.AddScreen(new DifficultyScreen(), e.PlayerIndex);
                 }
