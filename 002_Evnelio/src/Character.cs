@@ -96,6 +96,39 @@ namespace Evnelio
             public float timer, time, hitTime, baseHitTime;
         }
 
+        /// <summary>
+        /// Sets up the collision polygon, the poison stacks and their particles, and the defaults
+        /// that subclasses may override: ambient 2 as in Player.Reinit, a red hurt flash fading in
+        /// 0.25 s, a 0.1 s turn, full gravity, a 0.3 s push cooldown and a near-enemy gap of 3.
+        /// Faces right and loads the sounds; LoadSounds runs before the derived constructor body.
+        /// </summary>
+        public Character()
+            : base(Global.ScreenManager.Game)
+        {
+            m_polygon = new Polygon();
+            m_disabledColliders = new List<string>();
+            m_poisonStacks = new List<PoisonStack>();
+
+            m_effectAmbient = m_defaultAmbient = new Vector3(2f);
+            m_effectDiffuse = Vector3.One;
+            m_defFlashAmbient = new Vector3(2f, 0.5f, 0.5f);
+            m_flashSpeed = 4f;
+
+            m_rotationLerpSpeed = 10f;
+            m_gravityForce = DEFAULT_GRAVITY;
+            m_pushCooldown = 0.3f;
+            m_distForNearEnemy = 3f;
+            m_alive = true;
+            ChangeDirection(Facing.RIGHT);
+
+            m_poisonedFX = new PoisonedFX(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
+            m_poisonedFX.Initialize();
+            m_poisonEmitter = new ParticleEmitter(m_poisonedFX, 20, m_position3d);
+            m_poisonEmitter.Enabled = false;
+
+            LoadSounds();
+        }
+
         protected virtual void LoadSounds()
         {
 
