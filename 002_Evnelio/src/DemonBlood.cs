@@ -36,7 +36,7 @@ namespace Evnelio
         protected int m_particlesPerSecond;
         protected DemonFX1 m_demonFX1;
         protected DemonFX2 m_demonFX2;
-        protected DemonFX1 m_demonFX3;
+        protected DemonFX3 m_demonFX3;
         protected float m_fxLerpValue;
 
         // Darkness
@@ -130,7 +130,7 @@ namespace Evnelio
             m_fxBasePosition.Add(new Vector3(0f));
             m_fxAmplitude.Add(0f);
 
-            m_demonFX3 = new DemonFX1(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
+            m_demonFX3 = new DemonFX3(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             m_demonFX3.DrawOrder = (int)Global.DrawPriority.Splatter;
             m_demonFX3.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX3, m_particlesPerSecond, m_position3d));

@@ -157,20 +157,28 @@ namespace Evnelio
                                                     sliderWidth, sliderHeight,
                                                     sliderTextureScale, color);
 
+            MenuEntry controlsEntry = new MenuButton(LanguageXML.Strings[(int)LanguageXML.StringNames.O_CONTROLS],
+                                                    bgEntry, bgHighlight,
+                                                    sliderWidth, sliderHeight,
+                                                    sliderTextureScale, color);
+
             languageEntry.Selected +=
                 new EventHandler<PlayerIndexEventArgs>(LanguageSelected);
             songInfoEntry.Selected +=
                 new EventHandler<PlayerIndexEventArgs>(SongInfoSelected);
             avatarEntry.Selected +=
                 new EventHandler<PlayerIndexEventArgs>(AvatarSelected);
+            controlsEntry.Selected +=
+                new EventHandler<PlayerIndexEventArgs>(ControlsSelected);
 
             // Add entries to the menu.
-            m_menuEntries = new MenuEntry[1, (int)Entries.CONTROLS];
+            m_menuEntries = new MenuEntry[1, (int)Entries.END];
             m_menuEntries[0, (int)Entries.MUSIC] = musicEntry;
             m_menuEntries[0, (int)Entries.SOUND] = soundEntry;
             m_menuEntries[0, (int)Entries.LANGUAGE] = languageEntry;
             m_menuEntries[0, (int)Entries.SONG_INFO] = songInfoEntry;
             m_menuEntries[0, (int)Entries.AVATAR] = avatarEntry;
+            m_menuEntries[0, (int)Entries.CONTROLS] = controlsEntry;
 
             // Sliders are placed by their start and end points, so only entries from LANGUAGE
             // onward need positioning.
@@ -343,6 +351,11 @@ namespace Evnelio
             m_menuEntries[0, (int)Entries.AVATAR].Text = Global.AvatarMode ?
                                                     LanguageXML.Strings[3] :
                                                     LanguageXML.Strings[4];
+        }
+
+        private void ControlsSelected(object sender, PlayerIndexEventArgs e)
+        {
+            ScreenManager.AddScreen(new ControlsScreen(), e.PlayerIndex);
         }
 
         protected override void OnCancel(PlayerIndex playerIndex)

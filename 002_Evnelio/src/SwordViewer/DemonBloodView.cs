@@ -25,10 +25,7 @@ namespace Evnelio.SwordViewer
 
         protected DemonFX1 m_demonFX1;
         protected DemonFX2 m_demonFX2;
-        /// <summary>
-        /// The third effect reuses the DemonFX1 type, not a DemonFX3 type.
-        /// </summary>
-        protected DemonFX1 m_demonFX3;
+        protected DemonFX3 m_demonFX3;
 
         /// <summary>
         /// These three lists run parallel to m_tendrilEmitters, one entry per emitter, and must
@@ -99,7 +96,7 @@ namespace Evnelio.SwordViewer
             m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0);
 
-            m_demonFX3 = new DemonFX1(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
+            m_demonFX3 = new DemonFX3(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             m_demonFX3.DrawOrder = 00;
             m_demonFX3.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX3, m_particlesPerSecond, m_position3d));
