@@ -256,16 +256,11 @@ namespace Evnelio
 
             Loaded = true;
             ScreenManager.EndLoadingRotator();
-            // Ends the worker thread itself after loading.
-            Thread.CurrentThread.Abort();
         }
 
         public override void UnloadContent()
         {
             base.UnloadContent();
-
-            // Stops loading if the screen closes before the worker has finished.
-            if (m_backgroundThread != null) m_backgroundThread.Abort();
 
             m_swordViewer.UnloadContent();
             m_swordViewer.Destroy();
