@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XMLGameLibrary;
-using XMLGameLibrary.DataTypes;
-using AvatarCustomAnimation;
 using Microsoft.Xna.Framework.GamerServices;
 using Evnelio.SwordViewer;
 
@@ -258,16 +256,11 @@ namespace Evnelio
 
             Loaded = true;
             ScreenManager.EndLoadingRotator();
-            // Ends the worker thread itself after loading.
-            Thread.CurrentThread.Abort();
         }
 
         public override void UnloadContent()
         {
             base.UnloadContent();
-
-            // Stops loading if the screen closes before the worker has finished.
-            if (m_backgroundThread != null) m_backgroundThread.Abort();
 
             m_swordViewer.UnloadContent();
             m_swordViewer.Destroy();

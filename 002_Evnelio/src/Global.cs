@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using EasyStorage;
 using Evnelio.SwordViewer;
 using XNAnimation.Controllers;
@@ -50,6 +49,15 @@ namespace Evnelio
 
         public static Player Player;
         public static float DeltaTime;
+
+        /// <summary>
+        /// DrawOrder of effects; PlayerPowerGFX matches the sun dust's 600 in SunDust.
+        /// </summary>
+        public enum DrawPriority
+        {
+            Splatter = 500,
+            PlayerPowerGFX = 600
+        }
 
         /// <summary>
         /// Full-circle arctangent of Y over X, returning radians in roughly -Pi to Pi. Argument
