@@ -25,7 +25,7 @@ namespace Evnelio.ControllerLauncher
     /// <summary>
     /// Attaches the virtual controller once SDL is up, and mirrors F1 onto its Start button.
     /// </summary>
-    class VirtualController : GameComponent
+    public class VirtualController : GameComponent
     {
         const int SDL_JOYSTICK_TYPE_GAMECONTROLLER = 1;
         const int SDL_CONTROLLER_BUTTON_START = 6;
@@ -90,7 +90,7 @@ namespace Evnelio.ControllerLauncher
         /// The SDL library that MonoGame loaded: its own copy where the package ships one for this
         /// machine, else the system's.
         /// </summary>
-        static IntPtr LoadSdl()
+        public static IntPtr LoadSdl()
         {
             string own = Path.Combine(AppContext.BaseDirectory, "runtimes",
                 "linux-" + RuntimeInformation.OSArchitecture.ToString().ToLowerInvariant(), "native", "libSDL2-2.0.so.0");
