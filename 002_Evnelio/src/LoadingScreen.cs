@@ -224,7 +224,6 @@ namespace Evnelio
             {
                 GameTime gameTime = GetGameTime(ref lastTime);
                 ThreadUpdate(gameTime);
-                DrawLoadAnimation(gameTime);
             }
         }
 
@@ -244,6 +243,9 @@ namespace Evnelio
             // The other screens count as gone once this is the only screen and it is fully active.
             if (ScreenState == ScreenState.Active && ScreenManager.GetScreens().Length == 1)
                 otherScreensAreGone = true;
+
+            // OpenGL draws from the main thread only, so the load animation is drawn here.
+            DrawLoadAnimation(gameTime);
         }
 
         public void DrawLoadAnimation(GameTime gameTime)
@@ -258,14 +260,8 @@ namespace Evnelio
                 // other code do not draw at once.
                 lock (Global.SpritebatchLock)
                 {
-                    ScreenManager.GraphicsDevice.Clear(Color.Black);
-
                     //Draw status window
                     DrawLoading(gameTime);
-
-                    // Presents straight from this thread, because the main draw loop is blocked
-                    // while content loads.
-                    ScreenManager.GraphicsDevice.Present();
                 }
             }
             catch { }
