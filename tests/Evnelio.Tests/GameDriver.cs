@@ -20,9 +20,10 @@ namespace Evnelio.Tests
     /// <summary>
     /// Runs the real game with its built content and the controller stand-in, and plays a script
     /// on it frame by frame: keys go in as SDL key events, as a player's keys do, and F1 holds the
-    /// controller's Start. Run returns when the script ends; a failure in the script is rethrown.
+    /// controller's Start. The script steps once a drawn frame, so that each step sees the events
+    /// of one pass of the game loop even when a slow machine runs several updates in it.
     /// </summary>
-    public class GameDriver : GameComponent
+    public class GameDriver : DrawableGameComponent
     {
         [StructLayout(LayoutKind.Sequential)]
         struct KeyboardEvent
@@ -118,9 +119,9 @@ namespace Evnelio.Tests
             return 0;
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Draw(GameTime gameTime)
         {
-            base.Update(gameTime);
+            base.Draw(gameTime);
             m_frames++;
             try
             {
