@@ -186,12 +186,17 @@ namespace Evnelio.Tests
             return Until(() => false, "the game to exit", seconds);
         }
 
-        /// <summary>Presses and releases a key, each held for a few frames.</summary>
+        /// <summary>
+        /// Presses and releases a key, each held for a few frames once the game has seen it (a game
+        /// that runs behind makes several frames before it reads the next events).
+        /// </summary>
         public IEnumerable Press(Keys key, int holdFrames = 3)
         {
             SendKey(key, true);
+            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down");
             yield return Frames(holdFrames);
             SendKey(key, false);
+            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up");
             yield return Frames(3);
         }
 
