@@ -12,6 +12,22 @@ namespace Evnelio.Tests
             GameDriver.Play(typeof(MainMenuTests), nameof(QuitScript));
         }
 
+        [Fact]
+        public void CancelReturnsToPressStart()
+        {
+            GameDriver.Play(typeof(MainMenuTests), nameof(CancelScript));
+        }
+
+        static IEnumerable CancelScript(GameDriver d)
+        {
+            yield return d.ToMainMenu();
+            yield return d.Press(Keys.Escape);
+            yield return d.UntilScreen<PressStartScreen>();
+            Assert.Null(d.Screen<MainMenuScreen>());
+            // Start claims the pad again and the main menu comes back.
+            yield return d.ToMainMenu();
+        }
+
         static IEnumerable QuitScript(GameDriver d)
         {
             yield return d.ToMainMenu();
