@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using EasyStorage;
+using Evnelio.Quests;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Xunit;
+
+namespace Evnelio.Tests
+{
+    /// <summary>
+    /// The save slot rules, called directly: QuestManager writes and reads slots through the save
+    /// device on a folder of the test's own, with the quests of the built content.
+    /// </summary>
+    public class SaveRulesTests
+    {
+        public SaveRulesTests()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "evnelio-rules-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable(SaveDevice.FolderVariable, folder);
+            SharedSaveDevice device = new SharedSaveDevice();
+            device.PromptForDevice();
+            device.Update(new GameTime());
+            Global.SaveDevice = device;
+            Global.QuestManager = new QuestManager();
+            Global.QuestManager.LoadContent(new ContentManager(new GameServiceContainer(), Path.Combine(AppContext.BaseDirectory, "Content")));
+            Global.SaveGameID = 3;
+        }
+
+        [Fact]
+        public void ASlotIsWrittenOnlyAfterTheIntroductionAndReadsBackItsFields()
+        {
+            QuestManager quests = Global.QuestManager;
+            quests.GameProg = QuestManager.GameProgress.AFTER_REFINE;
+            quests.SaveContent();
+            Assert.False(Global.SaveDevice.FileExists(Global.containerName, Global.fileName_save + "3"));
+
+            quests.GameProg = QuestManager.GameProgress.MID_GAME;
+            quests.Difficulty = 1;
+            quests.LifeCastle = true;
+            quests.ComboPopupPassedSoul = true;
+            quests.Bounty = 250;
+            quests.TrackedQuestID = new Vector2(4, 1);
+            quests.SetQuestLevel(4, 1);
+            quests.SetQuestObjCompletion(2, 0, true);
+            quests.OpenLever(1, 7);
+            Global.TimePlayed = new DateTime(1, 1, 1, 2, 30, 0);
+            Global.StartPlayed = DateTime.Now;
+            quests.SaveContent();
+
+            quests.GameProg = QuestManager.GameProgress.BEFORE_COMMANDER;
+            quests.Difficulty = 0;
+            quests.LifeCastle = false;
+            Global.TimePlayed = DateTime.MinValue;
+            Assert.False(quests.LoadData());
+
+            Assert.Equal(QuestManager.GameProgress.MID_GAME, quests.GameProg);
+            Assert.Equal(1, quests.Difficulty);
+            Assert.True(quests.LifeCastle);
+            Assert.False(quests.LifeNecro);
+            Assert.True(quests.ComboPopupPassedSoul);
+            Assert.Equal(250, quests.Bounty);
+            Assert.Equal(new Vector2(4, 1), quests.TrackedQuestID);
+            Assert.Equal(1, quests.GetQuestLineLevel(4));
+            Assert.True(quests.GetQuest(2, 0).Objectives[0].Completed);
+            Assert.True(quests.IsLeverOpen(1, 7));
+            Assert.False(quests.IsLeverOpen(1, 8));
+            Assert.Equal(1, quests.TotalProgress);
+            Assert.Equal(2, Global.TimePlayed.Hour);
+            Assert.Equal(30, Global.TimePlayed.Minute);
+        }
+
+        [Fact]
+        public void ADeletedSlotReadsEmptyAndClearsTheState()
+        {
+            QuestManager quests = Global.QuestManager;
+            quests.GameProg = QuestManager.GameProgress.MID_GAME;
+            quests.SetQuestLevel(0, 2);
+            quests.SaveContent();
+
+            quests.DeleteSave(3);
+            Assert.True(quests.LoadData());
+            Assert.Equal(0, quests.GetQuestLineLevel(0));
+            Assert.Equal(0, quests.TotalProgress);
+        }
+    }
+}
