@@ -186,12 +186,18 @@ namespace Evnelio.Tests
             return Until(() => false, "the game to exit", seconds);
         }
 
-        /// <summary>Presses and releases a key, each held for a few frames.</summary>
+        /// <summary>
+        /// Presses and releases a key, each held for a few frames after the game has seen it: a
+        /// slow game runs several frames before it reads its events again, and a press and release
+        /// read together are never seen.
+        /// </summary>
         public IEnumerable Press(Keys key, int holdFrames = 3)
         {
             SendKey(key, true);
+            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down");
             yield return Frames(holdFrames);
             SendKey(key, false);
+            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up");
             yield return Frames(3);
         }
 
