@@ -184,5 +184,110 @@ namespace Evnelio.Tests
             Assert.Equal(MediaState.Playing, MediaPlayer.State);
         }
         #endregion
+    
+        #region Rules: InputState
+        /// <summary>
+        /// One frame of InputState with the given keys down: the keyboard is set the way MonoGame's
+        /// SDL platform sets it from key events, then the game's own Update reads it.
+        /// </summary>
+        static void Frame(InputState input, params Keys[] down)
+        {
+            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { down.ToList() });
+            input.Update();
+        }
+
+        [Fact]
+        public void ANewPressIsSeenOnlyOnTheFrameTheKeyGoesDown()
+        {
+            InputState input = new InputState();
+            Frame(input);
+            Frame(input, Keys.Down);
+            Assert.True(input.IsMenuDown(null));
+            Assert.Equal(Keys.Down, input.IsAnyNewKeyPress(null));
+            Assert.True(input.IsHoldBlock(null));           // Down is also Block, held
+            Frame(input, Keys.Down);
+            Assert.False(input.IsMenuDown(null));
+            Assert.Equal(input.ANY_DEFAULT_KEY, input.IsAnyNewKeyPress(null));
+            Assert.True(input.IsHoldBlock(null));
+            Frame(input);
+            Assert.False(input.IsMenuDown(null));
+            Assert.True(input.IsBlockReleased(null));
+            Frame(input);
+            Assert.False(input.IsBlockReleased(null));
+            Frame(input, Keys.Down);
+            Assert.True(input.IsMenuDown(null));
+        }
+
+        [Fact]
+        public void AReboundControlAnswersToTheNewKeyAndNotTheOld()
+        {
+            InputState input = new InputState();
+            input.KeyControls[(int)InputState.Controls.JUMP] = Keys.K;
+            Frame(input);
+            Frame(input, Keys.Space);
+            Assert.False(input.IsJump(null));
+            Frame(input, Keys.K);
+            Assert.True(input.IsJump(null));
+            Assert.True(input.IsJumpHold(null));
+
+            // Rebinding one of two controls that share a key leaves the other on it.
+            input.KeyControls[(int)InputState.Controls.MENU_DOWN] = Keys.J;
+            Frame(input, Keys.Down);
+            Assert.False(input.IsMenuDown(null));
+            Assert.True(input.IsHoldBlock(null));
+
+            input.DefaultControls();
+            Frame(input);
+            Frame(input, Keys.Space);
+            Assert.True(input.IsJump(null));
+            Assert.Equal(input.KeyDefaults, input.KeyControls);
+        }
+        #endregion
+    
+        #region Rules: the options file
+        /// <summary>A culture that writes 0.5 as "0,5", as a French console does.</summary>
+        static void UseDecimalComma()
+        {
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+        }
+
+        [Fact]
+        public void EveryOptionWrittenIsReadBackAtTheNextStartWhateverTheCulture()
+        {
+            string saveDir = GameDriver.Play(typeof(OptionsTests), nameof(WriteEveryOptionScript));
+            GameDriver.Play(typeof(OptionsTests), nameof(ReadEveryOptionScript), saveDir);
+        }
+
+        static IEnumerable WriteEveryOptionScript(GameDriver d)
+        {
+            yield return d.ToMainMenu();
+            UseDecimalComma();
+            d.Screens.LoadLanguage(ScreenManager.AvailableLanguages.FRENCH);
+            Global.MusicVolume = 0.125f;
+            Global.SoundVolume = 0.5f;
+            Global.MusicPopupOn = false;
+            Global.AvatarMode = true;
+            Global.QuestManager.DefeatedGoldManticore = true;
+            for (int i = 0; i < (int)InputState.Controls.COUNT; i++)
+                d.Screens.input.KeyControls[i] = Keys.B + i;
+            Global.QuestManager.SaveOptions();
+        }
+
+        static IEnumerable ReadEveryOptionScript(GameDriver d)
+        {
+            UseDecimalComma();
+            yield return d.ToMainMenu();
+            Assert.Equal((int)ScreenManager.AvailableLanguages.FRENCH, LanguageXML.LanguageID);
+            Assert.Equal(0.125f, Global.MusicVolume);
+            Assert.Equal(0.5f, Global.SoundVolume);
+            Assert.False(Global.MusicPopupOn);
+            Assert.True(Global.AvatarMode);
+            Assert.True(Global.QuestManager.DefeatedGoldManticore);
+            Assert.Equal(Enumerable.Range(0, 13).Select(i => Keys.B + i), d.Screens.input.KeyControls);
+        }
+        #endregion
     }
 }
