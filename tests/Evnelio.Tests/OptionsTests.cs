@@ -125,7 +125,7 @@ namespace Evnelio.Tests
             yield return d.UntilScreen<MainMenuScreen>();
         }
         #endregion
-    
+
         #region Job 14: armory
         [Fact]
         public void TrialBuyStaysInTrialAndThePaidArmoryShowsAFinishedSword()
@@ -184,7 +184,7 @@ namespace Evnelio.Tests
             Assert.Equal(MediaState.Playing, MediaPlayer.State);
         }
         #endregion
-    
+
         #region Rules: InputState
         /// <summary>
         /// One frame of InputState with the given keys down: the keyboard is set the way MonoGame's
@@ -244,7 +244,7 @@ namespace Evnelio.Tests
             Assert.Equal(input.KeyDefaults, input.KeyControls);
         }
         #endregion
-    
+
         #region Rules: the options file
         /// <summary>A culture that writes 0.5 as "0,5", as a French console does.</summary>
         static void UseDecimalComma()
