@@ -1106,7 +1106,8 @@ namespace Evnelio
                 m_alive = true;
                 ToJump(false);
             }
-            if (_input.IsCompleteQuest(Global.Game.ControllingPlayer))
+            // -Vector2.One means no quest is tracked (as in the arena after the last claim).
+            if (_input.IsCompleteQuest(Global.Game.ControllingPlayer) && Global.QuestManager.TrackedQuestID != -Vector2.One)
             {
                 Global.QuestManager.TrackedQuest.CheatComplete();
             }

@@ -189,9 +189,13 @@ namespace Evnelio.Tests
         /// <summary>Presses and releases a key, each held for a few frames.</summary>
         public IEnumerable Press(Keys key, int holdFrames = 3)
         {
+            // Under load one tick runs several updates before SDL's events are read again, so
+            // each change waits until the keyboard shows it; else a press can be lost.
             SendKey(key, true);
+            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down", 5);
             yield return Frames(holdFrames);
             SendKey(key, false);
+            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up", 5);
             yield return Frames(3);
         }
 
@@ -253,6 +257,7 @@ namespace Evnelio.Tests
             switch (key)
             {
                 case Keys.NumPad0: return 0x40000062;
+                case Keys.Add: return 0x40000057;
                 case Keys.Enter: return 13;
                 case Keys.Escape: return 27;
                 case Keys.Space: return 32;
