@@ -48,8 +48,9 @@ namespace Evnelio.Tests
             yield return Accept(d);
             yield return UntilArena(d);
 
-            // Killing the first wave opens the doors of the second; then the arena's own cheat
-            // (+) ends it as a partial clear.
+            // Killing the first wave opens the doors of the second (a fly counts once its body
+            // lands, so a few more may fall first); then the arena's own cheat (+) ends it as a
+            // partial clear.
             yield return KillUntil(d, () => DoorOpen(0) && DoorOpen(1), "the first wave");
             yield return d.Press(Keys.Add);
             yield return d.UntilScreen<ArenaEndScreen>();
@@ -213,8 +214,6 @@ namespace Evnelio.Tests
         static void KillNearest()
         {
             GameplayScreen game = Global.Game;
-            if (game == null)
-                return;
             Vector2 player = game.Player.Position;
             Enemy nearest = game.GetEnemyIDsInRange(player, 10000f, false).Select(id => game.GetEnemy(id - 1))
                 .OrderBy(e => Vector2.DistanceSquared(e.Polygon.Center, player)).FirstOrDefault();
