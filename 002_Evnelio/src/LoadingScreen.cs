@@ -72,6 +72,8 @@ namespace Evnelio
             {
                 ThreadStart _threadStart = new ThreadStart(BackgroundWorkerThread);
                 m_backgroundThread = new Thread(_threadStart);
+                // The worker ends with the game, even if the game closes during the load.
+                m_backgroundThread.IsBackground = true;
 
                 m_backgroundThreadExit = new ManualResetEvent(false);
             }
