@@ -189,9 +189,13 @@ namespace Evnelio.Tests
         /// <summary>Presses and releases a key, each held for a few frames.</summary>
         public IEnumerable Press(Keys key, int holdFrames = 3)
         {
+            // A slow tick runs several updates before SDL's events are read again, so the frames
+            // are counted from when the key is seen.
             SendKey(key, true);
+            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down", 5);
             yield return Frames(holdFrames);
             SendKey(key, false);
+            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up", 5);
             yield return Frames(3);
         }
 
@@ -253,6 +257,7 @@ namespace Evnelio.Tests
             switch (key)
             {
                 case Keys.NumPad0: return 0x40000062;
+                case Keys.Add: return 0x40000057;
                 case Keys.Enter: return 13;
                 case Keys.Escape: return 27;
                 case Keys.Space: return 32;
