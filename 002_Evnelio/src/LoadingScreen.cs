@@ -244,8 +244,7 @@ namespace Evnelio
             if (ScreenState == ScreenState.Active && ScreenManager.GetScreens().Length == 1)
                 otherScreensAreGone = true;
 
-            // OpenGL draws from the main thread only, so the load animation is drawn here; only a
-            // slow load has one.
+            // OpenGL draws from the main thread only, so a slow load's animation is drawn here.
             if (loadingIsSlow)
                 DrawLoadAnimation(gameTime);
         }

@@ -20,9 +20,10 @@ namespace Evnelio.Tests
     /// <summary>
     /// Runs the real game with its built content and the controller stand-in, and plays a script
     /// on it frame by frame: keys go in as SDL key events, as a player's keys do, and F1 holds the
-    /// controller's Start. Run returns when the script ends; a failure in the script is rethrown.
+    /// controller's Start. The script steps once a drawn frame, so that each step sees the events
+    /// of one pass of the game loop even when a slow machine runs several updates in it.
     /// </summary>
-    public class GameDriver : GameComponent
+    public class GameDriver : DrawableGameComponent
     {
         [StructLayout(LayoutKind.Sequential)]
         struct KeyboardEvent
@@ -118,9 +119,9 @@ namespace Evnelio.Tests
             return 0;
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Draw(GameTime gameTime)
         {
-            base.Update(gameTime);
+            base.Draw(gameTime);
             m_frames++;
             try
             {
@@ -186,16 +187,17 @@ namespace Evnelio.Tests
             return Until(() => false, "the game to exit", seconds);
         }
 
-        /// <summary>Presses and releases a key, each held for a few frames.</summary>
+        /// <summary>
+        /// Presses and releases a key, each held for a few frames once the game has seen it (a game
+        /// that runs behind makes several frames before it reads the next events).
+        /// </summary>
         public IEnumerable Press(Keys key, int holdFrames = 3)
         {
-            // A slow tick runs several updates before SDL's events are read again, so the frames
-            // are counted from when the key is seen.
             SendKey(key, true);
-            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down", 5);
+            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down");
             yield return Frames(holdFrames);
             SendKey(key, false);
-            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up", 5);
+            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up");
             yield return Frames(3);
         }
 
