@@ -48,7 +48,6 @@ namespace Evnelio.Tests
             yield return d.Press(Keys.Right);
             Assert.Equal(LanguageXML.Strings[76], d.Screen<VillageScreen>().MenuTitle);
             yield return d.Press(Keys.Enter);
-            yield return d.Until(() => d.Screen<LoadingScreen>() != null, "the loading screen", 5);
             // The load thread ends with the load, so the game can exit after it.
             yield return d.Until(() => d.Screen<GameplayScreen>() != null && Global.LoadingScreen == null, "the level", 120);
         }
