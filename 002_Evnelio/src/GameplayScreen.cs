@@ -1718,6 +1718,8 @@ namespace Evnelio
         {
             // reset the quest manager
             ResetQuestManagerToLast();
+            // As the other ways out of a level do, so that no stale Global.Game stays behind.
+            ExitGamePlay();
             LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new MainMenuScreen());
         }
 

@@ -18,7 +18,7 @@ namespace Evnelio.Tests
     {
         #region Jobs
         [Fact]
-        public void VillageMovesBetweenSpotsOpensQuestGiverMapPauseAndStartsALevelLoad()
+        public void VillageMovesBetweenSpotsOpensQuestGiverMapPauseAndALevelThatQuitsCleanly()
         {
             GameDriver.Play(typeof(VillageTests), nameof(VillageScript));
         }
@@ -50,6 +50,15 @@ namespace Evnelio.Tests
             yield return d.Press(Keys.Enter);
             // The load thread ends with the load, so the game can exit after it.
             yield return d.Until(() => d.Screen<GameplayScreen>() != null && Global.LoadingScreen == null, "the level", 120);
+            // Quit to the menu leaves no level behind for the village's map to read.
+            yield return d.Until(() => Global.Game.ScreenState == ScreenState.Active && d.Top() is GameplayScreen, "the level to start", 60);
+            yield return d.Press(Keys.Escape);
+            yield return d.UntilScreen<PauseMenuScreen>();
+            yield return d.Press(Keys.Up);
+            yield return d.Press(Keys.Enter);
+            yield return AcceptMessage(d, LanguageXML.Strings[92]);
+            yield return d.UntilScreen<MainMenuScreen>();
+            Assert.Null(Global.Game);
         }
 
         [Fact]
