@@ -259,6 +259,7 @@ namespace Evnelio.Tests
             switch (key)
             {
                 case Keys.NumPad0: return 0x40000062;
+                case Keys.Add: return 0x40000057;
                 case Keys.Enter: return 13;
                 case Keys.Escape: return 27;
                 case Keys.Space: return 32;
