@@ -264,7 +264,6 @@ namespace Evnelio.Tests
                 case Keys.Escape: return 27;
                 case Keys.Space: return 32;
                 case Keys.Tab: return 9;
-                case Keys.Add: return 0x40000057;
                 case Keys.Back: return 8;
                 case Keys.Right: return 0x4000004F;
                 case Keys.Left: return 0x40000050;
