@@ -399,7 +399,9 @@ namespace Evnelio
                 // The quest-complete input marks the tracked quest done and sets the game to
                 // MID_GAME.
                 Global.QuestManager.GameProg = Quests.QuestManager.GameProgress.MID_GAME;
-                Global.QuestManager.TrackedQuest.CheatComplete();
+                // -Vector2.One means no quest is tracked (right after a claim).
+                if (Global.QuestManager.TrackedQuestID != -Vector2.One)
+                    Global.QuestManager.TrackedQuest.CheatComplete();
             }
 
             PlayerIndex playerIndex;
