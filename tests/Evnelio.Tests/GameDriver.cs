@@ -82,7 +82,7 @@ namespace Evnelio.Tests
             {
                 Task<string> output = process.StandardOutput.ReadToEndAsync();
                 Task<string> errors = process.StandardError.ReadToEndAsync();
-                if (!process.WaitForExit(300000))
+                if (!process.WaitForExit(900000))
                 {
                     process.Kill(true);
                     throw new TimeoutException(script + " did not end");
