@@ -174,7 +174,7 @@ namespace Evnelio.Tests
             if (!back)
                 yield break;
             yield return d.Press(Keys.Escape);
-            yield return d.UntilScreen<VillageScreen>();
+            yield return d.Until(() => !(d.Top() is QuestScreen), "the quest giver to close");
             // After the second claim the village opens the power log with a message over it.
             yield return d.Frames(40);
             while (d.Top() is MessageBoxScreen || d.Top() is PowerLogScreen)
