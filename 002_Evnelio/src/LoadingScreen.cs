@@ -244,8 +244,9 @@ namespace Evnelio
             if (ScreenState == ScreenState.Active && ScreenManager.GetScreens().Length == 1)
                 otherScreensAreGone = true;
 
-            // OpenGL draws from the main thread only, so the load animation is drawn here.
-            DrawLoadAnimation(gameTime);
+            // OpenGL draws from the main thread only, so the load animation of a slow load is drawn here.
+            if (loadingIsSlow)
+                DrawLoadAnimation(gameTime);
         }
 
         public void DrawLoadAnimation(GameTime gameTime)
