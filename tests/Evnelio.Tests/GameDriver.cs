@@ -189,9 +189,13 @@ namespace Evnelio.Tests
         /// <summary>Presses and releases a key, each held for a few frames.</summary>
         public IEnumerable Press(Keys key, int holdFrames = 3)
         {
+            // A slow machine runs several updates in one tick, and key events come in once a tick:
+            // the hold and the release are counted from the frame that sees the key change.
             SendKey(key, true);
+            yield return Until(() => Keyboard.GetState().IsKeyDown(key), key + " down");
             yield return Frames(holdFrames);
             SendKey(key, false);
+            yield return Until(() => Keyboard.GetState().IsKeyUp(key), key + " up");
             yield return Frames(3);
         }
 
