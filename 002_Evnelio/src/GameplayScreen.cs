@@ -1718,6 +1718,8 @@ namespace Evnelio
         {
             // reset the quest manager
             ResetQuestManagerToLast();
+            // Ends the level as the other ways out do, so no stale Global.Game outlives it.
+            ExitGamePlay();
             LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new MainMenuScreen());
         }
 
