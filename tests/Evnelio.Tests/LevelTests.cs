@@ -1,7 +1,11 @@
 using System;
 using System.Collections;
-using System.Linq;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Evnelio.Physics;
 using Evnelio.Quests;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -85,6 +89,163 @@ namespace Evnelio.Tests
             yield return d.Until(() => d.Screen<DeathScreen>() != null, "the death screen", 240);
             Assert.Null(Global.Game);
             yield return d.Until(() => d.Screen<VillageScreen>() != null, "the village", 15);
+        }
+        #endregion
+
+        #region Rules: polygon collision and ray casts
+        [Fact]
+        public void PolygonCollisionFindsOverlapComingContactAndThePushOut()
+        {
+            Polygon a = Box(0, 0, 2, 2, "Player");
+            Polygon b = Box(1.5f, 0.5f, 2, 2, "Level");
+            Vector2 still = Vector2.Zero;
+            PolygonCollisionResult r = CollisionDetection.PolygonCollision(ref a, ref b, ref still);
+            Assert.True(r.Intersect);
+            Assert.True(r.WillIntersect);
+            // The shortest way out is the 0.5 overlap along X, pushing A away from B.
+            Assert.Equal(-0.5f, r.MinimumTranslationVector.X, 4);
+            Assert.Equal(0f, r.MinimumTranslationVector.Y, 4);
+
+            Polygon c = Box(3, 0, 2, 2, "Level");
+            r = CollisionDetection.PolygonCollision(ref a, ref c, ref still);
+            Assert.False(r.Intersect || r.WillIntersect);
+            Vector2 step = new Vector2(1.5f, 0);
+            r = CollisionDetection.PolygonCollision(ref a, ref c, ref step);
+            Assert.False(r.Intersect);
+            Assert.True(r.WillIntersect);
+
+            // An open door's disabled polygon lets everything through.
+            b.Enabled = false;
+            r = CollisionDetection.PolygonCollision(ref a, ref b, ref still);
+            Assert.False(r.Intersect || r.WillIntersect);
+        }
+
+        [Fact]
+        public void RayCastStopsAtTheNearestPolygonOfTheGivenTags()
+        {
+            List<Polygon> polygons = new List<Polygon> { Box(4, 0, 2, 2, "Level"), Box(2, 0, 1, 2, "Enemy"), Box(8, 0, 2, 2, "Player") };
+            string[] blockers = { "Player", "Level" };
+            Vector2 from = new Vector2(0, 1), to = new Vector2(12, 1);
+
+            // The enemy nearer on the way is not a blocker: the wall at X 4 stops the ray.
+            RayCastResult r = CollisionDetection.RayCast(from, to, polygons, blockers);
+            Assert.True(r.Intersect);
+            Assert.Equal(0, r.PolygonID);
+            Assert.Equal(new Vector2(4, 1), r.IntersectPoint);
+
+            // With the wall left out the player behind it is seen.
+            r = CollisionDetection.RayCast(from, to, polygons, blockers, 0);
+            Assert.Equal(2, r.PolygonID);
+            Assert.Equal(new Vector2(8, 1), r.IntersectPoint);
+
+            r = CollisionDetection.RayCast(from, to, polygons, new[] { "Lever" });
+            Assert.False(r.Intersect);
+            Assert.Equal(to, r.IntersectPoint);
+        }
+
+        /// <summary>A box from (x, y) of the given size, its points in order.</summary>
+        static Polygon Box(float x, float y, float w, float h, string tag)
+        {
+            Polygon p = new Polygon();
+            p.Points.Add(new Vector2(x, y));
+            p.Points.Add(new Vector2(x, y + h));
+            p.Points.Add(new Vector2(x + w, y + h));
+            p.Points.Add(new Vector2(x + w, y));
+            p.BuildEdgesOrdered();
+            p.Tag = tag;
+            return p;
+        }
+        #endregion
+
+        #region Rules: the level's chunk window
+        [Fact]
+        public void ChunkWindowIsTheWholeGridOnTheFirstFrameThenFollowsThePlayer()
+        {
+            ChunkLevel level = ChunkLevel.At(18, 12);
+            GameTime time = new GameTime();
+            level.Update(time);
+            Assert.Equal(new Rectangle(0, 0, 226, 226), level.Window);
+
+            level.DrawAdditive();
+            for (int i = 0; i < 6; i++)
+                level.Update(time);
+            // Four chunks left to four right of the player's, three rows up to two down.
+            Assert.Equal(18, level.PlayerChunk[0]);
+            Assert.Equal(new Rectangle(14, 9, 9, 6), level.Window);
+
+            // Chunks are 16 units, X rounded half away from zero: 40 is chunk 3 past the base, -24
+            // is chunk -2. The window moves on the sixth frame only.
+            level.Stand(40, 0);
+            for (int i = 0; i < 5; i++)
+                level.Update(time);
+            Assert.Equal(14, level.Window.X);
+            level.Update(time);
+            Assert.Equal(21, level.PlayerChunk[0]);
+            Assert.Equal(17, level.Window.X);
+            level.Stand(-24, 0);
+            for (int i = 0; i < 6; i++)
+                level.Update(time);
+            Assert.Equal(16, level.PlayerChunk[0]);
+
+            // Rows grow downward: 20 units below the base is row 2 past it.
+            level.Stand(0, -20);
+            for (int i = 0; i < 6; i++)
+                level.Update(time);
+            Assert.Equal(14, level.PlayerChunk[1]);
+        }
+
+        [Fact]
+        public void ChunkWindowStaysInsideTheGridAtItsEdges()
+        {
+            ChunkLevel level = ChunkLevel.At(2, 0);
+            GameTime time = new GameTime();
+            level.DrawAdditive();
+            level.Stand(-200, 100);
+            for (int i = 0; i < 6; i++)
+                level.Update(time);
+            Assert.Equal(new Rectangle(0, 0, 0, 0), level.Window);
+
+            level.Stand(16 * 230, -16 * 230);
+            for (int i = 0; i < 6; i++)
+                level.Update(time);
+            Assert.Equal(new Rectangle(226, 226, 0, 0), level.Window);
+        }
+
+        /// <summary>
+        /// A level of empty chunks with the given base chunk, in a gameplay screen whose player
+        /// stands where the test puts it (the player is not built: its models need a graphics device).
+        /// </summary>
+        class ChunkLevel : Level
+        {
+            static readonly FieldInfo s_player = typeof(GameplayScreen).GetField("m_player", BindingFlags.Instance | BindingFlags.NonPublic);
+            static readonly FieldInfo s_position = typeof(Character).GetField("m_position3d", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            ChunkLevel(int _baseX, int _baseY)
+            {
+                for (int i = 0; i < m_chunks.GetLength(0); i++)
+                    for (int j = 0; j < m_chunks.GetLength(1); j++)
+                        m_chunks[i, j] = new Chunk();
+                m_baseChunk[0] = _baseX;
+                m_baseChunk[1] = _baseY;
+            }
+
+            public static ChunkLevel At(int _baseX, int _baseY)
+            {
+                GameplayScreen screen = new GameplayScreen(GameplayScreen.GameLevel.NECRO);
+                screen.ScreenManager = new ScreenManager(null);
+                s_player.SetValue(screen, RuntimeHelpers.GetUninitializedObject(typeof(Player)));
+                return new ChunkLevel(_baseX, _baseY);
+            }
+
+            public void Stand(float _x, float _y)
+            {
+                s_position.SetValue(Global.Game.Player, new Vector3(_x, _y, 0));
+            }
+
+            public Rectangle Window
+            {
+                get { return new Rectangle(m_iX, m_iY, m_limitX - m_iX, m_limitY - m_iY); }
+            }
         }
         #endregion
 
