@@ -233,6 +233,8 @@ namespace Evnelio.Tests
             {
                 GameplayScreen screen = new GameplayScreen(GameplayScreen.GameLevel.NECRO);
                 screen.ScreenManager = new ScreenManager(null);
+                // Never loaded, so nothing to unload: its finalizer would unload a null player.
+                GC.SuppressFinalize(screen.ScreenManager);
                 s_player.SetValue(screen, RuntimeHelpers.GetUninitializedObject(typeof(Player)));
                 return new ChunkLevel(_baseX, _baseY);
             }

@@ -335,6 +335,8 @@ namespace Evnelio.Tests
         /// <summary>The quests from the built XML data; data content needs no graphics device.</summary>
         static QuestManager LoadQuests()
         {
+            // No level is running (another test in this process may have built one).
+            Global.Game = null;
             Global.QuestManager = new QuestManager();
             Global.QuestManager.LoadContent(new ContentManager(new GameServiceContainer(), Path.Combine(AppContext.BaseDirectory, "Content")));
             return Global.QuestManager;
