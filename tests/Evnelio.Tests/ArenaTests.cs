@@ -25,7 +25,7 @@ namespace Evnelio.Tests
 
         static IEnumerable EndGameScript(GameDriver d)
         {
-            yield return ToVillage(d);
+            yield return d.ToVillage();
             // The + cheat completes the tracked quest; the smith's three lines (5 levels each)
             // and the chemist's first quest make the 16 claims that end the game. Before the
             // first + the village keeps the cursor on its right half.
@@ -130,23 +130,6 @@ namespace Evnelio.Tests
         }
 
         #region Script helpers
-        /// <summary>Main menu, Play, the first (empty) slot, Normal, the commander, the village.</summary>
-        static IEnumerable ToVillage(GameDriver d)
-        {
-            yield return d.ToMainMenu();
-            yield return d.Press(Keys.Enter);
-            yield return d.UntilScreen<SaveSelectScreen>();
-            yield return d.Press(Keys.Enter);
-            yield return d.UntilScreen<DifficultyScreen>();
-            yield return d.Press(Keys.Enter);
-            yield return d.UntilScreen<CommanderScreen>();
-            // The commander listens once his black intro is over.
-            for (int i = 0; i < 60 && Global.QuestManager.GameProg != QuestManager.GameProgress.AFTER_COMMANDER; i++)
-                yield return d.Press(Keys.Enter, 10);
-            yield return Accept(d);
-            yield return d.UntilScreen<VillageScreen>();
-        }
-
         /// <summary>
         /// From the village, the quest giver under the cursor: claims the row claimRow (or none at
         /// -1), tracks the row trackRow (or none at -1), and goes back to the village.

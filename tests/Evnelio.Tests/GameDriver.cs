@@ -233,6 +233,29 @@ namespace Evnelio.Tests
             yield return UntilScreen<MainMenuScreen>();
         }
 
+        /// <summary>
+        /// A new game to the village: Play, the first (empty) slot, Normal, the commander, the
+        /// village's welcome message.
+        /// </summary>
+        public IEnumerable ToVillage()
+        {
+            yield return ToMainMenu();
+            yield return Press(Keys.Enter);
+            yield return UntilScreen<SaveSelectScreen>();
+            yield return Press(Keys.Enter);
+            yield return UntilScreen<DifficultyScreen>();
+            yield return Press(Keys.Enter);
+            yield return UntilScreen<CommanderScreen>();
+            // The commander listens once his intro is over.
+            for (int i = 0; i < 60 && Global.QuestManager.GameProg != Quests.QuestManager.GameProgress.AFTER_COMMANDER; i++)
+                yield return Press(Keys.Enter, 10);
+            // A message box takes input a short time after it opens.
+            yield return UntilScreen<MessageBoxScreen>(60);
+            yield return Frames(30);
+            yield return Press(Keys.Enter);
+            yield return UntilScreen<VillageScreen>();
+        }
+
         static void SendKey(Keys key, bool down)
         {
             if (s_pushEvent == null)

@@ -255,15 +255,7 @@ namespace Evnelio.Tests
         /// <summary>New game in the first slot, then the village's first entry, the Necropolis.</summary>
         static IEnumerable ToNecropolis(GameDriver d)
         {
-            yield return d.ToMainMenu();
-            yield return d.Press(Keys.Enter);
-            yield return d.UntilScreen<SaveSelectScreen>();
-            yield return d.Press(Keys.Enter);
-            yield return d.UntilScreen<DifficultyScreen>();
-            yield return d.Press(Keys.Enter);
-            yield return d.UntilScreen<CommanderScreen>();
-            // The commander takes no answer until his intro has played.
-            yield return PressUntil(d, Keys.Enter, () => d.Top() is VillageScreen && d.Top().ScreenState == ScreenState.Active);
+            yield return d.ToVillage();
             yield return d.Press(Keys.Enter);
             // The level opens with the tutorial's message.
             yield return d.UntilScreen<MessageBoxScreen>(120);
