@@ -1,5 +1,5 @@
 // The placeholder effects as MonoGame MGFX (version 10, OpenGL profile) with GLSL inside, holding
-// exactly the parameters the game sets (shared/content.md section 5, notes/CONTRACTS.md). They draw
+// exactly the parameters the game sets. They draw
 // the texture plainly with the given transforms and colours.
 using System;
 using System.Collections.Generic;

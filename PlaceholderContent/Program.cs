@@ -37,7 +37,7 @@ namespace PlaceholderContent
 
                 switch (type)
                 {
-                    case "Texture2D": Writers.Texture(path); break;
+                    case "Texture2D": Writers.Texture(path, arguments); break;
                     case "Model": Writers.Model(path, arguments); break;
                     case "CollisionModel": Writers.CollisionModel(path, arguments); break;
                     case "SkinnedModel": Writers.SkinnedModel(path); break;

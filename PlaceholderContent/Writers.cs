@@ -1,6 +1,6 @@
 // One writer per kind of placeholder asset, each writing the data its content reader reads:
 // MonoGame's readers for textures, models, sounds, songs and effects, the stand-ins' readers
-// (formats fixed in notes/CONTRACTS.md) for skinned models, video and avatar clips.
+// in stubs/ (XNAnimation, Video, CustomAvatarAnimation) for skinned models, video and avatar clips.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,7 @@ namespace PlaceholderContent
         private const int SampleRate = 22050;
 
         /// <summary>
-        /// Clip names of every skinned model (notes/CONTRACTS.md), each one second long.
+        /// Clip names of every skinned model (the clips the characters play), each one second long.
         /// </summary>
         private static readonly string[] m_clips =
         {
@@ -44,10 +44,11 @@ namespace PlaceholderContent
         };
 
         /// <summary>
-        /// 72x72 flat mid-grey, SurfaceFormat.Color, one mip level.
+        /// 72x72 flat mid-grey ("transparent": fully transparent), SurfaceFormat.Color, one mip level.
         /// </summary>
-        public static void Texture(string _path)
+        public static void Texture(string _path, string _arguments)
         {
+            byte[] pixel = _arguments == "transparent" ? new byte[] { 0, 0, 0, 0 } : new byte[] { 128, 128, 128, 255 };
             WriteXnb(_path, new[] { Readers + "Texture2DReader" }, 0, w =>
             {
                 w.Write(0);
@@ -57,7 +58,7 @@ namespace PlaceholderContent
                 w.Write(72 * 72 * 4);
                 for (int i = 0; i < 72 * 72; i++)
                 {
-                    w.Write(new byte[] { 128, 128, 128, 255 });
+                    w.Write(pixel);
                 }
             });
         }

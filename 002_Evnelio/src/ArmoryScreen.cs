@@ -142,8 +142,7 @@ namespace Evnelio
             // grid.
             m_swordsPowerLevels = new int[m_swordAmount, 9];
 
-            // images is indexed by the sword number but has only nine slots.
-            int[] images = new int[9];
+            int[] images = new int[m_swordAmount];
             int[] swordsLevels = new int[9];
 
             string[] Names = new string[m_swordAmount];

@@ -1724,12 +1724,12 @@ namespace Evnelio
         }
 
         /// <summary>
-        /// From AFTER_KILLS onward the saved quest data is reloaded. Before that, progress resets
-        /// to the post-commander state with no bounty.
+        /// From AFTER_CONCLUSION onward, where a save exists, the saved quest data is reloaded.
+        /// Before that, progress resets to the post-commander state with no bounty.
         /// </summary>
         protected void ResetQuestManagerToLast()
         {
-            if (Global.QuestManager.GameProg >= QuestManager.GameProgress.AFTER_KILLS)
+            if (Global.QuestManager.GameProg >= QuestManager.GameProgress.AFTER_CONCLUSION)
             {
                 Global.QuestManager.LoadData();
             }

@@ -488,6 +488,10 @@ namespace Evnelio
         public void FadeBackBufferToBlack(float alpha)
         {
             Viewport viewport = GraphicsDevice.Viewport;
+
+            spriteBatch.Begin();
+            spriteBatch.Draw(blankTexture, new Rectangle(0, 0, viewport.Width, viewport.Height), Color.Black * alpha);
+            spriteBatch.End();
         }
         #endregion// END PUBLIC METHODS ------//
 

@@ -144,16 +144,17 @@ namespace Evnelio.Tests
             Assert.Equal(LanguageXML.Strings[11], Field<MenuEntry[,]>(d.Top(), "m_menuEntries")[0, 1].Text);
 
             Guide.IsTrialMode = false;
-            // A finished game, every power at its last level, closed by the game's own code.
+            // Ten finished games, every power at its last level, closed by the game's own code.
             QuestManager quests = Global.QuestManager;
             quests.GameProg = QuestManager.GameProgress.END_GAME;
             for (int i = 0; i < 9; i++)
                 quests.SetQuestLevel(i, 5);
-            quests.CloseSave("Dawnbreaker");
+            for (int n = 0; n < 10; n++)
+                quests.CloseSave("Dawnbreaker");
             yield return d.Press(Keys.Enter);               // Armory
             yield return d.Until(() => d.Screen<ArmoryScreen>() != null && d.Screen<ArmoryScreen>().Loaded, "the armory");
             ArmoryScreen armory = d.Screen<ArmoryScreen>();
-            Assert.Equal("Dawnbreaker", Field<MenuEntry[,]>(armory, "m_menuEntries")[0, 0].Text);
+            Assert.Equal("Dawnbreaker", Field<MenuEntry[,]>(armory, "m_menuEntries")[0, 9].Text);
             Assert.Equal(5, Field<MenuDot[,]>(armory, "m_dots")[2, 2].DotAmount);
 
             yield return d.Press(Keys.Enter);               // replay the arena with it

@@ -83,5 +83,22 @@ namespace Evnelio.Tests
             Assert.Equal(0, quests.GetQuestLineLevel(0));
             Assert.Equal(0, quests.TotalProgress);
         }
+
+        [Fact]
+        public void ADeathBeforeTheFirstSaveGoesBackToTheCommandersStage()
+        {
+            QuestManager quests = Global.QuestManager;
+            // The champion slain, not yet claimed: nothing is saved at this stage.
+            quests.GameProg = QuestManager.GameProgress.AFTER_KILLS;
+            quests.SetQuestObjCompletion(0, 0, true);
+            quests.SaveContent();
+
+            GameplayScreen level = (GameplayScreen)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(GameplayScreen));
+            typeof(GameplayScreen).GetMethod("ResetQuestManagerToLast", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(level, null);
+
+            Assert.Equal(QuestManager.GameProgress.AFTER_COMMANDER, quests.GameProg);
+            Assert.False(quests.GetQuest(0, 0).Objectives[0].Completed);
+        }
     }
 }
