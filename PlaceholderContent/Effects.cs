@@ -1,6 +1,6 @@
 // The placeholder effects as MonoGame MGFX (version 10, OpenGL profile) with GLSL inside, holding
-// exactly the parameters the game sets. They draw
-// the texture plainly with the given transforms and colours.
+// exactly the parameters the game sets. They draw the texture plainly with the given transforms and
+// colours.
 using System;
 using System.Collections.Generic;
 using System.IO;

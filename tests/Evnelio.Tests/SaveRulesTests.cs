@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using EasyStorage;
 using Evnelio.Quests;
 using Microsoft.Xna.Framework;
@@ -93,8 +95,8 @@ namespace Evnelio.Tests
             quests.SetQuestObjCompletion(0, 0, true);
             quests.SaveContent();
 
-            GameplayScreen level = (GameplayScreen)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(GameplayScreen));
-            typeof(GameplayScreen).GetMethod("ResetQuestManagerToLast", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            GameplayScreen level = (GameplayScreen)RuntimeHelpers.GetUninitializedObject(typeof(GameplayScreen));
+            typeof(GameplayScreen).GetMethod("ResetQuestManagerToLast", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(level, null);
 
             Assert.Equal(QuestManager.GameProgress.AFTER_COMMANDER, quests.GameProg);
