@@ -52,7 +52,7 @@ namespace Evnelio.Particles
             settings.BlendState = BlendState.NonPremultiplied;
             // Each particle's tint falls between a pale yellow and white.
             settings.MinColor = new Color(0.8f, 0.8f, 0.5f);
-            settings.MaxColor = new Color(1, 1, 1);
+            settings.MaxColor = new Color(1f, 1f, 1f);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Evnelio.Particles
 
             settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.NonPremultiplied;
             settings.MinColor = new Color(0.8f, 0.8f, 0.8f);
-            settings.MaxColor = new Color(1, 1, 1);
+            settings.MaxColor = new Color(1f, 1f, 1f);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Evnelio.Particles
 
             // Set the particle colors
             settings.MinColor = new Color(1, 0.2f, 0.2f);
-            settings.MaxColor = new Color(1, 1, 1);
+            settings.MaxColor = new Color(1f, 1f, 1f);
         }
     }
 }

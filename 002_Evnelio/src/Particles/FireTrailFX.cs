@@ -33,7 +33,7 @@ namespace Evnelio.Particles
             settings.BlendState = BlendState.Additive;
             // Tint ranges from red to white.
             settings.MinColor = new Color(1, 0.2f, 0.2f);
-            settings.MaxColor = new Color(1, 1, 1);
+            settings.MaxColor = new Color(1f, 1f, 1f);
         }
     }
 }

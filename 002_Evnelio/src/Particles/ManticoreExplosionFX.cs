@@ -44,7 +44,7 @@ namespace Evnelio.Particles
 
             settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
             settings.MinColor = new Color(0.8f, 0.8f, 0.8f);
-            settings.MaxColor = new Color(1, 1, 1);
+            settings.MaxColor = new Color(1f, 1f, 1f);
         }
     }
 }

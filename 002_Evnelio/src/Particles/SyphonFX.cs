@@ -50,7 +50,7 @@ namespace Evnelio.Particles
             settings.BlendState = BlendState.Additive;
 
             // Set the particle colors
-            settings.MinColor = new Color(1, 1, 1);
+            settings.MinColor = new Color(1f, 1f, 1f);
             settings.MaxColor = new Color(0.8f, 0.8f, 0.8f);
         }
     }
