@@ -43,14 +43,15 @@ namespace Evnelio
 
             if (m_currentHit < m_maxHits && m_started)
             {
-                // A long frame finishes a pass in one step, and the lerp value never goes past 1.
+                // A long frame carries the image to the end of its pass in one step, and the lerp
+                // value never goes past 1.
                 m_posLerp += MathHelper.Clamp(Global.Game.DeltaTime/TIME, 0, 1);
                 m_posLerp = MathHelper.Clamp(m_posLerp, 0, 1);
                 m_timeImage.Position = Vector3.Lerp(m_startPos, m_endPos, m_posLerp);
 
-                // A finished pass rewinds the lerp and clears the hit flag, so each pass deals
-                // damage exactly once.
-                if (m_posLerp >= 1)
+                // A pass ends only once it has dealt its damage, then rewinds the lerp and clears
+                // the hit flag, so each pass deals damage exactly once.
+                if (m_posLerp >= 1 && m_hasHit)
                 {
                     m_posLerp = 0;
                     m_currentHit++;
@@ -69,7 +70,8 @@ namespace Evnelio
                 }
                 else
                 {
-                    // Damage lands when the image reaches the midpoint of its pass.
+                    // Damage lands on the first frame the image is at or past the midpoint of its
+                    // pass.
                     if (!m_hasHit && m_posLerp >= 0.5f)
                     {
                         m_hasHit = true;
