@@ -68,7 +68,8 @@ namespace Evnelio
         {
             m_model = Global.ScreenManager.Game.Content.Load<Model>("Models/Effects/fx_swordRunesBack");
 
-            // Placeholder points only; UpdateHit overwrites all four before each use.
+            // Placeholder points only; UpdateHit overwrites all four and rebuilds the edges before
+            // each use.
             m_hitPolygon.Points.Add(new Vector2(0, 1));
             m_hitPolygon.Points.Add(new Vector2(0, 3));
             m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, 1));
@@ -130,9 +131,11 @@ namespace Evnelio
                 // minus 5.2.
                 offset.X = m_startPlayerPosition.X + HIT_WIDTH * -m_startPlayerFacing;
                 offset.Y = m_startPlayerPosition.Y;
-                m_hitPolygon.Points[2] = offset;
-                offset.Y += HIT_HEIGHT;
                 m_hitPolygon.Points[3] = offset;
+                offset.Y += HIT_HEIGHT;
+                m_hitPolygon.Points[2] = offset;
+                // The points go round the box, and its edges are rebuilt from them.
+                m_hitPolygon.BuildEdges();
 
                 PolygonCollisionResult result;
                 Polygon polygon;
