@@ -165,8 +165,6 @@ namespace Evnelio
              m_fireTopFX = null;
              m_fireTrailFX = null;
 
-            m_sfxFireCast.Dispose();
-            m_sfxFireLoop.Dispose();
             // The looping instance is checked in Stop for IsDisposed, because Stop can still run
             // after Destroy.
             m_sfxInstance.Dispose();
@@ -339,18 +337,18 @@ namespace Evnelio
         }
         
         /// <summary>
-        /// Camera is set after Draw, so the particle systems render with last frame's view and
+        /// Camera is set before Draw, so the particle systems render with this frame's view and
         /// projection.
         /// </summary>
         public virtual void DrawAdditive(GameTime gameTime)
         {
-            m_fireFX.Draw(gameTime);
-            m_fireTopFX.Draw(gameTime);
-            m_fireTrailFX.Draw(gameTime);
-
             m_fireFX.SetCamera(Global.Game.View, Global.Game.Projection);
             m_fireTopFX.SetCamera(Global.Game.View, Global.Game.Projection);
             m_fireTrailFX.SetCamera(Global.Game.View, Global.Game.Projection);
+
+            m_fireFX.Draw(gameTime);
+            m_fireTopFX.Draw(gameTime);
+            m_fireTrailFX.Draw(gameTime);
 
             DrawBillboard(gameTime);
         }

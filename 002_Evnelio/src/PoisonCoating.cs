@@ -97,13 +97,13 @@ namespace Evnelio
 
         public void DrawAdditive(GameTime gameTime)
         {
-            m_poisonFX1.Draw(gameTime);
-            m_poisonFX2.Draw(gameTime);
-            m_poisonFX3.Draw(gameTime);
-
             m_poisonFX1.SetCamera(Global.Game.View, Global.Game.Projection);
             m_poisonFX2.SetCamera(Global.Game.View, Global.Game.Projection);
             m_poisonFX3.SetCamera(Global.Game.View, Global.Game.Projection);
+
+            m_poisonFX1.Draw(gameTime);
+            m_poisonFX2.Draw(gameTime);
+            m_poisonFX3.Draw(gameTime);
         }
 
         public List<ParticleEmitter> ParticleEmitters
