@@ -264,9 +264,11 @@ namespace Evnelio
                     // list.
                     m_poisonStacks[c] = poisonStack;
 
+                    // The next stack moves into this slot, so the index steps back to reach it.
                     if (poisonStack.timer >= poisonStack.time)
                     {
                         m_poisonStacks.RemoveAt(c);
+                        c--;
                     }
                 }
             }
@@ -707,7 +709,7 @@ namespace Evnelio
 
             // intersectionPoint is the nearest blocking point, or _point2 when nothing blocks the
             // line.
-            result.intersect = finalPoint == _point1;
+            result.intersect = finalPoint != _point2;
             result.intersectionPoint = finalPoint;
 
             return result;
