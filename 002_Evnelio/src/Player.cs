@@ -660,7 +660,7 @@ namespace Evnelio
                 {
                     // Run animation speed follows how close current speed is to the target speed;
                     // the floor below keeps it from stalling near zero.
-                    m_animationController.Speed = Math.Abs(m_speed.X + m_speed.Y) / Math.Abs(m_targetSpeed.X + m_speed.Y);
+                    m_animationController.Speed = m_speed.Length() / m_targetSpeed.Length();
 
                     if (m_animationController.Speed < JUMP_MOVE_SPEED)
                         m_animationController.Speed = JUMP_MOVE_SPEED;
@@ -2213,9 +2213,9 @@ namespace Evnelio
                         Vector2 line = _attackPosition - m_position;
                         Vector2 facingLine = new Vector2((int)m_movementFacing, 0);
 
-                        // Angle between facing and the attacker direction; a result under 1.22 rad
-                        // (about 70°) counts as blocked.
-                        float angle = (float)(Math.Atan2(facingLine.Y, facingLine.X) - Math.Atan2(line.Y, line.X));
+                        // Angle between facing and the attacker direction, either side and wrapped
+                        // to at most pi; a result under 1.22 rad (about 70°) counts as blocked.
+                        float angle = Math.Abs(MathHelper.WrapAngle((float)(Math.Atan2(facingLine.Y, facingLine.X) - Math.Atan2(line.Y, line.X))));
 
                         if (angle < m_blockAngle)
                         {
