@@ -160,9 +160,12 @@ namespace Evnelio {
             m_position3d = _position;
             m_hasHit = false;
 
-            // Each part is one of -1.0, -0.9 up to 0.9. Both can be 0 at once (1 chance in 400),
-            // and normalising a zero vector gives NaN.
+            // Each part is one of -1.0, -0.9 up to 0.9. Both can be 0 at once (1 chance in 400);
+            // a zero vector cannot be normalised, so that case flies straight down instead.
             Vector2 direction = new Vector2((Global.Game.Random.Next(20) * 0.1f) - 1.0f, (Global.Game.Random.Next(20) * 0.1f) - 1.0f);
+            if (direction == Vector2.Zero) {
+                direction = -Vector2.UnitY;
+            }
             direction = Vector2.Normalize(direction);
 
             m_currentIndex = Global.Game.Random.Next(3);
