@@ -287,13 +287,13 @@ namespace Evnelio
 
             if (input.IsMouseButtonClicked(MouseButtons.WHEEL_DOWN))
             {
-                // The wheel scrolls the view and the selected entry together by one slot, within
-                // the 0 to -5 scroll range.
+                // The wheel scrolls the view by one slot, within the 0 to -5 scroll range, and
+                // selects the entry on its top row (down) or bottom row (up).
                 if (m_selectedOffset < 0)
                 {
                     m_selectedOnScreen = 0;
-                    m_selectedEntry.Y += 1;
                     m_selectedOffset += 1;
+                    m_selectedEntry.Y = m_selectedOnScreen - m_selectedOffset;
                     NewPositions();
                     NewSliderPosition();
                 }
@@ -303,8 +303,8 @@ namespace Evnelio
                 if (m_selectedOffset > -5)
                 {
                     m_selectedOnScreen = 2;
-                    m_selectedEntry.Y -= 1;
                     m_selectedOffset -= 1;
+                    m_selectedEntry.Y = m_selectedOnScreen - m_selectedOffset;
                     NewPositions();
                     NewSliderPosition();
                 }
