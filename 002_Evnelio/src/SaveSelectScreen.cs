@@ -137,9 +137,8 @@ namespace Evnelio
                         // on the load having finished when this call returns.
                         saveDevice.Load(container, file, action);
 
-                        // Only the hour and minute are shown, so play time past 24 hours wraps.
-                        // For example, 1 day 3:05 displays as "3:05".
-                        string minutes = timePlayed.Hour + ":";
+                        // Play time is shown as total hours and minutes; 1 day 3:05 shows "27:05".
+                        string minutes = (int)(timePlayed - DateTime.MinValue).TotalHours + ":";
                         if (timePlayed.Minute < 10)
                         {
                             minutes += "0" + timePlayed.Minute;
