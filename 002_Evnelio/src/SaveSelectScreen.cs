@@ -325,7 +325,9 @@ namespace Evnelio
 
             try
             {
-                // A missing file leaves loaded as true, which takes the new-game branch below.
+                // LoadData returns true when the slot holds no game, so loaded stays true for a
+                // missing or emptied file and takes the new-game branch below; a save read back
+                // makes it false.
                 if (Global.SaveDevice.FileExists(Global.containerName, Global.fileName_save + Global.SaveGameID.ToString()))
                 {
                     loaded = Global.QuestManager.LoadData();
@@ -336,8 +338,7 @@ namespace Evnelio
                 {
                     if (Global.SaveDevice.IsReady)
                     {
-                        // This resets the game to new-game state. It runs after a successful load
-                        // too, overwriting the GameProg that was just set to MID_GAME.
+                        // An empty slot starts a new game from its first stage.
                         Global.TimePlayed = DateTime.MinValue;
                         Global.QuestManager.GameProg = QuestManager.GameProgress.BEFORE_COMMANDER;
                         Global.QuestManager.LifeNecro = false;
@@ -351,8 +352,8 @@ namespace Evnelio
                 }
                 else
                 {
-                    // When loading fails, the trial-mode message blocks continuing. Outside trial
-                    // mode it still goes on to the next screen.
+                    // A save was read back. The trial cannot continue it and shows a message;
+                    // the full game goes on to the next screen.
                     if (Guide.IsTrialMode)
                     {
                         success = false;
