@@ -71,13 +71,12 @@ namespace Evnelio
 
             // Loading runs on a worker thread; Update, HandleInput and Draw do nothing until
             // Loaded is set to true.
+            Loaded = false;
             ScreenManager.StartLoadingRotator();
 
             ThreadStart BackroundThread = new ThreadStart(LoadArmory);
             m_backgroundThread = new Thread(BackroundThread);
             if (m_backgroundThread != null) m_backgroundThread.Start();
-
-            Loaded = false;
         }
 
         protected void LoadArmory()
