@@ -51,8 +51,8 @@ namespace VALTETRA.BELRABEX.Xedge
         };
 
         /// <summary>
-        /// Cleared only inside the enabled branch of Draw, so text written while hidden keeps
-        /// piling up until Show.
+        /// Cleared at every Draw, so text written while hidden is dropped rather than drawn at
+        /// Show.
         /// </summary>
         private List<textNode> m_List = new List<textNode>();
         
@@ -144,8 +144,8 @@ namespace VALTETRA.BELRABEX.Xedge
                 }
 
                 m_SpriteBatch.End();
-                m_List.Clear();
             }
+            m_List.Clear();
         }
 
 
