@@ -27,6 +27,7 @@ namespace Evnelio
         /// </summary>
         private EventWaitHandle m_backgroundThreadExit;
         private GameTime m_loadStartTime;
+        private TimeSpan m_threadTotalTime;
 
         protected Texture2D m_bgTexture;
         protected Rectangle m_bgRectangle;
@@ -170,9 +171,9 @@ namespace Evnelio
 
                     if (m_backgroundThread != null)
                     {
-                        // Saved so the worker thread's GameTime continues from the time the load
-                        // began.
-                        m_loadStartTime = gameTime;
+                        // Copied so the worker thread's GameTime continues from the time the load
+                        // began; the game goes on changing its own GameTime object.
+                        m_loadStartTime = new GameTime(gameTime.TotalGameTime, gameTime.ElapsedGameTime);
                         m_backgroundThread.Start();
                     }
                 }
@@ -360,8 +361,9 @@ namespace Evnelio
             lastTime = now;
             // long to TimeSpan: 100ns per tick
             TimeSpan elapsedTime = TimeSpan.FromTicks(elapsedTicks * 10000000L / Stopwatch.Frequency);
+            m_threadTotalTime += elapsedTime;
 
-            return new GameTime(m_loadStartTime.TotalGameTime + elapsedTime, elapsedTime);
+            return new GameTime(m_loadStartTime.TotalGameTime + m_threadTotalTime, elapsedTime);
         }
 
         public void NewLoadingQuote()
