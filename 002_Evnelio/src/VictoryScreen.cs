@@ -88,8 +88,8 @@ namespace Evnelio
         {
             if (m_waitingForKeyboard)
             {
-                // Polled every frame. Null means the keyboard is still open. Empty means it was
-                // cancelled or left blank, which reopens the prompt.
+                // Polled every frame. Null means the keyboard is still open or not yet reopened.
+                // Empty means it was cancelled or left blank, which reopens the prompt.
                 m_swordName = CheckXBoxKeyboard();
                 if (m_swordName != null && m_swordName != "")
                     SwordNamed();
@@ -142,6 +142,10 @@ namespace Evnelio
             if (m_keyboardResult != null && m_keyboardResult.IsCompleted)
             {
                 string text = Guide.EndShowKeyboardInput(m_keyboardResult);
+                // The ended result is dropped. A cancelled or blank entry returns "" with the wait
+                // still set, so HandleInput reopens the prompt, on a later frame if the Guide is
+                // still visible; the wait ends in SwordNamed.
+                m_keyboardResult = null;
                 if (text != null)
                 {
                     for (int i = 0; i < text.Length; i++)
@@ -152,9 +156,6 @@ namespace Evnelio
                         if (!ScreenManager.Font.Characters.Contains(text[i]))
                             text = text.Replace(text[i], '*');
                     }
-                    // The wait ends only when the text is non-null. A null result returns "" with
-                    // the flag still set, which leads HandleInput to reopen the prompt.
-                    m_waitingForKeyboard = false;
                 }
                 else text = "";
                 return text;
@@ -184,17 +185,12 @@ namespace Evnelio
                     }
                     else if (key.ToString().Length < 2)
                     {
-                        // Shift only counts if it is the last key enumerated, since each key
-                        // overwrites the flag.
+                        // Shift counts wherever it sits among the pressed keys.
                         foreach (Keys testKey in keyState)
                         {
                             if (testKey == Keys.LeftShift || testKey == Keys.RightShift)
                             {
                                 isSelecting = true;
-                            }
-                            else
-                            {
-                                isSelecting = false;
                             }
                         }
 
