@@ -137,9 +137,8 @@ namespace Evnelio
                         // on the load having finished when this call returns.
                         saveDevice.Load(container, file, action);
 
-                        // Only the hour and minute are shown, so play time past 24 hours wraps.
-                        // For example, 1 day 3:05 displays as "3:05".
-                        string minutes = timePlayed.Hour + ":";
+                        // Play time is shown as total hours and minutes; 1 day 3:05 shows "27:05".
+                        string minutes = (int)(timePlayed - DateTime.MinValue).TotalHours + ":";
                         if (timePlayed.Minute < 10)
                         {
                             minutes += "0" + timePlayed.Minute;
@@ -287,13 +286,13 @@ namespace Evnelio
 
             if (input.IsMouseButtonClicked(MouseButtons.WHEEL_DOWN))
             {
-                // The wheel scrolls the view and the selected entry together by one slot, within
-                // the 0 to -5 scroll range.
+                // The wheel scrolls the view by one slot, within the 0 to -5 scroll range, and
+                // selects the entry on its top row (down) or bottom row (up).
                 if (m_selectedOffset < 0)
                 {
                     m_selectedOnScreen = 0;
-                    m_selectedEntry.Y += 1;
                     m_selectedOffset += 1;
+                    m_selectedEntry.Y = m_selectedOnScreen - m_selectedOffset;
                     NewPositions();
                     NewSliderPosition();
                 }
@@ -303,8 +302,8 @@ namespace Evnelio
                 if (m_selectedOffset > -5)
                 {
                     m_selectedOnScreen = 2;
-                    m_selectedEntry.Y -= 1;
                     m_selectedOffset -= 1;
+                    m_selectedEntry.Y = m_selectedOnScreen - m_selectedOffset;
                     NewPositions();
                     NewSliderPosition();
                 }
@@ -326,7 +325,9 @@ namespace Evnelio
 
             try
             {
-                // A missing file leaves loaded as true, which takes the new-game branch below.
+                // LoadData returns true when the slot holds no game, so loaded stays true for a
+                // missing or emptied file and takes the new-game branch below; a save read back
+                // makes it false.
                 if (Global.SaveDevice.FileExists(Global.containerName, Global.fileName_save + Global.SaveGameID.ToString()))
                 {
                     loaded = Global.QuestManager.LoadData();
@@ -337,8 +338,7 @@ namespace Evnelio
                 {
                     if (Global.SaveDevice.IsReady)
                     {
-                        // This resets the game to new-game state. It runs after a successful load
-                        // too, overwriting the GameProg that was just set to MID_GAME.
+                        // An empty slot starts a new game from its first stage.
                         Global.TimePlayed = DateTime.MinValue;
                         Global.QuestManager.GameProg = QuestManager.GameProgress.BEFORE_COMMANDER;
                         Global.QuestManager.LifeNecro = false;
@@ -352,8 +352,8 @@ namespace Evnelio
                 }
                 else
                 {
-                    // When loading fails, the trial-mode message blocks continuing. Outside trial
-                    // mode it still goes on to the next screen.
+                    // A save was read back. The trial cannot continue it and shows a message;
+                    // the full game goes on to the next screen.
                     if (Guide.IsTrialMode)
                     {
                         success = false;
