@@ -311,11 +311,10 @@ namespace Evnelio
         /// </summary>
         public void ExitScreen()
         {
-            // This path removes the screen without going through Update, so RemovingScreen is not
-            // called.
             if (TransitionOffTime == TimeSpan.Zero)
             {
                 // If the screen has a zero transition time, remove it immediately.
+                RemovingScreen();
                 ScreenManager.RemoveScreen(this);
             }
             else
