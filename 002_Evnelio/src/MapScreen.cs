@@ -188,7 +188,9 @@ namespace Evnelio {
 
 
 
-            if ((m_currentLevel != GameplayScreen.GameLevel.COUNT) && (m_currentLevel != GameplayScreen.GameLevel.ARENA)) {
+            // With no quest tracked there are no hot zones to show.
+            if ((m_currentLevel != GameplayScreen.GameLevel.COUNT) && (m_currentLevel != GameplayScreen.GameLevel.ARENA)
+                && (Global.QuestManager.TrackedQuestID != -Vector2.One)) {
                 // The width and height passed here are the map's size, or the background's when
                 // neither branch changed them; InitHotZone ignores both.
                 InitHotZone(m_menuItems[2].Position, width, height);
@@ -211,8 +213,8 @@ namespace Evnelio {
 
 
 
-            // Assumes a quest is being tracked; the Necropolis zones are the default for any level
-            // other than Castle or Mine.
+            // Needs a tracked quest; the Necropolis zones are the default for any level other than
+            // Castle or Mine.
             Vector4[] temp = Global.QuestManager.TrackedQuest.HotZoneNec;
 
             if (m_currentLevel == GameplayScreen.GameLevel.CASTLE) {
