@@ -131,9 +131,9 @@ namespace Evnelio
 
         protected virtual void OnSelectEntry(int entryIndex1, int entryIndex2, PlayerIndex playerIndex)
         {
-            // Indexing assumes the selected column and row are in range and that the entry there
-            // is not null.
-            if (m_menuEntries != null && m_menuEntries.Length > 0)
+            // Indexing assumes the selected column and row are in range; an empty cell selects
+            // nothing.
+            if (m_menuEntries != null && m_menuEntries.Length > 0 && m_menuEntries[entryIndex1, entryIndex2] != null)
             {
                 ScreenManager.Accepted();
                 m_menuEntries[entryIndex1, entryIndex2].OnSelectEntry(playerIndex);
@@ -223,7 +223,8 @@ namespace Evnelio
 
                             bool isSelected = IsActive && (x == m_selectedEntry.X && y == m_selectedEntry.Y);
 
-                            menuEntry.Draw(this, isSelected, gameTime, TransitionAlpha);
+                            if (menuEntry != null)
+                                menuEntry.Draw(this, isSelected, gameTime, TransitionAlpha);
                         }
                     }
                 }
