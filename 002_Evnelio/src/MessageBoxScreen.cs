@@ -175,7 +175,7 @@ namespace Evnelio
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
-            // Stops growing once past TIME_TO_ACTIVE, since it only gates input.
+            // Stops growing once it reaches TIME_TO_ACTIVE, since it only gates input.
             if (timerToActive < TIME_TO_ACTIVE) { timerToActive += (float)gameTime.ElapsedGameTime.TotalSeconds; }
             // Reuses the activation constant as the spin rate: 0.4 radians per second, turning
             // counter-clockwise.
@@ -192,9 +192,16 @@ namespace Evnelio
             {
                 m_buttonAGlowAlphaUp = true;
             }
-            // Both glows share one alpha, so any difference between them comes only from the
-            // direction flags set in HandleInput.
-            m_buttonBGlowAlpha = m_buttonAGlowAlpha;
+            // The cancel glow fades the same way, along its own direction flag.
+            m_buttonBGlowAlpha += (m_buttonBGlowAlphaUp ? 1 : -1) * (float)gameTime.ElapsedGameTime.TotalSeconds * 0.5f;
+            if (m_buttonBGlowAlpha >= 1)
+            {
+                m_buttonBGlowAlphaUp = false;
+            }
+            else if (m_buttonBGlowAlpha <= 0)
+            {
+                m_buttonBGlowAlphaUp = true;
+            }
         }
         /// <summary>
         /// Handles user input. In this case, we check for menu cancel=Escape key,
@@ -202,8 +209,8 @@ namespace Evnelio
         /// </summary>
         public override void HandleInput(InputState input)
         {
-            // Strict comparison, so input is read only after the timer has run past the threshold.
-            if (timerToActive > TIME_TO_ACTIVE)
+            // The timer stops growing once it reaches the threshold, so reaching it is enough.
+            if (timerToActive >= TIME_TO_ACTIVE)
             {
                 PlayerIndex playerIndex;
 
@@ -239,7 +246,7 @@ namespace Evnelio
                         if (Accepted != null) { Accepted(this, new PlayerIndexEventArgs(playerIndex)); }
                         ExitScreen();
                     }
-                    // Hover only steers the fade direction; the shared alpha set in Update still
+                    // Hover only steers the fade directions; each glow's alpha set in Update still
                     // decides brightness.
                     m_buttonAGlowAlphaUp = true;
                     m_buttonBGlowAlphaUp = false;
@@ -256,8 +263,7 @@ namespace Evnelio
                 }
                 else
                 {
-                    // With neither button hovered both flags are false, so the shared alpha drains
-                    // toward 0.
+                    // With neither button hovered both flags are false, so both glows fade out.
                     m_buttonAGlowAlphaUp = false;
                     m_buttonBGlowAlphaUp = false;
                 }
