@@ -286,7 +286,7 @@ namespace Evnelio
             startQ += Global.Rand.Next((endQ + 1) - startQ);
 
 
-            fontSize /= 0.55f;
+            fontSize /= 0.66f;
             fontSize *= 0.6f;
 
             
