@@ -67,7 +67,6 @@ namespace Evnelio
                     // frame is advanced per update at most.
                     m_animTimer = 0;
 
-                    // Loop is not checked, so a non-ping-pong sprite always wraps to frame 0.
                     if (m_horFrame >= m_horFrameCount || m_horFrame < 0)
                     {
                         if (PingPong)
@@ -77,9 +76,15 @@ namespace Evnelio
                             m_horFrame -= (m_ping ? 2 : -2);
                             m_ping = !m_ping;
                         }
-                        else
+                        else if (Loop)
                         {
                             m_horFrame = 0;
+                        }
+                        else
+                        {
+                            // Without Loop the animation stops on its last frame.
+                            m_horFrame = m_horFrameCount - 1;
+                            m_playing = false;
                         }
                     }
 
