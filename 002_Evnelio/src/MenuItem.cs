@@ -96,7 +96,7 @@ namespace Evnelio
 
                 if (m_texture != null && !FlipVertically)
                     spriteBatch.Draw(m_texture, m_rectangle, null, color, m_rotation, m_origin, SpriteEffects.None, 0);
-                else if(FlipVertically)
+                else if(m_texture != null && FlipVertically)
                     spriteBatch.Draw(m_texture, m_rectangle, null, color, m_rotation, m_origin, SpriteEffects.FlipVertically, 0);
 
                 if (m_text != "")
