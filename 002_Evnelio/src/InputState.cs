@@ -425,7 +425,7 @@ namespace Evnelio {
                 Buttons button = Buttons.BigButton; // Use big button as default value
                 for (int i = 1; i <= 4; i++) {
                     if (button == Buttons.BigButton)
-                        button = GetThumbstickValue(stick, PlayerIndex.One, out playerIndex);
+                        button = GetThumbstickValue(stick, (PlayerIndex)(i - 1), out playerIndex);
                     else
                         i = 5; // End loop
                 }
