@@ -487,8 +487,8 @@ namespace Evnelio
 
         public virtual void DrawAdditive(GameTime gameTime)
         {
-            m_poisonedFX.Draw(gameTime);
             m_poisonedFX.SetCamera(Global.Game.View, Global.Game.Projection);
+            m_poisonedFX.Draw(gameTime);
         }
 
         public Vector2 Position

@@ -85,8 +85,8 @@ namespace Evnelio
 
         public void Draw(GameTime _gameTime)
         {
-            m_healthFX.Draw(_gameTime);
             m_healthFX.SetCamera(Global.Game.View, Global.Game.Projection);
+            m_healthFX.Draw(_gameTime);
         }
 
         public void Launch(Vector3 _position, int _amount)

@@ -122,15 +122,13 @@ namespace Evnelio.SwordViewer
         /// <param name="gameTime"></param>
         public void DrawAdditive(GameTime gameTime)
         {
-            m_poisonFX1.Draw(gameTime);
-            m_poisonFX2.Draw(gameTime);
-            m_poisonFX3.Draw(gameTime);
-
-            // The camera is set after Draw, so each frame draws with the previous frame's view and
-            // projection.
             m_poisonFX1.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
             m_poisonFX2.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
             m_poisonFX3.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
+
+            m_poisonFX1.Draw(gameTime);
+            m_poisonFX2.Draw(gameTime);
+            m_poisonFX3.Draw(gameTime);
         }
 
         /// <summary>

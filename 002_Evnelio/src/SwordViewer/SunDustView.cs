@@ -72,9 +72,8 @@ namespace Evnelio.SwordViewer
 
         public void DrawAdditive(GameTime gameTime)
         {
-            m_sunDustFX1.Draw(gameTime, Global.ScreenManager.GraphicsDevice);
-            // The camera set here takes effect on the next draw.
             m_sunDustFX1.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
+            m_sunDustFX1.Draw(gameTime, Global.ScreenManager.GraphicsDevice);
         }
 
         // Call when a new sword level is equipped and the effect should be updated
