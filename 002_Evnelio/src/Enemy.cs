@@ -249,9 +249,8 @@ namespace Evnelio
         {
             base.Destroy();
 
-            if (IsQuestMob)
+            if (m_questFX != null)
             {
-                m_texture.Dispose();
                 m_questFX.Dispose();
                 m_questFX = null;
             }
@@ -427,7 +426,7 @@ namespace Evnelio
                     }
 
                     base.Update(gameTime);
-                    if (IsQuestMob)
+                    if (m_questFX != null)
                     {
                         m_questFX.Update(gameTime);
                         m_questEmitter.Update(gameTime, m_position3d);
@@ -1329,7 +1328,7 @@ namespace Evnelio
                 }
             }
 
-            if (IsQuestMob)
+            if (m_questFX != null)
             {
                 m_questFX.Draw(gameTime);
                 m_questFX.SetCamera(Global.Game.View, Global.Game.Projection);
@@ -1407,7 +1406,7 @@ namespace Evnelio
         public override void Die()
         {
             base.Die();
-            if (IsQuestMob)
+            if (m_questEmitter != null)
             {
                 m_questEmitter.Emit(20);
                 m_questEmitter.Enabled = false;
