@@ -684,7 +684,7 @@ namespace Evnelio
 
                 m_animationController.Speed = t_attack.DefCDTime / t_attack.CDTime;
             }
-            else if (m_attackTimer >= t_attack.DefChargeTime && !m_attackCharged)
+            else if (m_attackTimer >= t_attack.ChargeTime && !m_attackCharged)
             {
                 m_attackCharged = true;
                 m_animationController.Speed = t_attack.DefHitTime / t_attack.HitTime;
