@@ -755,7 +755,7 @@ namespace Evnelio
                 {
                     DashHit(t_dash);
                 }
-                else
+                else if (!m_attackCharged)
                 {
                     DashChargeEnd(t_dash);
                 }
