@@ -958,7 +958,7 @@ namespace Evnelio
 
                         t_controlPoints[2] = t_controlPoints[0] + t_facingDir;
                     }
-                    else if (t_offsetPerShot != Vector2.Zero)
+                    else
                     {
                         t_controlPoints[2] = m_shootTarget + t_differenceYonLine + t_offsetPerShot * i;
                     }
@@ -974,7 +974,7 @@ namespace Evnelio
                         t_controlPoints[1].Y = m_position.Y + t_shot.ProjectileHeight * 1.6f + t_shot.AddOffset.Y * i;
                     }
 
-                    if (t_shot.AddAngle == 0f && t_offsetPerShot != Vector2.Zero)
+                    if (t_shot.AddAngle == 0f)
                     {
                         // The last point sits 8 units below the aimed point on Y and half the
                         // middle-to-end X span further out, so the path carries on past the
