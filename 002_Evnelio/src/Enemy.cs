@@ -342,7 +342,7 @@ namespace Evnelio
                     // remainder carries over, so a 0.06 s frame runs two steps and keeps 0.01 s.
                     m_animationTimer += Global.Game.DeltaTime;
 
-                    if (m_animationTimer >= m_animationTime)
+                    while (m_animationTimer >= m_animationTime)
                     {
                         m_animationTimer -= m_animationTime;
                         m_animationController.Update(TimeSpan.FromSeconds(m_animationTime), Matrix.Identity);
