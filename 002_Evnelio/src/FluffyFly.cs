@@ -221,8 +221,8 @@ namespace Evnelio
                 }
 
                 // Faces the lunge end for forward movement. For backward movement the point is
-                // negated so the fly keeps facing the other way.
-                UpdateFacing(movement.X >= 0 ? m_moveTarget : -m_moveTarget);
+                // mirrored around the fly so it keeps facing the other way.
+                UpdateFacing(movement.X >= 0 ? m_moveTarget : 2f * m_position - m_moveTarget);
             }
 
 
