@@ -513,8 +513,8 @@ namespace Evnelio
             {
                 AIInfoQuest[] l_AIQs = content.Load<AIInfoQuest[]>(AIQuestXMLPaths[(int)gameLevel]);
                 Objective[] l_objectives = Global.QuestManager.TrackedQuest.Objectives;
-                // Base index for the quest copies' CopyOf lookup below.
-                int l_currentEnemyCount = m_enemyList.Count - 1;
+                // Base index for the quest copies' CopyOf lookup below: the first quest mob's slot.
+                int l_currentEnemyCount = m_enemyList.Count;
                 int l_count = 0;
                 for (int i = 0; i < l_AIQs.Length; i++)
                 {
