@@ -1158,8 +1158,9 @@ namespace Evnelio
                     m_player.UpdateInput(input);
                 }
 
-                // The game pauses either if the user presses the pause button
-                if (input.IsPauseGame(ControllingPlayer) && !m_player.IsDying || !gamepadState.IsConnected)
+                // The game pauses either if the user presses the pause button or if a game pad that
+                // was connected is unplugged.
+                if (input.IsPauseGame(ControllingPlayer) && !m_player.IsDying || !gamepadState.IsConnected && input.GamePadWasConnected[playerIndex])
                 {
                     Pause();
                 }
