@@ -6,7 +6,10 @@ using System.Runtime.CompilerServices;
 using Evnelio.Physics;
 using Evnelio.Quests;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using XMLGameLibrary;
+using XNAnimation;
 using Xunit;
 
 namespace Evnelio.Tests
@@ -47,6 +50,9 @@ namespace Evnelio.Tests
             Assert.False(Global.Game.GetEnemy(0).Alive);
             Assert.Equal(QuestManager.GameProgress.AFTER_KILLS, Global.QuestManager.GameProg);
             yield return d.UntilScreen<MessageBoxScreen>();
+            // With the level still loaded, enemies that the game does not step are stepped here.
+            EnemiesKeepTheirOwnTimesAndAim();
+            QuestCopiesLookLikeTheirEntryAndAGhostHasNoQuestEffects();
         }
         #endregion
 
@@ -60,6 +66,9 @@ namespace Evnelio.Tests
         static IEnumerable ReturnScript(GameDriver d)
         {
             yield return ToNecropolis(d);
+            // A keyboard player who never had a game pad is not paused for the missing pad.
+            Global.Game.HandleInput(new InputState());
+            Assert.Null(d.Screen<PauseMenuScreen>());
             yield return d.Press(Keys.Escape);
             yield return d.UntilScreen<PauseMenuScreen>();
             // Power log, map, options, help, then "Return to village".
@@ -89,6 +98,158 @@ namespace Evnelio.Tests
             yield return d.Until(() => d.Screen<DeathScreen>() != null, "the death screen", 240);
             Assert.Null(Global.Game);
             yield return d.Until(() => d.Screen<VillageScreen>() != null, "the village", 15);
+        }
+        #endregion
+
+        #region Rules on a loaded level: enemies
+        static void EnemiesKeepTheirOwnTimesAndAim()
+        {
+            // An attack charged twice as long as its animation ends its charge at its own time.
+            Dummy dummy = new Dummy();
+            dummy.Attacks = new[] { new Attack { Animation = "Heavy", DefChargeTime = 0.7f, ChargeTime = 1.4f } };
+            Assert.False(dummy.AttackAt(1f));
+            Assert.True(dummy.AttackAt(1.4f));
+
+            // A dash that reaches its target stays there through the cooldown, with no second
+            // charge end.
+            Vector2 start = new Vector2(500, 500), target = new Vector2(504, 500);
+            dummy.DashFrom(start, target);
+            for (int i = 0; i < 100 && dummy.DashLerp < 1f; i++)
+                dummy.StepDash();
+            dummy.StepDash();
+            dummy.StepDash();
+            Assert.Equal(target, dummy.Position);
+            Assert.Equal(1f, dummy.DashLerp);
+            Assert.Equal(0, dummy.Swooshes);
+
+            // A single shot with no spread flies to the target and on past it.
+            Shot shot = new Shot { Animation = "Throw", ProjectileHeight = 3, ProjectileStartOffset = new Vector2(0, 3) };
+            Vector2[] path = dummy.Fire(shot, new Vector2(100, 0), new Vector2(110, 2));
+            Assert.Equal(new Vector2(110, 2), path[2]);
+            Assert.Equal(-6f, path[3].Y);
+
+            // A fly lunging backward keeps facing forward, also far from the level's origin.
+            Assert.True(new Fly().LungeFacesRight(new Vector2(100, 5), new Vector2(-2, -1.5f)));
+        }
+
+        static void QuestCopiesLookLikeTheirEntryAndAGhostHasNoQuestEffects()
+        {
+            // The level's quest list made to hold a copy of the tracked quest's mob, loaded into a
+            // second screen with the level's content.
+            GameplayScreen level = Global.Game;
+            AIInfoQuest[] quests = level.content.Load<AIInfoQuest[]>(level.AIQuestXMLPaths[(int)level.gameLevel]);
+            Assert.Equal(Global.QuestManager.TrackedQuestID, quests[0].QuestID);
+            Vector2 questID = quests[1].QuestID;
+            quests[1].QuestID = quests[0].QuestID;
+            quests[1].CopyOf = 0;
+            GameplayScreen copy = new GameplayScreen(level.gameLevel);
+            Global.Game = level;
+            copy.content = level.content;
+            copy.LoadMobs();
+            quests[1].QuestID = questID;
+            quests[1].CopyOf = -1;
+
+            List<Enemy> mobs = (List<Enemy>)typeof(GameplayScreen).GetField("m_enemyList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(copy);
+            Enemy mob = mobs[mobs.Count - 2];
+            Assert.True(mobs[mobs.Count - 1].IsQuestMob);
+            Assert.Same(mob.Model, mobs[mobs.Count - 1].Model);
+            Assert.Same(mob.Texture, mobs[mobs.Count - 1].Texture);
+
+            // A quest mob in a ghost's texture gets no quest effects, and lives and dies without them.
+            mob.Texture = new Texture2D(Global.ScreenManager.GraphicsDevice, 1, 1) { Name = "Textures/Characters/cha_TrogloGhost" };
+            mob.MobID = 0;
+            GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60f));
+            mob.Update(time);
+            mob.DrawAdditive(time);
+            mob.Die();
+            mob.Destroy();
+        }
+
+        /// <summary>An enemy of no kind on the manticore's model, stepped by the test.</summary>
+        class Dummy : Enemy
+        {
+            public int Swooshes;
+
+            public Dummy()
+            {
+                LoadModel(Global.Game.content.Load<SkinnedModel>("Models/Characters/Enemies/cha_Manticore_Model"));
+                for (int i = 0; i < m_projectiles.Length; i++)
+                    m_projectiles[i] = new Shell();
+            }
+
+            public float DashLerp { get { return m_dashLerpValue; } }
+
+            /// <summary>Starts the first attack and steps it at the given time; true once charged.</summary>
+            public bool AttackAt(float _time)
+            {
+                if (m_currentState != CharState.ATTACK)
+                    ToAttack(0);
+                m_attackTimer = _time;
+                Attack();
+                return m_attackCharged;
+            }
+
+            /// <summary>A dash whose charge has just ended, from the start to the target.</summary>
+            public void DashFrom(Vector2 _start, Vector2 _target)
+            {
+                m_dashes = new[] { new Dash() };
+                m_currentAttack = 0;
+                m_position = m_dashStart = _start;
+                m_dashTarget = _target;
+                m_dashLength = Vector2.Distance(_start, _target);
+                m_attackTimer = m_dashes[0].DefChargeTime;
+                m_attackCharged = true;
+                m_attackHit = false;
+            }
+
+            public void StepDash()
+            {
+                Dash();
+            }
+
+            protected override void DashSwoosh()
+            {
+                Swooshes++;
+            }
+
+            /// <summary>Fires the shot from the position at the target; the first projectile's path.</summary>
+            public Vector2[] Fire(Shot _shot, Vector2 _position, Vector2 _target)
+            {
+                m_shots = new[] { _shot };
+                m_currentAttack = 0;
+                m_position = _position;
+                m_shootTarget = _target;
+                m_currentProjectile = 0;
+                m_attackTimer = _shot.ChargeTime + _shot.HitTime;
+                m_attackHit = false;
+                Shoot();
+                return ((Shell)m_projectiles[0]).Points;
+            }
+        }
+
+        class Shell : Projectile
+        {
+            public Vector2[] Points { get { return m_points; } }
+        }
+
+        /// <summary>A fly that nothing blocks, stepped by the test.</summary>
+        class Fly : FluffyFly
+        {
+            public Fly()
+            {
+                LoadModel(Global.Game.content.Load<SkinnedModel>("Models/Characters/Enemies/cha_Fly_Model"));
+                m_movementBlockers = new string[0];
+            }
+
+            /// <summary>Faces right, then starts an attack with the given movement from the position.</summary>
+            public bool LungeFacesRight(Vector2 _position, Vector2 _movement)
+            {
+                ChangeDirection(Facing.RIGHT);
+                m_position = _position;
+                m_attacks = new[] { new Attack { Animation = "Quick", Movement = _movement } };
+                ToAttack(0);
+                return m_movementFacing == Facing.RIGHT;
+            }
         }
         #endregion
 
