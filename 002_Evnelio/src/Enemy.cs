@@ -249,9 +249,8 @@ namespace Evnelio
         {
             base.Destroy();
 
-            if (IsQuestMob)
+            if (m_questFX != null)
             {
-                m_texture.Dispose();
                 m_questFX.Dispose();
                 m_questFX = null;
             }
@@ -343,7 +342,7 @@ namespace Evnelio
                     // remainder carries over, so a 0.06 s frame runs two steps and keeps 0.01 s.
                     m_animationTimer += Global.Game.DeltaTime;
 
-                    if (m_animationTimer >= m_animationTime)
+                    while (m_animationTimer >= m_animationTime)
                     {
                         m_animationTimer -= m_animationTime;
                         m_animationController.Update(TimeSpan.FromSeconds(m_animationTime), Matrix.Identity);
@@ -427,7 +426,7 @@ namespace Evnelio
                     }
 
                     base.Update(gameTime);
-                    if (IsQuestMob)
+                    if (m_questFX != null)
                     {
                         m_questFX.Update(gameTime);
                         m_questEmitter.Update(gameTime, m_position3d);
@@ -685,7 +684,7 @@ namespace Evnelio
 
                 m_animationController.Speed = t_attack.DefCDTime / t_attack.CDTime;
             }
-            else if (m_attackTimer >= t_attack.DefChargeTime && !m_attackCharged)
+            else if (m_attackTimer >= t_attack.ChargeTime && !m_attackCharged)
             {
                 m_attackCharged = true;
                 m_animationController.Speed = t_attack.DefHitTime / t_attack.HitTime;
@@ -756,7 +755,7 @@ namespace Evnelio
                 {
                     DashHit(t_dash);
                 }
-                else
+                else if (!m_attackCharged)
                 {
                     DashChargeEnd(t_dash);
                 }
@@ -959,7 +958,7 @@ namespace Evnelio
 
                         t_controlPoints[2] = t_controlPoints[0] + t_facingDir;
                     }
-                    else if (t_offsetPerShot != Vector2.Zero)
+                    else
                     {
                         t_controlPoints[2] = m_shootTarget + t_differenceYonLine + t_offsetPerShot * i;
                     }
@@ -975,7 +974,7 @@ namespace Evnelio
                         t_controlPoints[1].Y = m_position.Y + t_shot.ProjectileHeight * 1.6f + t_shot.AddOffset.Y * i;
                     }
 
-                    if (t_shot.AddAngle == 0f && t_offsetPerShot != Vector2.Zero)
+                    if (t_shot.AddAngle == 0f)
                     {
                         // The last point sits 8 units below the aimed point on Y and half the
                         // middle-to-end X span further out, so the path carries on past the
@@ -1329,7 +1328,7 @@ namespace Evnelio
                 }
             }
 
-            if (IsQuestMob)
+            if (m_questFX != null)
             {
                 m_questFX.Draw(gameTime);
                 m_questFX.SetCamera(Global.Game.View, Global.Game.Projection);
@@ -1407,7 +1406,7 @@ namespace Evnelio
         public override void Die()
         {
             base.Die();
-            if (IsQuestMob)
+            if (m_questEmitter != null)
             {
                 m_questEmitter.Emit(20);
                 m_questEmitter.Enabled = false;

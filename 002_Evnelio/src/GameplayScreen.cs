@@ -513,8 +513,8 @@ namespace Evnelio
             {
                 AIInfoQuest[] l_AIQs = content.Load<AIInfoQuest[]>(AIQuestXMLPaths[(int)gameLevel]);
                 Objective[] l_objectives = Global.QuestManager.TrackedQuest.Objectives;
-                // Base index for the quest copies' CopyOf lookup below.
-                int l_currentEnemyCount = m_enemyList.Count - 1;
+                // Base index for the quest copies' CopyOf lookup below: the first quest mob's slot.
+                int l_currentEnemyCount = m_enemyList.Count;
                 int l_count = 0;
                 for (int i = 0; i < l_AIQs.Length; i++)
                 {
@@ -1158,8 +1158,9 @@ namespace Evnelio
                     m_player.UpdateInput(input);
                 }
 
-                // The game pauses either if the user presses the pause button
-                if (input.IsPauseGame(ControllingPlayer) && !m_player.IsDying || !gamepadState.IsConnected)
+                // The game pauses either if the user presses the pause button or if a game pad that
+                // was connected is unplugged.
+                if (input.IsPauseGame(ControllingPlayer) && !m_player.IsDying || !gamepadState.IsConnected && input.GamePadWasConnected[playerIndex])
                 {
                     Pause();
                 }
