@@ -152,7 +152,7 @@ namespace Evnelio
             // Load Model
             m_model = Global.ScreenManager.Game.Content.Load<Model>("Models/Effects/fx_swordDarkness");
             m_texture = Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_swordDarkness");
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
 
             // Create Hit Polygon
             m_hitPolygon.Points.Add(new Vector2(0f, 0f));
@@ -186,13 +186,11 @@ namespace Evnelio
             m_demonFX2.Dispose();
             m_demonFX3.Dispose();
             m_darknessMaxFX.Dispose();
-            m_texture.Dispose();
             m_effect.Dispose();
             m_demonFX1 = null;
             m_demonFX2 = null;
             m_demonFX3 = null;
             m_darknessMaxFX = null;
-            m_sfxDemon.Dispose();
         }
 
         public virtual void Update(GameTime gameTime, bool _blocking)

@@ -55,7 +55,6 @@ namespace Evnelio
 
         public override void Destroy()
         {
-            m_sfxGhost.Dispose();
         }
 
         public override void Update(GameTime gameTime)

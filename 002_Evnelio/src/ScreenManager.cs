@@ -213,11 +213,6 @@ namespace Evnelio
 
             // Unload player
             Global.Player.Destroy();
-
-            // Unload sound effects
-            m_sfxAccept.Dispose();
-            m_sfxCancel.Dispose();
-            m_sfxNavigate.Dispose();
         }
         #endregion
 

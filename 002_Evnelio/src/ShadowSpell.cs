@@ -48,7 +48,7 @@ namespace Evnelio
 
             m_model = Global.ScreenManager.Game.Content.Load<Model>("Models/Effects/fx_swordRunes");
             m_texture = Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_Swordrune");
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
             SetLevel(m_level, m_refineMultiplier);
         }
 
@@ -61,9 +61,7 @@ namespace Evnelio
 
         public override void Destroy()
         {
-            m_texture.Dispose();
             m_effect.Dispose();
-            m_sfxShadow.Dispose();
         }
 
         public override void Update(GameTime gameTime)

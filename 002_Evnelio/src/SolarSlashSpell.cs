@@ -76,7 +76,6 @@ namespace Evnelio
 
         public override void Destroy()
         {
-            m_sfxSolar.Dispose();
         }
 
         protected override void LateInit()

@@ -95,7 +95,6 @@ namespace Evnelio
             m_syphonCounterFX.Dispose();
             Global.ScreenManager.Game.Components.Remove(m_syphonFX);
             Global.ScreenManager.Game.Components.Remove(m_syphonCounterFX);
-            m_sfxSyphon.Dispose();
         }
 
         public override void Update(GameTime gameTime)

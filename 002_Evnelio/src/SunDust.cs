@@ -94,9 +94,6 @@ namespace Evnelio
             }
 
             m_sunDustFX1 = null;
-            // Requires LoadSounds to have run, since it disposes the loaded sound without a null
-            // check.
-            m_sfxSunDust.Dispose();
         }
 
         public override void Update(GameTime gameTime)

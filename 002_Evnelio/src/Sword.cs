@@ -45,7 +45,7 @@ namespace Evnelio
         public Sword()
             : base(Global.ScreenManager.Game)
         {
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColor2");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColor2").Clone();
             m_effectAmbient = m_defaultAmbient;
             BasicEffect effect = new BasicEffect(Global.ScreenManager.GraphicsDevice);
             // All trails share one BasicEffect and one texture. The 15 renderers form a ring
@@ -171,7 +171,7 @@ namespace Evnelio
             m_effect.Parameters["ambientColor"].SetValue(new Vector4(m_effectAmbient.X, m_effectAmbient.Y, m_effectAmbient.Z, 1));
             m_effect.Parameters["modelTexture"].SetValue(m_texture);
 
-            // The shared effect is put on the mesh part on every draw, because Draw(gameTime,
+            // The effect is put on the mesh part on every draw, because Draw(gameTime,
             // world) and other callers set parameters on the same instance.
             mesh.MeshParts[0].Effect = m_effect;
 

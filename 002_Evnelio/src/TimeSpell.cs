@@ -74,8 +74,6 @@ namespace Evnelio
         public override void Destroy()
         {
             base.Destroy();
-            // Released here because it was loaded from the shared content manager in LoadSounds.
-            m_sfxTimebend.Dispose();
         }
 
         public override void Update(GameTime gameTime)

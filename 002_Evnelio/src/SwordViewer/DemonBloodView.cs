@@ -113,7 +113,7 @@ namespace Evnelio.SwordViewer
             // The other shit
             m_model = Global.ScreenManager.Game.Content.Load<Model>("Models/Effects/fx_swordDarkness");
             m_texture = Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_swordDarkness");
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
         }
 
         /// <summary>
@@ -141,9 +141,6 @@ namespace Evnelio.SwordViewer
             m_demonFX1.Dispose();
             m_demonFX2.Dispose();
             m_demonFX3.Dispose();
-            // The texture and effect come from the shared ContentManager, so disposing them here
-            // also affects any other user of the same loaded asset.
-            m_texture.Dispose();
             m_effect.Dispose();
 
             m_demonFX1 = null;
@@ -236,7 +233,7 @@ namespace Evnelio.SwordViewer
             m_effect.Parameters["textureScrolling"].SetValue(m_textureCoords);
             m_effect.Parameters["color"].SetValue(m_color);
 
-            // The mesh part's effect is swapped for the shared scrolling effect before every draw.
+            // The mesh part's effect is swapped for this view's scrolling effect before every draw.
             billboard.MeshParts[0].Effect = m_effect;
             billboard.Draw();
         }

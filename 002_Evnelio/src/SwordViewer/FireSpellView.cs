@@ -61,7 +61,7 @@ namespace Evnelio.SwordViewer
             m_texture = Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_SwordFire");
             // Shader parameters set in DrawBillboard are view, projection, world, modelTexture,
             // textureScrolling and color.
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
 
             m_fireStartColor = 0f;
             m_fireTargetColor = 1f;
@@ -76,9 +76,6 @@ namespace Evnelio.SwordViewer
         {
             base.Destroy();
 
-            // These come from the shared ContentManager, so disposing them here affects every
-            // other user of the same assets.
-            m_texture.Dispose();
             m_effect.Dispose();
         }
         

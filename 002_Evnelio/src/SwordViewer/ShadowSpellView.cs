@@ -49,7 +49,7 @@ namespace Evnelio.SwordViewer
             m_color = new Vector4(COLORS[m_level]);
             m_model = Global.ScreenManager.Game.Content.Load<Model>("Models/Effects/fx_swordRunes");
             m_texture = Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_Swordrune");
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
         }
 
         protected override void LoadSounds()
@@ -58,11 +58,10 @@ namespace Evnelio.SwordViewer
         }
 
         /// <summary>
-        /// The model is not disposed here; only the texture and the effect are.
+        /// Only the effect is this view's own; the model and texture belong to the content manager.
         /// </summary>
         public override void Destroy()
         {
-            m_texture.Dispose();
             m_effect.Dispose();
         }
 

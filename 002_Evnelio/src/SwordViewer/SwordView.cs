@@ -34,12 +34,12 @@ namespace Evnelio.SwordViewer
         protected ShadowSpellView m_shadowSpell;
         
         /// <summary>
-        /// Loads the shared effect and sets a fixed tilt of 0.2 rad on Z; Y is the spin axis that
-        /// Update advances.
+        /// Loads its own copy of the effect and sets a fixed tilt of 0.2 rad on Z; Y is the spin
+        /// axis that Update advances.
         /// </summary>
         public SwordView()
         {
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColor2");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColor2").Clone();
 
             m_rotVec.Z = 0.2f;
 
@@ -73,12 +73,11 @@ namespace Evnelio.SwordViewer
         }
 
         /// <summary>
-        /// The model is not disposed here, only the texture and effect; the effect views are all
-        /// created together, so one null check covers all six.
+        /// Only the effect is disposed here; the model and texture belong to the content manager.
+        /// The effect views are all created together, so one null check covers all six.
         /// </summary>
         public void Destroy()
         {
-            if (m_texture != null) m_texture.Dispose();
             if (m_effect != null) m_effect.Dispose();
 
             if (m_poisonCoating != null)
@@ -150,7 +149,7 @@ namespace Evnelio.SwordViewer
                 m_effect.Parameters["ambientColor"].SetValue(new Vector4(1));
                 m_effect.Parameters["modelTexture"].SetValue(m_texture);
 
-                // The model's own effect is replaced with the shared one on every draw.
+                // The model's own effect is replaced with this view's one on every draw.
                 slayer.MeshParts[0].Effect = m_effect;
                 slayer.Draw();
             }
