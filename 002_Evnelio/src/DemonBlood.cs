@@ -412,9 +412,11 @@ namespace Evnelio
                                 Global.Game.Player.LaunchSoulSyphon(Global.Game.GetEnemy(index - 1).Polygon.Center3d);
                                 m_hitAmountSoul = 0;
                             }
-
-                            // Register Hit for Soul Syphon
-                            m_hitAmountSoul++;
+                            else
+                            {
+                                // Register Hit for Soul Syphon
+                                m_hitAmountSoul++;
+                            }
 
                             Global.Game.GetEnemy(index - 1).Damage(m_damage);
                         }
