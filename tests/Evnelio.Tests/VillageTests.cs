@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using Evnelio.Particles;
 using Evnelio.Physics;
 using Evnelio.Quests;
+using Evnelio.SwordViewer;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
@@ -127,6 +128,15 @@ namespace Evnelio.Tests
             yield return d.Press(Keys.Escape);
             yield return d.UntilScreen<PauseMenuScreen>();
             Assert.Null(Global.SwordViewer);
+            // Reopened, the viewer keeps its sword and takes each power's level anew: demon blood
+            // from its own line, not from the time spell's.
+            Global.QuestManager.SetQuestLevel(4, 2);
+            yield return d.Press(Keys.Enter);
+            yield return d.UntilScreen<PowerLogScreen>();
+            Assert.Equal(2, Field<DemonBloodView>(Global.SwordView, "m_demonBlood").Level);
+            yield return d.Frames(30);
+            yield return d.Press(Keys.Escape);
+            yield return d.UntilScreen<PauseMenuScreen>();
             yield return d.Press(Keys.Down);
             yield return d.Press(Keys.Enter);
             yield return d.UntilScreen<MapScreen>();

@@ -239,7 +239,7 @@ namespace Evnelio.SwordViewer
             LoadTexture(Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Characters/Swords/tex_sword" + _levels[0, 0]));
 
             m_poisonCoating.NewLevel(_levels[1, 0]);
-            m_demonBlood.NewLevel(_levels[2, 1]);
+            m_demonBlood.NewLevel(_levels[1, 1]);
             m_sunDust.NewLevel(_levels[1, 2]);
             m_fireSpell.NewLevel(_levels[2, 0]);
             m_timeSpell.NewLevel(_levels[2, 1]);
