@@ -463,15 +463,14 @@ namespace Evnelio
 
         public void DrawAlpha(GameTime gameTime)
         {
-            m_demonFX1.Draw(gameTime);
-            m_demonFX2.Draw(gameTime);
-            m_demonFX3.Draw(gameTime);
-            m_darknessMaxFX.Draw(gameTime);
-            // Camera is set after drawing, so each system draws with the previous call's view.
             m_demonFX1.SetCamera(Global.Game.View, Global.Game.Projection);
             m_demonFX2.SetCamera(Global.Game.View, Global.Game.Projection);
             m_demonFX3.SetCamera(Global.Game.View, Global.Game.Projection);
             m_darknessMaxFX.SetCamera(Global.Game.View, Global.Game.Projection);
+            m_demonFX1.Draw(gameTime);
+            m_demonFX2.Draw(gameTime);
+            m_demonFX3.Draw(gameTime);
+            m_darknessMaxFX.Draw(gameTime);
             this.DrawBillboard(gameTime);
         }
 
@@ -539,12 +538,16 @@ namespace Evnelio
             // Set Base Variables
             base.SetLevel(_level, _refine);
 
-            // Level 0 zeroes the idle rates; nothing here restores them on a later non-zero level,
-            // which keeps the values set earlier.
+            // Level 0 zeroes the idle rates; any other level gives the constructor's rates.
             if(this.Level == 0)
             {
                 m_darknessMaxParticuleNum = 0;
                 m_particlesPerSecond = 0;
+            }
+            else
+            {
+                m_darknessMaxParticuleNum = 100;
+                m_particlesPerSecond = 10;
             }
 
             // Update Tendril Emitters

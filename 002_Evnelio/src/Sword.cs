@@ -20,6 +20,7 @@ namespace Evnelio
         protected Model m_model;
         protected Texture2D m_texture;
         protected Effect m_effect;
+        protected BasicEffect m_trailEffect;
         protected Vector2 m_position;
         protected Vector3 m_position3d = Vector3.Zero;
         protected Quaternion m_rotation;
@@ -47,12 +48,12 @@ namespace Evnelio
         {
             m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColor2").Clone();
             m_effectAmbient = m_defaultAmbient;
-            BasicEffect effect = new BasicEffect(Global.ScreenManager.GraphicsDevice);
+            m_trailEffect = new BasicEffect(Global.ScreenManager.GraphicsDevice);
             // All trails share one BasicEffect and one texture. The 15 renderers form a ring
             // buffer that AddTrail cycles through.
             for (int i = 0; i < m_trailRenderers.Length; i++)
             {
-                m_trailRenderers[i] = new TrailRenderer(effect);
+                m_trailRenderers[i] = new TrailRenderer(m_trailEffect);
                 m_trailRenderers[i].LoadTexture(Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_SwordTrail"));
                 m_trailRendererTimers[i] = Vector2.Zero;
                 m_trailRenderers[i].LifeTime = 0.1f;
@@ -80,6 +81,7 @@ namespace Evnelio
         public void Destroy()
         {
             m_effect.Dispose();
+            m_trailEffect.Dispose();
             m_quickFx.Destroy();
             m_heavyFx.Destroy();
         }

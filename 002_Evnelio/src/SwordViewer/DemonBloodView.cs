@@ -205,13 +205,13 @@ namespace Evnelio.SwordViewer
         /// <param name="gameTime"></param>
         public void DrawAlpha(GameTime gameTime)
         {
-            m_demonFX1.Draw(gameTime);
-            m_demonFX2.Draw(gameTime);
-            m_demonFX3.Draw(gameTime);
-
             m_demonFX1.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
             m_demonFX2.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
             m_demonFX3.SetCamera(Global.SwordViewer.View, Global.SwordViewer.Projection);
+
+            m_demonFX1.Draw(gameTime);
+            m_demonFX2.Draw(gameTime);
+            m_demonFX3.Draw(gameTime);
 
             DrawBillboard(gameTime);
         }

@@ -84,6 +84,7 @@ namespace Evnelio.SwordViewer
         /// </summary>
         public override void UnloadContent()
         {
+            m_spriteBatch.Dispose();
         }
         /// <summary>
         /// Destroys the object.
