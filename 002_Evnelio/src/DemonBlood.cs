@@ -152,7 +152,7 @@ namespace Evnelio
             // Load Model
             m_model = Global.ScreenManager.Game.Content.Load<Model>("Models/Effects/fx_swordDarkness");
             m_texture = Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_swordDarkness");
-            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling");
+            m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
 
             // Create Hit Polygon
             m_hitPolygon.Points.Add(new Vector2(0f, 0f));
@@ -186,13 +186,11 @@ namespace Evnelio
             m_demonFX2.Dispose();
             m_demonFX3.Dispose();
             m_darknessMaxFX.Dispose();
-            m_texture.Dispose();
             m_effect.Dispose();
             m_demonFX1 = null;
             m_demonFX2 = null;
             m_demonFX3 = null;
             m_darknessMaxFX = null;
-            m_sfxDemon.Dispose();
         }
 
         public virtual void Update(GameTime gameTime, bool _blocking)
@@ -414,9 +412,11 @@ namespace Evnelio
                                 Global.Game.Player.LaunchSoulSyphon(Global.Game.GetEnemy(index - 1).Polygon.Center3d);
                                 m_hitAmountSoul = 0;
                             }
-
-                            // Register Hit for Soul Syphon
-                            m_hitAmountSoul++;
+                            else
+                            {
+                                // Register Hit for Soul Syphon
+                                m_hitAmountSoul++;
+                            }
 
                             Global.Game.GetEnemy(index - 1).Damage(m_damage);
                         }
@@ -463,15 +463,14 @@ namespace Evnelio
 
         public void DrawAlpha(GameTime gameTime)
         {
-            m_demonFX1.Draw(gameTime);
-            m_demonFX2.Draw(gameTime);
-            m_demonFX3.Draw(gameTime);
-            m_darknessMaxFX.Draw(gameTime);
-            // Camera is set after drawing, so each system draws with the previous call's view.
             m_demonFX1.SetCamera(Global.Game.View, Global.Game.Projection);
             m_demonFX2.SetCamera(Global.Game.View, Global.Game.Projection);
             m_demonFX3.SetCamera(Global.Game.View, Global.Game.Projection);
             m_darknessMaxFX.SetCamera(Global.Game.View, Global.Game.Projection);
+            m_demonFX1.Draw(gameTime);
+            m_demonFX2.Draw(gameTime);
+            m_demonFX3.Draw(gameTime);
+            m_darknessMaxFX.Draw(gameTime);
             this.DrawBillboard(gameTime);
         }
 
@@ -539,12 +538,16 @@ namespace Evnelio
             // Set Base Variables
             base.SetLevel(_level, _refine);
 
-            // Level 0 zeroes the idle rates; nothing here restores them on a later non-zero level,
-            // which keeps the values set earlier.
+            // Level 0 zeroes the idle rates; any other level gives the constructor's rates.
             if(this.Level == 0)
             {
                 m_darknessMaxParticuleNum = 0;
                 m_particlesPerSecond = 0;
+            }
+            else
+            {
+                m_darknessMaxParticuleNum = 100;
+                m_particlesPerSecond = 10;
             }
 
             // Update Tendril Emitters
