@@ -1330,8 +1330,8 @@ namespace Evnelio
 
             if (m_questFX != null)
             {
-                m_questFX.Draw(gameTime);
                 m_questFX.SetCamera(Global.Game.View, Global.Game.Projection);
+                m_questFX.Draw(gameTime);
             }
         }
         #endregion

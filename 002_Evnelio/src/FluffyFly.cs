@@ -801,8 +801,8 @@ namespace Evnelio
                     }
                 }
             }
-            // intersect is true only when the nearest hit is exactly at the start point.
-            dashCastResult.intersect = (intersectionPoint == _point1);
+            // intersect is true when something blocks the line before its end point.
+            dashCastResult.intersect = (intersectionPoint != _point2);
             dashCastResult.intersectionPoint = intersectionPoint;
 
             return dashCastResult;
