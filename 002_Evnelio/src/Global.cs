@@ -67,9 +67,9 @@ namespace Evnelio
         {
             if (X == 0)
             {
-                // Only exactly 1 counts as straight up; any other Y with X of 0, including 0 or
-                // positive values below 1, returns minus a quarter turn.
-                if (Y == 1) return MathHelper.PiOver2;
+                // Any positive Y with X of 0 is straight up; 0 or a negative Y returns minus a
+                // quarter turn.
+                if (Y > 0) return MathHelper.PiOver2;
                 return -MathHelper.PiOver2;
             }
 
@@ -183,10 +183,10 @@ namespace Evnelio
 
                     // Raw vertex position data
                     float[] vertexData = new float[totalVertices / sizeof(float)];
-                    // Assumes the buffer holds only this part's vertices and that position is the
-                    // first three floats of each vertex. Strides that are not a multiple of 4
-                    // bytes would misalign the reads.
-                    meshPart.VertexBuffer.GetData(vertexData);
+                    // Reads this part's vertices from its offset in the buffer, which parts may
+                    // share. Assumes position is the first three floats of each vertex. Strides
+                    // that are not a multiple of 4 bytes would misalign the reads.
+                    meshPart.VertexBuffer.GetData(meshPart.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // Find minimum and maximum xyz values for this mesh part
                     for (int i = 0; i < totalVertices / sizeof(float); i += vertexStride / sizeof(float))
@@ -227,7 +227,7 @@ namespace Evnelio
 
                 // Raw vertex position data
                 float[] vertexData = new float[totalVertices / sizeof(float)];
-                meshPart.VertexBuffer.GetData(vertexData);
+                meshPart.VertexBuffer.GetData(meshPart.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
 
                 // Find minimum and maximum xyz values for this mesh part
                 for (int i = 0; i < totalVertices / sizeof(float);

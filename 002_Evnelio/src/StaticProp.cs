@@ -57,7 +57,7 @@ namespace Evnelio
                                 Matrix.CreateTranslation(translation);
 
             m_boundingSphere = _mesh.BoundingSphere;
-            m_boundingSphere.Center += translation;
+            m_boundingSphere.Center = Vector3.Transform(m_boundingSphere.Center, xform);
             // Only the X scale is used, so under non-uniform scaling the sphere may not cover the
             // mesh.
             m_boundingSphere.Radius *= scale.X;

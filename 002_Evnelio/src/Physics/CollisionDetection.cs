@@ -476,13 +476,19 @@ namespace Evnelio.Physics
 			float denom = (_point4.Y - _point3.Y) * (_point2.X - _point1.X) - (_point4.X - _point3.X) * (_point2.Y - _point1.Y);
 			Vector2 finalPosition = Vector2.Zero;
 
-			// A denominator near zero means the segments are parallel. If they are also collinear,
-			// the midpoint of segment 1 to 2 is used as the hit point.
+			// A denominator near zero means the segments are parallel. If they are also collinear
+			// and overlap, the hit is where the overlap starts, nearest _point1.
 			if (Math.Abs(denom) <= 0.00001f)
 			{
 				if (Math.Abs(num) <= 0.00001f && Math.Abs(num2) <= 0.00001f)
 				{
-					finalPosition = (_point1 + _point2) / 2f;
+					Vector2 ray = _point2 - _point1;
+					float along3 = Vector2.Dot(_point3 - _point1, ray);
+					float along4 = Vector2.Dot(_point4 - _point1, ray);
+					if (Math.Max(along3, along4) >= 0f && Math.Min(along3, along4) <= ray.LengthSquared())
+					{
+						finalPosition = Math.Min(along3, along4) <= 0f ? _point1 : (along3 < along4 ? _point3 : _point4);
+					}
 				}
 				return finalPosition;
 			}
