@@ -175,9 +175,8 @@ namespace Evnelio
 					m_moveLerp = 0;
 
                     // Only untimed doors are saved as opened with the quest manager, so timed
-                    // doors return to closed. This line reads m_doors[0] and requires a non-empty
-                    // door array.
-                    if (m_doors[0].Time == 0)
+                    // doors return to closed. A lever with no door is saved as opened.
+                    if (m_doors.Length == 0 || m_doors[0] == null || m_doors[0].Time == 0)
                         Global.QuestManager.OpenLever((int)(Global.Game.gameLevel), this.LeverID);
 
 					m_startColor = Color.White;

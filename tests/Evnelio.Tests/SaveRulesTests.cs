@@ -1,11 +1,15 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using EasyStorage;
+using Evnelio.Particles;
 using Evnelio.Quests;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using XMLGameLibrary;
 using Xunit;
 
 namespace Evnelio.Tests
@@ -24,6 +28,8 @@ namespace Evnelio.Tests
             device.PromptForDevice();
             device.Update(new GameTime());
             Global.SaveDevice = device;
+            // No level is running (another test in this process may have built one).
+            Global.Game = null;
             Global.QuestManager = new QuestManager();
             Global.QuestManager.LoadContent(new ContentManager(new GameServiceContainer(), Path.Combine(AppContext.BaseDirectory, "Content")));
             Global.SaveGameID = 3;
@@ -101,6 +107,57 @@ namespace Evnelio.Tests
 
             Assert.Equal(QuestManager.GameProgress.AFTER_COMMANDER, quests.GameProg);
             Assert.False(quests.GetQuest(0, 0).Objectives[0].Completed);
+        }
+
+        [Fact]
+        public void MarkingTheCurrentQuestOfAFinishedLineChangesNothing()
+        {
+            QuestManager quests = Global.QuestManager;
+            quests.SetQuestLevel(2, Global.maxLevel);
+            quests.SetQuestCompletions(2);
+            Assert.Equal(Global.maxLevel, quests.GetQuestLineLevel(2));
+        }
+
+        [Fact]
+        public void ALeverWithNoDoorIsRecordedOpen()
+        {
+            new GameplayScreen(GameplayScreen.GameLevel.CASTLE);
+            Lever lever = new Lever(Matrix.CreateTranslation(3, 4, 0), Vector3.UnitZ, 1, 6);
+            lever.Doors = new Door[2];
+            lever.Activate(false);
+            Assert.True(Global.QuestManager.IsLeverOpen((int)GameplayScreen.GameLevel.CASTLE, 6));
+        }
+
+        [Fact]
+        public void AnItemBuiltCompletedDraws()
+        {
+            XMLItemBase xml = new XMLItemBase { ItemParts = new XMLItemPart[0], HitSound = "", CompleteSound = "" };
+            Item item = new Item(xml, ItemPart.ItemPartState.COMPLETION, Matrix.Identity, 0);
+            item.Draw();
+            Assert.False(item.FirstFrame);
+        }
+
+        [Fact]
+        public void DestroyingAFoundItemReleasesItsEffect()
+        {
+            GameDriver.Play(typeof(SaveRulesTests), nameof(FoundItemScript));
+        }
+
+        /// <summary>Needs the game for the item's particle effect; no quest is tracked.</summary>
+        static IEnumerable FoundItemScript(GameDriver d)
+        {
+            yield return null;
+            GameplayScreen level = new GameplayScreen(GameplayScreen.GameLevel.NECRO);
+            level.ScreenManager = Global.ScreenManager;
+            level.content = new ContentManager(Global.ScreenManager.Game.Services, "Content");
+            Global.QuestManager.TrackedQuestID = -Vector2.One;
+            XMLItemBase xml = new XMLItemBase { ItemParts = new XMLItemPart[0], HitSound = "", CompleteSound = "" };
+            Item item = new Item(xml, ItemPart.ItemPartState.DURING, Matrix.Identity, 0);
+            object fx = typeof(Item).GetField("m_questFX", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(item);
+            VertexBuffer buffer = (VertexBuffer)typeof(ParticleSystem).GetField("m_vertexBuffer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fx);
+            item.Find();
+            item.Destroy();
+            Assert.True(buffer.IsDisposed);
         }
     }
 }

@@ -111,7 +111,7 @@ namespace Evnelio.Quests
 
         public void Destroy()
         {
-            if (m_state == ItemPart.ItemPartState.DURING)
+            if (m_questFX != null)
             {
                 m_questFX.Dispose();
             }
@@ -168,7 +168,7 @@ namespace Evnelio.Quests
                 } //Transparent and Additive will draw with their loops
             }
 
-            if (m_state == ItemPart.ItemPartState.DURING || m_state == ItemPart.ItemPartState.COMPLETION)
+            if (m_questFX != null)
             {
                 m_questFX.SetCamera(Global.Game.View, Global.Game.Projection);
             }

@@ -344,12 +344,15 @@ namespace Evnelio.Quests
         }
 
         /// <summary>
-        /// Marks the first unconfirmed quest of the line. With every quest confirmed the index
-        /// equals the array width.
+        /// Marks the first unconfirmed quest of the line. A line with every quest confirmed has
+        /// none left to mark.
         /// </summary>
         public void SetQuestCompletions(int _questLine)
         {
-            m_quests[_questLine, GetQuestLineLevel(_questLine)].Completed = true;
+            if (GetQuestLineLevel(_questLine) < m_quests.GetLength(1))
+            {
+                m_quests[_questLine, GetQuestLineLevel(_questLine)].Completed = true;
+            }
         }
 
         public void SetQuestObjCompletion(int _questLine, int _objective, bool _complete)
