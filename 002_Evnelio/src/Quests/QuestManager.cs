@@ -770,6 +770,8 @@ namespace Evnelio.Quests
                 // Archiving happens only once GameProg reaches END_GAME.
                 if (Global.SaveDevice.IsReady && Global.QuestManager.GameProg >= GameProgress.END_GAME && Global.SaveDevice.IsReady)
                 {
+                    // Taken now: DeleteSave below clears TimePlayed before the write may run.
+                    DateTime timePlayed = Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed);
                     Global.SaveDevice.SaveAsync(
                         // The container for the file
                         Global.containerName,
@@ -783,7 +785,7 @@ namespace Evnelio.Quests
                              {
                                  writer.WriteLine(SaveTags[0] + "=" + _swordName);
                                  writer.WriteLine(SaveTags[1] + "=" + DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                                 writer.WriteLine(SaveTags[2] + "=" + (Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                 writer.WriteLine(SaveTags[2] + "=" + timePlayed.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                  writer.WriteLine(SaveTags[3] + "=" + (int)GameProg);
                                  writer.WriteLine(SaveTags[4] + "=" + Difficulty);
                                  writer.WriteLine(SaveTags[5] + "=" + LifeNecro);
@@ -874,6 +876,8 @@ namespace Evnelio.Quests
             {
                 if (Global.SaveDevice.IsReady && Global.QuestManager.GameProg >= GameProgress.END_GAME && Global.SaveDevice.IsReady)
                 {
+                    // Taken now: DeleteSave below clears TimePlayed before the write may run.
+                    DateTime timePlayed = Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed);
                     Global.SaveDevice.SaveAsync(
                         // The container for the file
                         Global.containerName,
@@ -887,7 +891,7 @@ namespace Evnelio.Quests
                              {
                                  writer.WriteLine(_swordName);
                                  writer.WriteLine(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                                 writer.WriteLine((Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                 writer.WriteLine(timePlayed.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                  writer.WriteLine((int)GameProg);
                                  writer.WriteLine(Difficulty);
                                  writer.WriteLine(LifeNecro);
