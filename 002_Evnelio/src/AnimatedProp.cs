@@ -46,8 +46,8 @@ namespace Evnelio
             m_startScale = m_scales.X;
             m_endScale = m_scales.Y;
 
-            // m_textureCoords is still zero here, so this branch does not run during construction.
-            if (m_textureCoords.Y < 0f)
+            // A texture scrolling down wraps at -1 instead of 1.
+            if (m_uvScroll.Y < 0f)
             {
                 m_textureMax.Y = -m_textureMax.Y;
             }
@@ -111,7 +111,7 @@ namespace Evnelio
             // UV Scrolling
             m_textureCoords += m_uvScroll * Global.Game.DeltaTime;
 
-            if (m_textureCoords.Y >= m_textureMax.Y)
+            if (m_textureCoords.Y * m_textureMax.Y >= 1f)
             {
                 m_textureCoords = Vector2.Zero;
             }

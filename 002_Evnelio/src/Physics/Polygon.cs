@@ -75,6 +75,10 @@ namespace Evnelio.Physics
         public void BuildEdgesOrdered()
         {
             edges.Clear();
+            // The maxima start over, so a rebuild reflects the current edges alone.
+            m_detectDistance = 0;
+            m_detectXDistance = 0;
+            m_detectYDistance = 0;
             Vector2 p1;
             Vector2 p2;
             float tempDistance;
@@ -94,8 +98,6 @@ namespace Evnelio.Physics
                 // Detection distance is tracked as squared edge length, while the X and Y values
                 // are plain lengths.
                 tempDistance = edges[edges.Count - 1].LengthSquared();
-                // Maxima only grow from their current values, so calling this twice without Reset
-                // can keep old larger values.
                 if (tempDistance > m_detectDistance)
                     m_detectDistance = tempDistance;
                 tempXDistance = (float)Math.Abs(edges[edges.Count - 1].X);
