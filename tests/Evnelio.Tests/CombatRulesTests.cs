@@ -63,9 +63,9 @@ namespace Evnelio.Tests
         public void ADashCastStopsAtTheLevelAndPassesThroughEnemies()
         {
             Vector2 from = new Vector2(0, 1), to = new Vector2(10, 1);
-            m_colliders.Add(Box(0, 0, "Player"));
-            m_colliders.Add(Box(2, 0, "Enemy"));
-            m_colliders.Add(Box(6, 0, "Level"));
+            m_colliders.Add(LevelTests.Box(0, 0, 1, 2, "Player"));
+            m_colliders.Add(LevelTests.Box(2, 0, 1, 2, "Enemy"));
+            m_colliders.Add(LevelTests.Box(6, 0, 1, 2, "Level"));
 
             Character.DashCastResult r = DashCast(from, to);
             Assert.True(r.intersect);
@@ -88,31 +88,22 @@ namespace Evnelio.Tests
         #endregion
 
         #region Helpers
-        static void Set(object _target, string _field, object _value)
+        /// <summary>
+        /// Sets a protected or private field, also one declared by a base class; an enum field
+        /// may take the name of its value.
+        /// </summary>
+        internal static void Set(object _target, string _field, object _value)
         {
             for (Type t = _target.GetType(); t != null; t = t.BaseType)
             {
                 FieldInfo field = t.GetField(_field, Hidden | BindingFlags.DeclaredOnly);
                 if (field != null)
                 {
-                    field.SetValue(_target, _value);
+                    field.SetValue(_target, field.FieldType.IsEnum && _value is string ? Enum.Parse(field.FieldType, (string)_value) : _value);
                     return;
                 }
             }
             throw new MissingFieldException(_target.GetType().Name, _field);
-        }
-
-        /// <summary>A 1 by 2 box from (x, y), its points in order.</summary>
-        static Polygon Box(float x, float y, string tag)
-        {
-            Polygon p = new Polygon();
-            p.Points.Add(new Vector2(x, y));
-            p.Points.Add(new Vector2(x, y + 2));
-            p.Points.Add(new Vector2(x + 1, y + 2));
-            p.Points.Add(new Vector2(x + 1, y));
-            p.BuildEdgesOrdered();
-            p.Tag = tag;
-            return p;
         }
         #endregion
     }

@@ -27,7 +27,7 @@ namespace Evnelio.Tests
         [Fact]
         public void ARayAlongAWallsEdgeStopsWhereTheEdgeBegins()
         {
-            List<Polygon> polygons = new List<Polygon> { Box(4, 1, 2, 2, "Level") };
+            List<Polygon> polygons = new List<Polygon> { LevelTests.Box(4, 1, 2, 2, "Level") };
             string[] blockers = { "Level" };
 
             // Along the line of the wall's bottom edge but short of it: nothing is hit.
@@ -41,18 +41,6 @@ namespace Evnelio.Tests
             Assert.Equal(new Vector2(4, 1), r.IntersectPoint);
         }
 
-        /// <summary>A box from (x, y) of the given size, its points in order.</summary>
-        static Polygon Box(float x, float y, float w, float h, string tag)
-        {
-            Polygon p = new Polygon();
-            p.Points.Add(new Vector2(x, y));
-            p.Points.Add(new Vector2(x, y + h));
-            p.Points.Add(new Vector2(x + w, y + h));
-            p.Points.Add(new Vector2(x + w, y));
-            p.BuildEdgesOrdered();
-            p.Tag = tag;
-            return p;
-        }
         #endregion
 
         #region Rules: culling spheres and bounding boxes

@@ -305,7 +305,7 @@ namespace Evnelio.Tests
         }
 
         /// <summary>A box from (x, y) of the given size, its points in order.</summary>
-        static Polygon Box(float x, float y, float w, float h, string tag)
+        internal static Polygon Box(float x, float y, float w, float h, string tag)
         {
             Polygon p = new Polygon();
             p.Points.Add(new Vector2(x, y));
@@ -414,7 +414,7 @@ namespace Evnelio.Tests
 
         #region Helpers
         /// <summary>New game in the first slot, then the village's first entry, the Necropolis.</summary>
-        static IEnumerable ToNecropolis(GameDriver d)
+        internal static IEnumerable ToNecropolis(GameDriver d)
         {
             yield return d.ToVillage();
             yield return d.Press(Keys.Enter);

@@ -77,15 +77,7 @@ namespace Evnelio.Tests
 
         static IEnumerable UntrackedMapScript(GameDriver d)
         {
-            yield return d.ToVillage();
-            yield return d.Press(Keys.Enter);
-            // The Necropolis opens with the tutorial's message.
-            yield return d.UntilScreen<MessageBoxScreen>(120);
-            for (int i = 0; i < 20 && !(d.Top() is GameplayScreen); i++)
-            {
-                yield return d.Press(Keys.Enter);
-                yield return d.Frames(30);
-            }
+            yield return LevelTests.ToNecropolis(d);
             // As after claiming the tracked quest.
             Global.QuestManager.TrackedQuestID = -Vector2.One;
             yield return d.Press(Keys.Tab);

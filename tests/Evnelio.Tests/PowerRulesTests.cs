@@ -33,18 +33,18 @@ namespace Evnelio.Tests
         public void EveryPassOfTheTimeSpellHitsAtTenFramesASecond()
         {
             GameplayScreen screen = new GameplayScreen(GameplayScreen.GameLevel.NECRO);
-            Set(screen, "m_player", Standing<Player>(0));
+            CombatRulesTests.Set(screen, "m_player", Standing<Player>(0));
             Enemy enemy = Standing<Enemy>(4);
-            Set(enemy, "m_hurtFX", RuntimeHelpers.GetUninitializedObject(typeof(QuickFX)));
-            Set(enemy, "m_alive", true);
-            Set(enemy, "m_health", 100);
+            CombatRulesTests.Set(enemy, "m_hurtFX", RuntimeHelpers.GetUninitializedObject(typeof(QuickFX)));
+            CombatRulesTests.Set(enemy, "m_alive", true);
+            CombatRulesTests.Set(enemy, "m_health", 100);
             ((List<Enemy>)typeof(GameplayScreen).GetField("m_enemyList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen)).Add(enemy);
             // Each frame alone carries a pass from its start past its midpoint to its end.
-            Set(screen, "deltaTime", 0.1f);
+            CombatRulesTests.Set(screen, "deltaTime", 0.1f);
 
             // Built without its image's model, which needs a graphics device.
             TimeSpellImage image = (TimeSpellImage)RuntimeHelpers.GetUninitializedObject(typeof(TimeSpellImage));
-            Set(image, "m_timeImage", RuntimeHelpers.GetUninitializedObject(typeof(TimeImage)));
+            CombatRulesTests.Set(image, "m_timeImage", RuntimeHelpers.GetUninitializedObject(typeof(TimeImage)));
             image.MaxHits = 3;
             image.Damage = 5;
             image.Start(0);
@@ -62,19 +62,8 @@ namespace Evnelio.Tests
         static T Standing<T>(float _x) where T : Character
         {
             T character = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-            Polygon polygon = new Polygon();
-            polygon.Points.Add(new Vector2(_x - 0.75f, 0));
-            polygon.Points.Add(new Vector2(_x - 0.75f, 3));
-            polygon.Points.Add(new Vector2(_x + 0.75f, 3));
-            polygon.Points.Add(new Vector2(_x + 0.75f, 0));
-            polygon.BuildEdgesOrdered();
-            Set(character, "m_polygon", polygon);
+            CombatRulesTests.Set(character, "m_polygon", LevelTests.Box(_x - 0.75f, 0, 1.5f, 3, ""));
             return character;
-        }
-
-        static void Set(object _o, string _name, object _value)
-        {
-            _o.GetType().GetField(_name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_o, _value);
         }
         #endregion
     }

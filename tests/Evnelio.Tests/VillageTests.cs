@@ -307,36 +307,36 @@ namespace Evnelio.Tests
             // No graphics device: a gameplay screen that is never loaded, and a player, syphon and
             // demon blood that are not built, given only what a hit tick reads.
             GameplayScreen game = new GameplayScreen(GameplayScreen.GameLevel.NECRO);
-            SetField(game, "deltaTime", 0.5f);
+            CombatRulesTests.Set(game, "deltaTime", 0.5f);
             Player player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
-            SetField(player, "m_movementFacing", "RIGHT");
-            SetField(game, "m_player", player);
+            CombatRulesTests.Set(player, "m_movementFacing", "RIGHT");
+            CombatRulesTests.Set(game, "m_player", player);
             SoulSyphon syphon = (SoulSyphon)RuntimeHelpers.GetUninitializedObject(typeof(SoulSyphon));
             Soul[] souls = new Soul[5];
             for (int i = 0; i < souls.Length; i++)
                 souls[i] = new Soul { TrailEmitter = new ParticleEmitter(null, 0, Vector3.Zero) };
-            SetField(syphon, "m_level", 1);
-            SetField(syphon, "m_souls", souls);
-            SetField(syphon, "SOULS_PER_MOB", new[] { 0, 1, 2, 3, 4, 5 });
-            SetField(player, "m_soulSyphon", syphon);
+            CombatRulesTests.Set(syphon, "m_level", 1);
+            CombatRulesTests.Set(syphon, "m_souls", souls);
+            CombatRulesTests.Set(syphon, "SOULS_PER_MOB", new[] { 0, 1, 2, 3, 4, 5 });
+            CombatRulesTests.Set(player, "m_soulSyphon", syphon);
             // Two enemies in reach of the tendrils; dead, so the damage itself does nothing here.
-            Polygon[] colliders = { Box(-1, 0, "Player"), Box(1, 0, "Enemy"), Box(2, 0, "Enemy") };
-            SetField(game, "m_colliderList", new List<Polygon>(colliders));
+            Polygon[] colliders = { LevelTests.Box(-1, 0, 1, 2, "Player"), LevelTests.Box(1, 0, 1, 2, "Enemy"), LevelTests.Box(2, 0, 1, 2, "Enemy") };
+            CombatRulesTests.Set(game, "m_colliderList", new List<Polygon>(colliders));
             for (int i = 1; i < colliders.Length; i++)
             {
                 Enemy enemy = (Enemy)RuntimeHelpers.GetUninitializedObject(typeof(Troglodyte));
-                SetField(enemy, "m_aiState", "AIDEAD");
-                SetField(enemy, "m_polygon", colliders[i]);
+                CombatRulesTests.Set(enemy, "m_aiState", "AIDEAD");
+                CombatRulesTests.Set(enemy, "m_polygon", colliders[i]);
                 Field<List<Enemy>>(game, "m_enemyList").Add(enemy);
             }
             DemonBlood blood = (DemonBlood)RuntimeHelpers.GetUninitializedObject(typeof(DemonBlood));
-            SetField(blood, "m_hitting", true);
-            SetField(blood, "m_hitTime", 0.5f);
-            SetField(blood, "m_tendrilRange", 3f);
-            SetField(blood, "m_darknessMax", 10);
-            SetField(blood, "m_darknessMaxEmitter", new ParticleEmitter(null, 0, Vector3.Zero));
+            CombatRulesTests.Set(blood, "m_hitting", true);
+            CombatRulesTests.Set(blood, "m_hitTime", 0.5f);
+            CombatRulesTests.Set(blood, "m_tendrilRange", 3f);
+            CombatRulesTests.Set(blood, "m_darknessMax", 10);
+            CombatRulesTests.Set(blood, "m_darknessMaxEmitter", new ParticleEmitter(null, 0, Vector3.Zero));
             // Each tick moves its points to the tendrils' reach before a player facing right.
-            SetField(blood, "m_hitPolygon", Box(0, 0, null));
+            CombatRulesTests.Set(blood, "m_hitPolygon", LevelTests.Box(0, 0, 1, 2, null));
 
             // Two ticks of half a second, each hitting both enemies: four hits, two syphons.
             blood.UpdateHit(new GameTime());
@@ -387,26 +387,6 @@ namespace Evnelio.Tests
         static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-        }
-
-        /// <summary>Sets a field; an enum field takes the name of its value.</summary>
-        static void SetField(object o, string name, object value)
-        {
-            FieldInfo field = o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-            field.SetValue(o, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, (string)value) : value);
-        }
-
-        /// <summary>A 1 by 2 box from (x, y), its points in order.</summary>
-        static Polygon Box(float x, float y, string tag)
-        {
-            Polygon p = new Polygon();
-            p.Points.Add(new Vector2(x, y));
-            p.Points.Add(new Vector2(x, y + 2));
-            p.Points.Add(new Vector2(x + 1, y + 2));
-            p.Points.Add(new Vector2(x + 1, y));
-            p.BuildEdgesOrdered();
-            p.Tag = tag;
-            return p;
         }
 
         /// <summary>The quests from the built XML data; data content needs no graphics device.</summary>
