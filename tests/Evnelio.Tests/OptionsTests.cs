@@ -23,12 +23,12 @@ namespace Evnelio.Tests
             yield return d.UntilScreen<OptionScreen>();
         }
 
-        /// <summary>Holds a key for at least the given number of frames.</summary>
-        static IEnumerable Hold(GameDriver d, Keys key, int frames)
+        /// <summary>Holds a key until the condition holds, however many updates a frame the game makes.</summary>
+        static IEnumerable Hold(GameDriver d, Keys key, System.Func<bool> until, string what)
         {
             d.Hold(key);
             yield return d.Until(() => Keyboard.GetState().IsKeyDown(key), key + " down");
-            yield return d.Frames(frames);
+            yield return d.Until(until, what);
             d.Release(key);
             yield return d.Until(() => Keyboard.GetState().IsKeyUp(key), key + " up");
             yield return d.Frames(3);
@@ -64,9 +64,9 @@ namespace Evnelio.Tests
         {
             yield return d.ToMainMenu();
             yield return ToOptions(d);
-            yield return Hold(d, Keys.Left, 20);            // music slider
+            yield return Hold(d, Keys.Left, () => Global.MusicVolume < 0.25f, "the music slider to move");
             yield return d.Press(Keys.Down);
-            yield return Hold(d, Keys.Left, 10);            // sound slider
+            yield return Hold(d, Keys.Left, () => Global.SoundVolume < 0.9f, "the sound slider to move");
             yield return d.Press(Keys.Down);
             yield return d.Press(Keys.Enter);               // language: French
             yield return d.Press(Keys.Down);

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Evnelio.Particles;
@@ -127,6 +128,8 @@ namespace Evnelio.Tests
             yield return d.Frames(30);
             yield return d.Press(Keys.Escape);
             yield return d.UntilScreen<PauseMenuScreen>();
+            // The viewer is released once the power log has faded off and is removed.
+            yield return d.Until(() => !d.Screens.GetScreens().OfType<PowerLogScreen>().Any(), "the power log to be removed");
             Assert.Null(Global.SwordViewer);
             // Reopened, the viewer keeps its sword and takes each power's level anew: demon blood
             // from its own line, not from the time spell's.
