@@ -1,6 +1,4 @@
-using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 namespace XMLGameLibrary
@@ -36,7 +34,7 @@ namespace XMLGameLibrary
         public MoveBy[] MoveBy;
         /// <summary>
         /// Inside this namespace, Action resolves to XMLGameLibrary.Action rather than
-        /// System.Action, despite the using System directive.
+        /// System.Action.
         /// </summary>
         public Action[] Actions;
     }
@@ -79,18 +77,18 @@ namespace XMLGameLibrary
         public float DefCDTime = 1.2f;
 
         public string Animation;
-        public Vector3 FXPosition = new Vector3(0f, 0f, 0f);
+        public Vector3 FXPosition = Vector3.Zero;
         /// <summary>
         /// 0.05π radians is about 0.157 rad, or 9 degrees.
         /// </summary>
-        public float FXAngle = (float)Math.PI * 0.05f;
+        public float FXAngle = MathHelper.Pi * 0.05f;
 
         /// <summary>
         /// Without Optional, the XNA content serializer requires this element in the XML; with it,
         /// an absent element leaves Movement at Vector2.Zero. The other public fields carry no such
         /// flag, so their elements must be present.
         /// </summary>
-        [ContentSerializerAttribute(Optional = true)]
+        [ContentSerializer(Optional = true)]
         public Vector2 Movement = Vector2.Zero;
     }
 
@@ -110,11 +108,11 @@ namespace XMLGameLibrary
         public float DefHitTime = 0.2f;
         public float DefCDTime = 1.2f;
 
-        public Vector3 FXPosition = new Vector3(0f, 0f, 0f);
+        public Vector3 FXPosition = Vector3.Zero;
         /// <summary>
         /// 0.05π radians is about 9 degrees, the same default as in Attack and Shot.
         /// </summary>
-        public float FXAngle = (float)Math.PI * 0.05f;
+        public float FXAngle = MathHelper.Pi * 0.05f;
     }
 
     public class LeverDoor
@@ -160,8 +158,8 @@ namespace XMLGameLibrary
         public float DefHitTime = 0.2f;
         public float DefCDTime = 1.2f;
 
-        public Vector3 FXPosition = new Vector3(0f, 0f, 0f);
-        public float FXAngle = (float)Math.PI * 0.05f;
+        public Vector3 FXPosition = Vector3.Zero;
+        public float FXAngle = MathHelper.Pi * 0.05f;
     }
 
     /// <summary>
