@@ -7,12 +7,8 @@
 #endregion
 #region Using Statements
 
-using System;
-using System.IO;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Evnelio.Physics;
 using XNAnimation;

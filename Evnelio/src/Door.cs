@@ -1,11 +1,6 @@
 #region Using Directives
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using Evnelio.Physics;
-using XMLGameLibrary;
 #endregion
 
 namespace Evnelio

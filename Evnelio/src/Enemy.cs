@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using XNAnimation;
-using XNAnimation.Controllers;
 using Evnelio.Physics;
 using Evnelio.Particles;
 using Evnelio.Quests;

@@ -1,12 +1,7 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using System;
-using System.Linq;
-using Evnelio.Physics;
 using System.Collections.Generic;
-using System.Xml.Serialization;
 using XMLGameLibrary;
 
 namespace Evnelio

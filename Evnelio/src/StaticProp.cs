@@ -1,11 +1,5 @@
-using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using XNAnimation.Controllers;
-using XNAnimation.Effects;
-using XNAnimation;
 
 namespace Evnelio
 {
