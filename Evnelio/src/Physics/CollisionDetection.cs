@@ -18,7 +18,7 @@ namespace Evnelio.Physics
         /// Projects every point onto the axis and returns the covered interval in min/max. Assumes
         /// at least one point, because Points[0] seeds both bounds before the loop runs.
         /// </summary>
-        public static void ProjectPolygon(ref Vector2 axis, ref Physics.Polygon polygon, ref float min, ref float max)
+        public static void ProjectPolygon(ref Vector2 axis, ref Polygon polygon, ref float min, ref float max)
         {
             // To project a point on an axis use the dot product
 			Vector2 point = polygon.Points[0];
@@ -45,7 +45,7 @@ namespace Evnelio.Physics
 		/// Does the same work as ProjectPolygon with every point scaled by MULTIPLIER first. For
 		/// example, a point at (1.5, 0) on axis (1, 0) projects to 15000 rather than 1.5.
 		/// </summary>
-		public static void ProjectPolygon2(ref Vector2 axis, ref Physics.Polygon polygon, ref float min, ref float max)
+		public static void ProjectPolygon2(ref Vector2 axis, ref Polygon polygon, ref float min, ref float max)
 		{
 			// To project a point on an axis use the dot product
 			Vector2 point = polygon.Points[0] * MULTIPLIER;
@@ -78,7 +78,7 @@ namespace Evnelio.Physics
 		/// Vector2Int, so precision finer than 1/MULTIPLIER of a unit follows whatever rounding
 		/// Vector2Int applies.
 		/// </summary>
-		public static void ProjectPolygonInt(ref Vector2Int axis, ref Physics.Polygon polygon, ref int min, ref int max)
+		public static void ProjectPolygonInt(ref Vector2Int axis, ref Polygon polygon, ref int min, ref int max)
 		{
 			// To project a point on an axis use the dot product
 			Vector2Int point = new Vector2Int(polygon.Points[0] * MULTIPLIER);
@@ -138,7 +138,7 @@ namespace Evnelio.Physics
         /// WillIntersect tells whether they overlap once A moves by velocity. A disabled polygonB
         /// never collides.
         /// </summary>
-        public static PolygonCollisionResult PolygonCollision(ref Physics.Polygon polygonA, ref Physics.Polygon polygonB, ref Vector2 velocity)
+        public static PolygonCollisionResult PolygonCollision(ref Polygon polygonA, ref Polygon polygonB, ref Vector2 velocity)
         {
             PolygonCollisionResult result = new PolygonCollisionResult();
 			if (polygonB.Enabled) {
@@ -218,11 +218,11 @@ namespace Evnelio.Physics
 		/// Does the same work as PolygonCollision, but runs the projections at MULTIPLIER scale and
 		/// divides the result back down at the end.
 		/// </summary>
-		public static PolygonCollisionResult PolygonCollision2(ref Physics.Polygon _polygonA, ref Physics.Polygon _polygonB, ref Vector2 _velocity)
+		public static PolygonCollisionResult PolygonCollision2(ref Polygon _polygonA, ref Polygon _polygonB, ref Vector2 _velocity)
         {
             PolygonCollisionResult result = new PolygonCollisionResult();
-			Physics.Polygon polygonA = _polygonA;
-			Physics.Polygon polygonB = _polygonB;
+			Polygon polygonA = _polygonA;
+			Polygon polygonB = _polygonB;
 			Vector2 velocity = _velocity * MULTIPLIER;
 
 			if (polygonB.Enabled)
@@ -299,11 +299,11 @@ namespace Evnelio.Physics
 		/// This version uses integer projections. Unlike the others, the edges here are not scaled
 		/// before conversion to Vector2Int.
 		/// </summary>
-		public static PolygonCollisionResult PolygonCollisionInt(ref Physics.Polygon _polygonA, ref Physics.Polygon _polygonB, ref Vector2 _velocity)
+		public static PolygonCollisionResult PolygonCollisionInt(ref Polygon _polygonA, ref Polygon _polygonB, ref Vector2 _velocity)
 		{
 			PolygonCollisionResult result = new PolygonCollisionResult();
-			Physics.Polygon polygonA = _polygonA;
-			Physics.Polygon polygonB = _polygonB;
+			Polygon polygonA = _polygonA;
+			Polygon polygonB = _polygonB;
 			// Velocity is scaled to match the MULTIPLIER-scaled points that ProjectPolygonInt
 			// produces.
 			Vector2Int velocity = new Vector2Int(_velocity * MULTIPLIER);
@@ -365,10 +365,10 @@ namespace Evnelio.Physics
 				if (result.WillIntersect == true && MTVDistance != float.PositiveInfinity)
 				{
 					Vector2Int MTV = MTVAxis * MTVDistance;
-					// Casting MULTIPLIER to float keeps the division in floating point, so
+					// MULTIPLIER is a float, so the division stays in floating point and
 					// fractional results are not truncated.
-					result.MinimumTranslationVector.X = MTV.X / (float)MULTIPLIER;
-					result.MinimumTranslationVector.Y = MTV.Y / (float)MULTIPLIER;
+					result.MinimumTranslationVector.X = MTV.X / MULTIPLIER;
+					result.MinimumTranslationVector.Y = MTV.Y / MULTIPLIER;
 				}
 				else
 				{
@@ -387,7 +387,7 @@ namespace Evnelio.Physics
         /// <summary>
         /// Passing -1 skips no polygon, because no index equals it.
         /// </summary>
-        public static RayCastResult RayCast(Vector2 _point1, Vector2 _point2, List<Physics.Polygon> _polygons, String[] tags)
+        public static RayCastResult RayCast(Vector2 _point1, Vector2 _point2, List<Polygon> _polygons, string[] tags)
         {
             return RayCast(_point1, _point2, _polygons, tags, -1);
         }
@@ -435,7 +435,7 @@ namespace Evnelio.Physics
         /// Returns the point nearest _point1 where the segment crosses any edge of the polygon, or
         /// _point2 if there is none. The last point connects back to the first to close the shape.
         /// </summary>
-        public static Vector2 Intersect(Vector2 _point1, Vector2 _point2, Physics.Polygon _polygon)
+        public static Vector2 Intersect(Vector2 _point1, Vector2 _point2, Polygon _polygon)
         {
             Vector2 point = _point2;
 			Vector2 thisPoint = point;
@@ -465,14 +465,14 @@ namespace Evnelio.Physics
         }
 
 		/// <summary>
-		/// Solves the intersection of two segments with the parametric form. num is the fraction
-		/// along segment 1 to 2, and num2 is the fraction along segment 3 to 4. Both must lie in
-		/// [0, 1] for the segments to cross.
+		/// Solves the intersection of two segments with the parametric form. fraction12 is the
+		/// fraction along segment 1 to 2, and fraction34 is the fraction along segment 3 to 4.
+		/// Both must lie in [0, 1] for the segments to cross.
 		/// </summary>
 		private static Vector2 ProcessIntersection(Vector2 _point1, Vector2 _point2, Vector2 _point3, Vector2 _point4)
 		{
-			float num = (_point4.X - _point3.X) * (_point1.Y - _point3.Y) - (_point4.Y - _point3.Y) * (_point1.X - _point3.X);
-			float num2 = (_point2.X - _point1.X) * (_point1.Y - _point3.Y) - (_point2.Y - _point1.Y) * (_point1.X - _point3.X);
+			float fraction12 = (_point4.X - _point3.X) * (_point1.Y - _point3.Y) - (_point4.Y - _point3.Y) * (_point1.X - _point3.X);
+			float fraction34 = (_point2.X - _point1.X) * (_point1.Y - _point3.Y) - (_point2.Y - _point1.Y) * (_point1.X - _point3.X);
 			float denom = (_point4.Y - _point3.Y) * (_point2.X - _point1.X) - (_point4.X - _point3.X) * (_point2.Y - _point1.Y);
 			Vector2 finalPosition = Vector2.Zero;
 
@@ -480,7 +480,7 @@ namespace Evnelio.Physics
 			// and overlap, the hit is where the overlap starts, nearest _point1.
 			if (Math.Abs(denom) <= 0.00001f)
 			{
-				if (Math.Abs(num) <= 0.00001f && Math.Abs(num2) <= 0.00001f)
+				if (Math.Abs(fraction12) <= 0.00001f && Math.Abs(fraction34) <= 0.00001f)
 				{
 					Vector2 ray = _point2 - _point1;
 					float along3 = Vector2.Dot(_point3 - _point1, ray);
@@ -492,12 +492,12 @@ namespace Evnelio.Physics
 				}
 				return finalPosition;
 			}
-			num /= denom;
-			num2 /= denom;
-			if (num >= 0f && num <= 1f && num2 >= 0f && num2 <= 1f)
+			fraction12 /= denom;
+			fraction34 /= denom;
+			if (fraction12 >= 0f && fraction12 <= 1f && fraction34 >= 0f && fraction34 <= 1f)
 			{
-				finalPosition.X = _point1.X + num * (_point2.X - _point1.X);
-				finalPosition.Y = _point1.Y + num * (_point2.Y - _point1.Y);
+				finalPosition.X = _point1.X + fraction12 * (_point2.X - _point1.X);
+				finalPosition.Y = _point1.Y + fraction12 * (_point2.Y - _point1.Y);
 			}
 			return finalPosition;
 		}
