@@ -82,7 +82,7 @@ namespace Evnelio.Physics
             Vector2 p1;
             Vector2 p2;
             float tempDistance;
-            float tempXDistance;
+            float tempAxisDistance;
             for (int i = 0; i < points.Count; i++)
             {
                 p1 = points[i];
@@ -100,12 +100,12 @@ namespace Evnelio.Physics
                 tempDistance = edges[edges.Count - 1].LengthSquared();
                 if (tempDistance > m_detectDistance)
                     m_detectDistance = tempDistance;
-                tempXDistance = (float)Math.Abs(edges[edges.Count - 1].X);
-                if (tempXDistance > m_detectXDistance)
-                    m_detectXDistance = tempXDistance;
-                tempXDistance = (float)Math.Abs(edges[edges.Count - 1].Y);
-                if (tempXDistance > m_detectYDistance)
-                    m_detectYDistance = tempXDistance;
+                tempAxisDistance = Math.Abs(edges[edges.Count - 1].X);
+                if (tempAxisDistance > m_detectXDistance)
+                    m_detectXDistance = tempAxisDistance;
+                tempAxisDistance = Math.Abs(edges[edges.Count - 1].Y);
+                if (tempAxisDistance > m_detectYDistance)
+                    m_detectYDistance = tempAxisDistance;
             }
             m_detectDistance *= 0.5f;
             m_detectXDistance *= 0.5f;
