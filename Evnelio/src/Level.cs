@@ -39,7 +39,7 @@ namespace Evnelio
         /// Starts equal to FRAME_SKIP so the first Update recomputes the player chunk at once
         /// instead of waiting six frames.
         /// </summary>
-        protected int                       m_frameSkip = 6;
+        protected int                       m_frameSkip = FRAME_SKIP;
         protected const int                 FRAME_SKIP = 6;
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace Evnelio
 
             // A level's life container appears only while its quest flag is still false, so it is
             // never placed again once collected.
-            if ((int)Global.Game.gameLevel == 0 && Global.QuestManager.LifeNecro == false)
+            if (Global.Game.gameLevel == GameplayScreen.GameLevel.NECRO && Global.QuestManager.LifeNecro == false)
             {
                 m_lifeContainer = new LifeContainer(new Vector3(5.0f, 42.0f, 0.0f));
             }
@@ -374,17 +374,9 @@ namespace Evnelio
         /// </summary>
         public virtual void Destroy()
         {
-            Chunk baseChunk;
-            Chunk[,] array = m_chunks;
-            int upperBound = array.GetUpperBound(0);
-            int upperBound2 = array.GetUpperBound(1);
-            for (int i = array.GetLowerBound(0); i <= upperBound; i++)
+            foreach (Chunk chunk in m_chunks)
             {
-                for (int j = array.GetLowerBound(1); j <= upperBound2; j++)
-                {
-                    baseChunk = array[i, j];
-                    baseChunk.Dispose();
-                }
+                chunk.Dispose();
             }
 
             foreach (var item in m_doors)
