@@ -190,20 +190,20 @@ namespace Evnelio
 
         protected override void BuildCollision()
         {
-            Vector3[] _points = new Vector3[4];
+            Vector3[] t_points = new Vector3[4];
 
-            // _points has four entries, so m_polygonPoints must not have more than four points.
+            // t_points has four entries, so m_polygonPoints must not have more than four points.
             for (int i = 0; i < m_polygonPoints.Length; i++)
             {
                 // The collider is narrowed to 95% on X before the base builds it. The culling box
                 // is then widened by 35% on X.
                 m_polygonPoints[i].X *= 0.95f;
-                _points[i] = new Vector3(m_polygonPoints[i], 0f);
+                t_points[i] = new Vector3(m_polygonPoints[i], 0f);
             }
 
             base.BuildCollision();
 
-            m_baseBoundingBox = BoundingBox.CreateFromPoints(_points);
+            m_baseBoundingBox = BoundingBox.CreateFromPoints(t_points);
             m_baseBoundingBox.Max.X *= 1.35f;
             m_baseBoundingBox.Min.X *= 1.35f;
         }
@@ -282,19 +282,19 @@ namespace Evnelio
             m_nearEnemyInfront = false;
             m_nearEnemyInback = false;
 
-            float _updateDistY = UPDATE_Y_DISTANCE;
-            float _updateDist = UPDATE_DISTANCE;
+            float t_updateDistY = UPDATE_Y_DISTANCE;
+            float t_updateDist = UPDATE_DISTANCE;
 
             if (m_aiState == AIState.AIDEAD || m_currentState == CharState.STUN)
             {
-                _updateDistY *= 1.5f;
-                _updateDist *= 1.5f;
+                t_updateDistY *= 1.5f;
+                t_updateDist *= 1.5f;
             }
 
             // Dead or stunned enemies get 1.5 times the limits: 529 * 1.5 = 793.5 squared, about
             // 28.2 units, and 14 * 1.5 = 21 on Y. This lets death and stun play out a little
             // further away.
-            m_updatable = m_distToPlayerSqr < _updateDist && m_distToPlayerY < _updateDistY;
+            m_updatable = m_distToPlayerSqr < t_updateDist && m_distToPlayerY < t_updateDistY;
 
             // When this enemy's Y is greater than the player's, the draw Y limit is 16. Otherwise
             // the tighter 14 update limit is used.
@@ -669,9 +669,9 @@ namespace Evnelio
 
                     // The FX and AttackHit run only when DamageBlock returns false. m_attackHit is
                     // set whether or not anything was struck.
-                    bool killedPlayer = !Global.Game.Player.DamageBlock(t_attack.Damage, m_polygon.Center, (m_position3d + t_fxOffset), true, false);
+                    bool hitPlayer = !Global.Game.Player.DamageBlock(t_attack.Damage, m_polygon.Center, (m_position3d + t_fxOffset), true, false);
 
-                    if (killedPlayer)
+                    if (hitPlayer)
                     {
                         LaunchQuickFX();
                         AttackHit();
@@ -961,11 +961,11 @@ namespace Evnelio
                         t_controlPoints[2] = m_shootTarget + t_differenceYonLine + t_offsetPerShot * i;
                     }
 
-                    Vector2 t_valuesYX = t_controlPoints[2] - t_controlPoints[0];
+                    Vector2 t_startToEnd = t_controlPoints[2] - t_controlPoints[0];
                     // The middle control point sits 70% of the way toward the end point. When
                     // ProjectileHeight is set, its Y is lifted to make an arc, and each extra
                     // projectile is raised further by AddOffset.Y.
-                    t_controlPoints[1] = t_controlPoints[0] + t_valuesYX * 0.7f;
+                    t_controlPoints[1] = t_controlPoints[0] + t_startToEnd * 0.7f;
 
                     if (t_shot.ProjectileHeight != 0f)
                     {
@@ -1077,7 +1077,7 @@ namespace Evnelio
 
         protected virtual void Dead()
         {
-            System.TimeSpan t_time = m_animationController.Time;
+            TimeSpan t_time = m_animationController.Time;
 
             // Within 50 ms of the Death clip's end, the pose is frozen at speed 0 and the enemy is
             // marked complete. This stops all further updates.
@@ -1529,8 +1529,8 @@ namespace Evnelio
             // The FX is placed halfway between the attack's FX point and the player's center.
             t_position += (Global.Game.Player.Polygon.Center3d - t_position) * 0.5f;
 
-            // 1.5707964 is pi/2 radians, a quarter turn about X.
-            m_quickFX.Rotation = new Vector3(1.5707964f, m_attacks[m_currentAttack].FXAngle, 0f);
+            // A quarter turn about X.
+            m_quickFX.Rotation = new Vector3(MathHelper.PiOver2, m_attacks[m_currentAttack].FXAngle, 0f);
             m_quickFX.Position = t_position;
             m_quickFX.Start();
         }
@@ -1539,39 +1539,39 @@ namespace Evnelio
         {
             base.NearEnemy(_enemy);
             m_nearEnemy = true;
-            bool _inFront = false;
-            bool _playerInFront = false;
+            bool t_inFront = false;
+            bool t_playerInFront = false;
 
             if (m_movementFacing == Facing.LEFT)
             {
                 if (_enemy.Position.X < m_position.X)
                 {
-                    _inFront = true;
+                    t_inFront = true;
                 }
 
                 if (Global.Game.Player.Position.X < m_position.X)
                 {
-                    _playerInFront = true;
+                    t_playerInFront = true;
                 }
             }
             else
             {
                 if (_enemy.Position.X > m_position.X)
                 {
-                    _inFront = true;
+                    t_inFront = true;
                 }
 
                 if (Global.Game.Player.Position.X > m_position.X)
                 {
-                    _playerInFront = true;
+                    t_playerInFront = true;
                 }
             }
 
-            if (_inFront)
+            if (t_inFront)
             {
                 // Another enemy blocking the way to the player pauses pursuit for 2 s. An enemy
                 // ahead also ends a move step or patrol leg.
-                if (_playerInFront && m_aiState == AIState.PURSUING)
+                if (t_playerInFront && m_aiState == AIState.PURSUING)
                 {
                     ToWaiting(2f);
                 }
@@ -1596,7 +1596,7 @@ namespace Evnelio
         protected Vector2 CheckDashIntersect(Vector2 _target)
         {
             Vector2 t_targetPoint = _target;
-            DashCastResult _intersectStruct;
+            DashCastResult t_intersectStruct;
 
             for (int i = 0; i < 5; i++)
             {
@@ -1605,11 +1605,11 @@ namespace Evnelio
                 Vector2 t_caster = new Vector2(m_position.X, m_position.Y + 0.81f * i + 0.2f);
                 Vector2 t_testTarget = t_targetPoint + new Vector2(0f, 0.81f * i + 0.2f);
 
-                _intersectStruct = DashCast(t_caster, new Vector2(_target.X, _target.Y + 0.81f * i + 0.2f), true);
+                t_intersectStruct = DashCast(t_caster, new Vector2(_target.X, _target.Y + 0.81f * i + 0.2f), true);
 
-                if (Vector2.DistanceSquared(t_caster, _intersectStruct.intersectionPoint) < Vector2.DistanceSquared(t_caster, t_testTarget))
+                if (Vector2.DistanceSquared(t_caster, t_intersectStruct.intersectionPoint) < Vector2.DistanceSquared(t_caster, t_testTarget))
                 {
-                    t_targetPoint = _intersectStruct.intersectionPoint;
+                    t_targetPoint = t_intersectStruct.intersectionPoint;
                 }
             }
 
