@@ -137,14 +137,14 @@ namespace Evnelio
 
                     // The Y cap is frozen after death. ToAiDead sets it to 10 and it must not be
                     // overwritten.
-                    m_maxYVelocity = m_defaultMaxVelocity * System.Math.Abs(m_direction.Y);
+                    m_maxYVelocity = m_defaultMaxVelocity * Math.Abs(m_direction.Y);
                 }
 
                 
 
                 // Example: direction (0.6, 0.8) with default 5 gives X cap 3 and Y cap 4, so both
                 // axes arrive together.
-                m_maxVelocity = m_defaultMaxVelocity * System.Math.Abs(m_direction.X);
+                m_maxVelocity = m_defaultMaxVelocity * Math.Abs(m_direction.X);
 
                 if (m_flapSound)
                 {
@@ -255,8 +255,8 @@ namespace Evnelio
                 PolygonCollisionResult result;
                 // Only ColliderList[0] is tested for the stab, so the hitbox is checked against
                 // that one collider alone.
-                Polygon poly2 = Global.Game.ColliderList[0];
-                result = CollisionDetection.PolygonCollision(ref poly, ref poly2, ref m_velocity);
+                Polygon playerPoly = Global.Game.ColliderList[0];
+                result = CollisionDetection.PolygonCollision(ref poly, ref playerPoly, ref m_velocity);
                 if (result.WillIntersect)
                 {
                     Vector3 modVector = m_attacks[m_currentAttack].FXPosition;
@@ -478,7 +478,7 @@ namespace Evnelio
         protected override void DashHit(Dash _dash)
         {
             m_velocity = Vector2.Zero;
-            Vector2 _startPos = m_position;
+            Vector2 oldPos = m_position;
 
             // Lerp rate is (speed + 2·length)/length per second. Example: speed 10 and length 5
             // gives 4, so the dash takes 0.25s. m_dashLength must be non-zero, which the distance
@@ -518,24 +518,24 @@ namespace Evnelio
             }
 
             m_position = Vector2.Lerp(m_dashStart, m_dashTarget, m_dashLerpValue);
-            Vector2 vecTo = m_position - _startPos;
+            Vector2 diff = m_position - oldPos;
             // The polygon does not follow m_position by itself, so it is moved by the same delta.
-            m_polygon.Offset(vecTo);
+            m_polygon.Offset(diff);
 
             Polygon poly = new Polygon();
             // The sweep quad spans this frame's path plus 2.5 units ahead in the facing direction,
             // 2 units tall, so a fast frame cannot skip past the player.
-            float divider = 2.5f * (int)m_movementFacing;
-            poly.Points.Add(m_position + new Vector2(divider, -1));
-            poly.Points.Add(m_position + new Vector2(divider, 1));
-            poly.Points.Add(_startPos + new Vector2(0, 1));
-            poly.Points.Add(_startPos + new Vector2(0, -1));
+            float offset = 2.5f * (int)m_movementFacing;
+            poly.Points.Add(m_position + new Vector2(offset, -1));
+            poly.Points.Add(m_position + new Vector2(offset, 1));
+            poly.Points.Add(oldPos + new Vector2(0, 1));
+            poly.Points.Add(oldPos + new Vector2(0, -1));
             poly.BuildEdgesOrdered();
             PolygonCollisionResult result = new PolygonCollisionResult();
             result.WillIntersect = false;
-            Polygon levelPoly = Global.Game.ColliderList[0];
+            Polygon playerPoly = Global.Game.ColliderList[0];
             Vector2 velocity = Vector2.Zero;
-            result = CollisionDetection.PolygonCollision(ref poly, ref levelPoly, ref velocity);
+            result = CollisionDetection.PolygonCollision(ref poly, ref playerPoly, ref velocity);
 
             if (result.WillIntersect && _dash.Damage > 0 && !m_dashHit)
             {
@@ -809,16 +809,16 @@ namespace Evnelio
 
         protected Boolean DashPossible(Vector2 _pos)
         {
-            Vector2 vecToPlayer = _pos - m_position;
+            Vector2 vecToTarget = _pos - m_position;
             Vector2 dir = new Vector2((int)m_movementFacing, 0);
             // Angle between the facing ray and the target. Example: facing right with the target
             // straight up gives -π/2, which is outside the 70° cone.
-            float angle1 = (float)(Math.Atan2(dir.Y, dir.X) - Math.Atan2(vecToPlayer.Y, vecToPlayer.X));
-            Boolean inCone = (angle1 >= 0 ? angle1 < DASH_ANGLE : angle1 > -DASH_ANGLE);
+            float angle = (float)(Math.Atan2(dir.Y, dir.X) - Math.Atan2(vecToTarget.Y, vecToTarget.X));
+            Boolean inCone = (angle >= 0 ? angle < DASH_ANGLE : angle > -DASH_ANGLE);
             if (!inCone)
             {
                 // Handles angles that wrap past +π. A difference near 2π is really a small angle.
-                inCone = (Math.PI * 2 - angle1) < DASH_ANGLE;
+                inCone = (Math.PI * 2 - angle) < DASH_ANGLE;
             }
 
             return inCone;
