@@ -96,7 +96,7 @@ namespace Evnelio
         {
             base.Pursuing();
             RayCastResult rc = CollisionDetection.RayCast(m_polygon.Center, Global.Game.Player.Polygon.Center,
-                    Global.Game.ColliderList, m_attackCheckCheckBlockers, (int)ID);
+                    Global.Game.ColliderList, m_attackCheckBlockers, (int)ID);
             if (!m_pure)
             {
                 if (m_distToPlayerX < m_shortDistance && (!rc.Intersect))
@@ -122,8 +122,8 @@ namespace Evnelio
                     {
                         // The ground ahead is compared with a band of 1.4 to 1.6. Outside that
                         // band, meaning a drop or a step, the enemy taunts instead of running off.
-                        float x = CheckGroundIrregularity();
-                        if (x > 1.6f || x < 1.4f)
+                        float dist = CheckGroundIrregularity();
+                        if (dist > 1.6f || dist < 1.4f)
                         {
                             if (m_currentState != CharState.TAUNT)
                             {
@@ -234,8 +234,8 @@ namespace Evnelio
             base.PlayerInSight();
             // Sight does not interrupt waiting, stun or an attack in progress.
             if (m_currentState != CharState.DEAD && (
-                (int) m_aiState != (int) AIState.WAITING &&
-                (int)m_aiState != (int)AIState.AISTUNNED &&
+                m_aiState != AIState.WAITING &&
+                m_aiState != AIState.AISTUNNED &&
                 m_aiState != AIState.ACTION))
             {
                 ToPursuing();
@@ -245,7 +245,7 @@ namespace Evnelio
         {
             base.PlayerOutOfSight();
             if (m_currentState != CharState.DEAD &&
-                (int)m_aiState !=(int) AIState.AISTUNNED && m_aiState != AIState.ACTION)
+                m_aiState != AIState.AISTUNNED && m_aiState != AIState.ACTION)
             {
                 ToIdling();
             }
@@ -281,13 +281,13 @@ namespace Evnelio
         protected override void AttackSwoosh()
         {
             base.AttackSwoosh();
-            string s = m_animationController.AnimationClip.Name;
+            string clipName = m_animationController.AnimationClip.Name;
             // The sound is picked by animation clip name, so renaming clips silences attacks.
-            if (s == "Quick" || s == "Heavy" || s == "Dash")
+            if (clipName == "Quick" || clipName == "Heavy" || clipName == "Dash")
             {
                 Global.Game.Play2DSound(m_sfxStab, Global.Game.RandomFloat(-.2f, .2f), m_position);
             }
-            else if (s == "Quick2")
+            else if (clipName == "Quick2")
             {
                 Global.Game.Play2DSound(m_sfxSlash, Global.Game.RandomFloat(-.2f, .2f), m_position);
             }
@@ -295,7 +295,7 @@ namespace Evnelio
 
         protected string[] m_endCheckBlockers = new string[]{ "Level" };
         protected string[] m_obstacles = new string[] { "Level", "Enemy" };
-        protected string[] m_attackCheckCheckBlockers = new string[] { "Level", "Enemy" };
+        protected string[] m_attackCheckBlockers = new string[] { "Level", "Enemy" };
 
         protected Vector2 m_endCheckVec = new Vector2(1.5f, 0);
         protected Vector2 m_endCheckDownVec = new Vector2(0, -2);
