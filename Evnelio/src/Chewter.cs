@@ -192,9 +192,9 @@ namespace Evnelio
         // attacks, then squared. For example, ranges 4 and 8 give 6, stored as 36. An action with
         // no attacks divides 0 by 0 and stores NaN.
         actionRange = 0f;
-        for (int _c = 0; _c < m_actions[c].Attacks.Length; _c++)
+        for (int i = 0; i < m_actions[c].Attacks.Length; i++)
         {
-          actionRange += m_shots[(int)m_actions[c].Attacks[_c].Y].MaxRange;
+          actionRange += m_shots[(int)m_actions[c].Attacks[i].Y].MaxRange;
         }
         actionRange = actionRange / m_actions[c].Attacks.Length;
         m_actionRanges[c] = actionRange * actionRange;
@@ -438,21 +438,21 @@ namespace Evnelio
       float distFromGround = 0f;
 
       // The facing enum value is used as a sign, so -m_endCheckVec probes behind.
-      Vector2 rayCastLength = m_polygon.Center +
+      Vector2 rayCastAhead = m_polygon.Center +
         _checkVec * (int)m_movementFacing;
 
-      Vector2 rayCastDown = rayCastLength + m_endCheckDownVec;
+      Vector2 rayCastDown = rayCastAhead + m_endCheckDownVec;
 
       RayCastResult result =
-        CollisionDetection.RayCast(rayCastLength, rayCastDown,
+        CollisionDetection.RayCast(rayCastAhead, rayCastDown,
         Global.Game.ColliderList, m_endCheckBlockers);
 
-      if (!CollisionDetection.RayCast(m_polygon.Center, rayCastLength,
+      if (!CollisionDetection.RayCast(m_polygon.Center, rayCastAhead,
         Global.Game.ColliderList, m_endCheckBlockers).Intersect)
       {
         // Find distance to the new ground
         distFromGround = Vector2.
-          DistanceSquared(rayCastLength, result.IntersectPoint);
+          DistanceSquared(rayCastAhead, result.IntersectPoint);
       }
 
       return distFromGround;
