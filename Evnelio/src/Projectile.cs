@@ -104,19 +104,17 @@ namespace Evnelio
                         // about the requested world speed.
                         m_lerpValue += m_speed * Global.Game.DeltaTime;
 
-                        Vector2 _v1 = Bezier(m_points, m_lerpValue);
+                        Vector2 _nextPoint = Bezier(m_points, m_lerpValue);
 
                         // Velocity is the step to the next curve point, so it is measured per
                         // frame and not scaled by DeltaTime again.
-                        m_velocity = _v1 - m_position;
+                        m_velocity = _nextPoint - m_position;
 
-                        Vector2 _v = (_v1 - m_position);
-                        Vector2 _vLast = _v;
-                        Vector2 _vMod = new Vector2(0, 1);
+                        Vector2 _up = new Vector2(0, 1);
 
                         // The rotation is the angle between +Y and the direction of travel, so the
                         // model's up axis turns to face along the path.
-                        float _rot = (float)Math.Atan2(_vMod.Y, _vMod.X) - (float)Math.Atan2(_vLast.Y, _vLast.X);
+                        float _rot = (float)Math.Atan2(_up.Y, _up.X) - (float)Math.Atan2(m_velocity.Y, m_velocity.X);
                         m_rotationMatrix = Matrix.CreateFromYawPitchRoll(0, 0, -_rot);
                     }
 
@@ -181,35 +179,35 @@ namespace Evnelio
             bool _hitWall = false;
             PolygonCollisionResult _r = new PolygonCollisionResult();
 
-            Polygon _tP;
+            Polygon _collider;
             Vector2 _polyCenter = m_polygon.Center;
 
             // Every collider is checked, and hits are only recorded in this loop; the hit handlers
             // run after it, so one frame can call both HitTarget and HitWall.
             for (int i = 0; i < Global.Game.ColliderList.Count; i++)
             {
-                _tP = Global.Game.ColliderList[i];
+                _collider = Global.Game.ColliderList[i];
 
-                if (_tP != null && _tP.Enabled && _tP.Edges.Count > 0)
+                if (_collider != null && _collider.Enabled && _collider.Edges.Count > 0)
                 {
-                    Vector2 _center = _tP.Center;
+                    Vector2 _center = _collider.Center;
                     float _distX = ((_polyCenter.X > _center.X) ? _polyCenter.X - _center.X : _center.X - _polyCenter.X);
                     float _distY = ((_polyCenter.Y > _center.Y) ? _polyCenter.Y - _center.Y : _center.Y - _polyCenter.Y);
 
                     // A cheap axis-distance check with each collider's detect range skips the full
                     // polygon test for distant shapes.
-                    if (_distX < _tP.DetectXDistance && _distY < _tP.DetectYDistance)
+                    if (_distX < _collider.DetectXDistance && _distY < _collider.DetectYDistance)
                     {
                         _r.WillIntersect = false;
-                        _r = CollisionDetection.PolygonCollision(ref m_polygon, ref _tP, ref m_velocity);
+                        _r = CollisionDetection.PolygonCollision(ref m_polygon, ref _collider, ref m_velocity);
 
                         if (_r.WillIntersect)
                         {
-                            if (_tP.Tag == m_target)
+                            if (_collider.Tag == m_target)
                             {
                                 _hitTarget = true;
                             }
-                            else if (_tP.Tag == "Level")
+                            else if (_collider.Tag == "Level")
                             {
                                 _hitWall = true;
                             }
@@ -477,25 +475,25 @@ namespace Evnelio
         {
             // There are n−1 rows because the last lerp is done outside the table. With three
             // points that is two rows, and the result is lerp(lerp(p0,p1), lerp(p1,p2)).
-            Vector2[,] _array = new Vector2[_points.Length - 1, _points.Length];
+            Vector2[,] _table = new Vector2[_points.Length - 1, _points.Length];
             Vector2 _result = Vector2.Zero;
 
             int i, j;
 
             for (i = 0; i < _points.Length; i++)
             {
-                _array[0, i] = _points[i];
+                _table[0, i] = _points[i];
             }
 
-            for (i = 1; i < _array.GetLength(0); i++)
+            for (i = 1; i < _table.GetLength(0); i++)
             {
-                for (j = 0; j < _array.GetLength(1) - i; j++)
+                for (j = 0; j < _table.GetLength(1) - i; j++)
                 {
-                    _array[i, j] = Vector2.Lerp(_array[i - 1, j], _array[i - 1, j + 1], _t);
+                    _table[i, j] = Vector2.Lerp(_table[i - 1, j], _table[i - 1, j + 1], _t);
                 }
             }
 
-            _result = Vector2.Lerp(_array[_array.GetLength(0) - 1, 0], _array[_array.GetLength(0) - 1, 1], _t);
+            _result = Vector2.Lerp(_table[_table.GetLength(0) - 1, 0], _table[_table.GetLength(0) - 1, 1], _t);
             return _result;
         }
 
