@@ -165,7 +165,7 @@ namespace Evnelio
         List<Enemy> m_enemyList = new List<Enemy>();
         List<Item> m_itemList = new List<Item>();
         public Vector2 HalfPixel = Vector2.Zero;
-        System.Random random = new System.Random();
+        Random random = new Random();
         List<BasePostProcess> m_postProcesses = new List<BasePostProcess>();
         List<Physics.Polygon> m_colliderList;
         int m_levelFirstColliderID;
@@ -810,7 +810,7 @@ namespace Evnelio
             {
                 Global.LoadingScreen.EndLoading();
             }
-            System.GC.Collect();
+            GC.Collect();
             PlayLevelSong(gameLevel);
             if (gameLevel == GameLevel.ARENA)
             {
@@ -1107,10 +1107,10 @@ namespace Evnelio
                 m_enabledColliders = 0;
                 for (int i = m_colliderList.Count - 1; i >= m_levelFirstColliderID; --i)
                 {
-                    Vector2 l_v = m_player.Position;
-                    Vector2 l_l = m_colliderList[i].Center;
+                    Vector2 l_playerPos = m_player.Position;
+                    Vector2 l_center = m_colliderList[i].Center;
                     float l_distance;
-                    Vector2.DistanceSquared(ref l_v, ref l_l, out l_distance);
+                    Vector2.DistanceSquared(ref l_playerPos, ref l_center, out l_distance);
                     bool l_isClose = l_distance < m_colliderList[i].DetectDistance * 1.5f;
                     if (m_colliderList[i].Enabled && m_colliderList[i].DistanceToggleable && !l_isClose)
                     {
@@ -1406,7 +1406,7 @@ namespace Evnelio
             get { return m_level; }
         }
 
-        public System.Random Random
+        public Random Random
         {
             get { return random; }
         }
@@ -1771,7 +1771,7 @@ namespace Evnelio
         protected void PlayLevelSong(GameLevel _level)
         {
             // Picks uniformly among the level's own theme and two shared tracks.
-            int num = Random.Next(3);
+            int l_songIndex = Random.Next(3);
             EvnelioGame.Music[] l_songs = new EvnelioGame.Music[3];
 
             if (_level != GameLevel.ARENA)
@@ -1790,7 +1790,7 @@ namespace Evnelio
                 }
                 l_songs[1] = EvnelioGame.Music.LEVEL1;
                 l_songs[2] = EvnelioGame.Music.LEVEL2;
-                ((EvnelioGame)ScreenManager.Game).PlaySong(l_songs[num]);
+                ((EvnelioGame)ScreenManager.Game).PlaySong(l_songs[l_songIndex]);
             }
             else
             {
