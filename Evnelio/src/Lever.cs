@@ -13,7 +13,7 @@ namespace Evnelio
 		public bool IsLife;
 		
 		private bool								m_lateInit;
-		protected Evnelio.Physics.Polygon		m_polygon;
+		protected Physics.Polygon					m_polygon;
 		protected Vector3							m_position;
 		protected Quaternion						m_rotation;
 		protected Vector3							m_wantedMove;

@@ -26,8 +26,8 @@ namespace Evnelio
 
         protected SoundEffect m_sfxActivate;
 
-        protected Evnelio.Particles.ParticleEmitter m_particleEmitter;
-        protected Evnelio.Particles.LifeContainerFX m_lifeFX;
+        protected ParticleEmitter m_particleEmitter;
+        protected LifeContainerFX m_lifeFX;
 
         public bool Visible = true;
 

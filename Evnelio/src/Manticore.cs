@@ -27,7 +27,7 @@ namespace Evnelio
 
         protected SoundEffect m_sfxDash, m_sfxDeath, m_sfxHorn, m_sfxThrow, m_sfxSlash;
 
-        protected Evnelio.Particles.ManticoreExplosionFX m_explFx;
+        protected Particles.ManticoreExplosionFX m_explFx;
 
         protected int m_default_health = 15;
 
@@ -200,14 +200,14 @@ namespace Evnelio
             if (m_distToPlayerX > m_mediumDistance)
             {
                 // Target point 3 units from the player, on the side facing this enemy.
-                Vector2 cp = Global.Game.Player.Position + Vector2.Normalize(m_position - Global.Game.Player.Position) * 3;
-                Vector2 p = CheckDashIntersect(cp);
+                Vector2 target = Global.Game.Player.Position + Vector2.Normalize(m_position - Global.Game.Player.Position) * 3;
+                Vector2 reached = CheckDashIntersect(target);
                 // Only horizontal blocking counts, because the Y difference is removed before
                 // comparing.
-                p.Y = cp.Y;
+                reached.Y = target.Y;
                 // If the dash ray reaches the target within 0.1 units, the way is clear and a
                 // throw is chosen; otherwise it dashes.
-                if (Vector2.DistanceSquared(p, cp) < 0.010000001f)
+                if (Vector2.DistanceSquared(reached, target) < 0.010000001f)
                     ToAction((int)Actions.THROW);
                 else
                     ToAction((int)Actions.DASH);
