@@ -12,7 +12,7 @@ namespace Evnelio
         protected const int SPEED = 6;
         protected const int ACCELERATION = 1;
         public Vector3 Position;
-        protected LifeLeverCounterFX m_healthFX;
+        protected LifeLeverCounterFX m_counterFX;
         public ParticleEmitter TrailEmitter;
         protected float m_speed;
         protected Vector3 m_targetPosition;
@@ -21,21 +21,21 @@ namespace Evnelio
 
         public LifeContainerCounter()
         {
-            m_healthFX = new LifeLeverCounterFX(Global.Game.ScreenManager.Game, Global.Game.content);
-            m_healthFX.Initialize();
+            m_counterFX = new LifeLeverCounterFX(Global.Game.ScreenManager.Game, Global.Game.content);
+            m_counterFX.Initialize();
             // Disabled emitter marks the orb as unlaunched; Launch only acts while it is off.
-            TrailEmitter = new ParticleEmitter(m_healthFX, 35, Vector3.Zero);
+            TrailEmitter = new ParticleEmitter(m_counterFX, 35, Vector3.Zero);
             TrailEmitter.Enabled = false;
         }
 
         public void Destroy()
         {
-            m_healthFX.Dispose();
+            m_counterFX.Dispose();
         }
 
         public void Update(GameTime _gameTime)
         {
-            m_healthFX.Update(_gameTime);
+            m_counterFX.Update(_gameTime);
             if (TrailEmitter.Enabled)
             {
                 // Speed ramps by 1 per unit time up to 6, so it reaches full speed after about six
@@ -76,8 +76,8 @@ namespace Evnelio
 
         public void Draw(GameTime _gameTime)
         {
-            m_healthFX.SetCamera(Global.Game.View, Global.Game.Projection);
-            m_healthFX.Draw(_gameTime);
+            m_counterFX.SetCamera(Global.Game.View, Global.Game.Projection);
+            m_counterFX.Draw(_gameTime);
         }
 
         public void Launch(Vector3 _position)
