@@ -174,10 +174,10 @@ namespace Evnelio
       // Long distance is the largest MaxRange of any shot, squared below. For example, max ranges
       // 6 and 9 give 81.
       m_longDistance = 0f;
-      foreach (var a in m_shots)
+      foreach (var shot in m_shots)
       {
-        if (a.MaxRange > m_longDistance)
-          m_longDistance = a.MaxRange;
+        if (shot.MaxRange > m_longDistance)
+          m_longDistance = shot.MaxRange;
       }
 
       // Squared so it can be compared directly with m_distToPlayerSqr without a square root.
