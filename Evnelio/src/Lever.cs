@@ -1,10 +1,6 @@
 #region Using Directives
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using XMLGameLibrary;
 #endregion
 
 namespace Evnelio
@@ -17,7 +13,7 @@ namespace Evnelio
 		public bool IsLife;
 		
 		private bool								m_lateInit;
-		protected Evnelio.Physics.Polygon		m_polygon;
+		protected Physics.Polygon					m_polygon;
 		protected Vector3							m_position;
 		protected Quaternion						m_rotation;
 		protected Vector3							m_wantedMove;

@@ -1,9 +1,7 @@
 #region Using Statements
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Evnelio.Physics;
 using Evnelio.Particles;
 
@@ -28,8 +26,8 @@ namespace Evnelio
 
         protected SoundEffect m_sfxActivate;
 
-        protected Evnelio.Particles.ParticleEmitter m_particleEmitter;
-        protected Evnelio.Particles.LifeContainerFX m_lifeFX;
+        protected ParticleEmitter m_particleEmitter;
+        protected LifeContainerFX m_lifeFX;
 
         public bool Visible = true;
 
