@@ -1,9 +1,5 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using XNAnimation.Controllers;
-using XNAnimation.Effects;
-using XNAnimation;
 
 namespace Evnelio
 {

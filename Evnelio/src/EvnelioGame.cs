@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using Evnelio.Quests;
@@ -14,7 +10,7 @@ namespace Evnelio
     /// <summary>
     /// This is the main type for your game
     /// </summary>
-    public class EvnelioGame : Microsoft.Xna.Framework.Game
+    public class EvnelioGame : Game
     {
 
         /// <summary>

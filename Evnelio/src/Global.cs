@@ -1,15 +1,9 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using EasyStorage;
 using Evnelio.SwordViewer;
-using XNAnimation.Controllers;
-using XNAnimation.Effects;
-using XNAnimation;
 using Evnelio.Quests;
 
 namespace Evnelio

@@ -1,4 +1,4 @@
-using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Evnelio
 {
@@ -12,7 +12,7 @@ namespace Evnelio
             m_scaleLerp = 1f;
             m_scaleIndex = 1;
 
-            LoadTexture(Global.ScreenManager.Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/Effects/tex_lensFlareRainbow"));
+            LoadTexture(Global.ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_lensFlareRainbow"));
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Evnelio {
     /// <summary>
     /// This GameComponent tracks Profiler time data once per second.
     /// </summary>
-    internal class ProfilerComponent : Microsoft.Xna.Framework.GameComponent {
+    internal class ProfilerComponent : GameComponent {
         //Total elapsed time, in seconds
         double totalTime = 0.0;
 

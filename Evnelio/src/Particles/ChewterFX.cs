@@ -41,7 +41,7 @@ namespace Evnelio.Particles
             settings.MinEndSize = .6f;
             settings.MaxEndSize = .8f;
 
-            settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.NonPremultiplied;
+            settings.BlendState = BlendState.NonPremultiplied;
             settings.MinColor = new Color(0.8f, 0.8f, 0.8f);
             settings.MaxColor = new Color(1f, 1f, 1f);
         }

@@ -42,7 +42,7 @@ namespace Evnelio.Particles
             settings.MinEndSize = 1.5f;
             settings.MaxEndSize = 1.8f;
 
-            settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
+            settings.BlendState = BlendState.Additive;
             settings.MinColor = new Color(0.8f, 0.8f, 0.8f);
             settings.MaxColor = new Color(1f, 1f, 1f);
         }

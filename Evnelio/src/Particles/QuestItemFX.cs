@@ -1,4 +1,7 @@
-using Evnelio;
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Evnelio.Particles
 {
@@ -7,7 +10,7 @@ namespace Evnelio.Particles
     /// </summary>
     class QuestItemFX : ParticleSystem
     {
-        public QuestItemFX(Microsoft.Xna.Framework.Game game, Microsoft.Xna.Framework.Content.ContentManager content)
+        public QuestItemFX(Game game, ContentManager content)
             : base(game, content)
         { }
 
@@ -22,7 +25,7 @@ namespace Evnelio.Particles
             // fills.
             settings.MaxParticles = 50;
 
-            settings.Duration = System.TimeSpan.FromSeconds(1.5);
+            settings.Duration = TimeSpan.FromSeconds(1.5);
 
             settings.MinHorizontalVelocity = -3;
             settings.MaxHorizontalVelocity = 3;
@@ -41,10 +44,10 @@ namespace Evnelio.Particles
             settings.MinEndSize = 1.25f;
             settings.MaxEndSize = 1.75f;
 
-            settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
+            settings.BlendState = BlendState.Additive;
 
-            settings.MinColor = new Microsoft.Xna.Framework.Color(0.8f, 0.8f, 1f);
-            settings.MaxColor = new Microsoft.Xna.Framework.Color(1f, 1f, 1f);
+            settings.MinColor = new Color(0.8f, 0.8f, 1f);
+            settings.MaxColor = new Color(1f, 1f, 1f);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Evnelio.Particles
             // to about half its size over its life.
             settings.MaxEndSize = 0.4f;
 
-            settings.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
+            settings.BlendState = BlendState.Additive;
         }
     }
 }

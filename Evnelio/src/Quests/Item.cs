@@ -1,10 +1,5 @@
-using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using System.Xml.Serialization;
-
+using Microsoft.Xna.Framework.Audio;
 
 using Evnelio.Physics;
 using Evnelio.Particles;
@@ -32,8 +27,8 @@ namespace Evnelio.Quests
 
         protected int m_hitAmount;
 
-        protected Microsoft.Xna.Framework.Audio.SoundEffect m_sfxHit;
-        protected Microsoft.Xna.Framework.Audio.SoundEffect m_sfxComplete;
+        protected SoundEffect m_sfxHit;
+        protected SoundEffect m_sfxComplete;
         
         //Constructor
         public Item(XMLItemBase _xmlItemBase, ItemPart.ItemPartState _state, Matrix _transform, int _polyID)
@@ -99,12 +94,12 @@ namespace Evnelio.Quests
             // An empty sound name leaves the sound null, and the play calls check for that.
             if (m_xmlItemBase.HitSound != "")
             {
-                m_sfxHit = Global.ScreenManager.Game.Content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>("Audio/Sounds/" + m_xmlItemBase.HitSound);
+                m_sfxHit = Global.ScreenManager.Game.Content.Load<SoundEffect>("Audio/Sounds/" + m_xmlItemBase.HitSound);
             }
 
             if (m_xmlItemBase.CompleteSound != "")
             {
-                m_sfxComplete = Global.ScreenManager.Game.Content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>("Audio/Sounds/" + m_xmlItemBase.CompleteSound);
+                m_sfxComplete = Global.ScreenManager.Game.Content.Load<SoundEffect>("Audio/Sounds/" + m_xmlItemBase.CompleteSound);
             }
             
         }

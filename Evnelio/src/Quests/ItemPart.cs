@@ -1,8 +1,6 @@
 using XMLGameLibrary;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Audio;
 
 namespace Evnelio.Quests
 {

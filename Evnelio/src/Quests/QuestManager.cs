@@ -1,10 +1,7 @@
 using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using System.IO;
-using EasyStorage;
 
 using XMLGameLibrary;
 
@@ -400,7 +397,7 @@ namespace Evnelio.Quests
                                  // LoadStep maps each step number to a tag by position.
                                  writer.WriteLine(SaveTags[0] + "=");
                                  writer.WriteLine(SaveTags[1] + "=" + DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                                 writer.WriteLine(SaveTags[2] + "=" + (Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                 writer.WriteLine(SaveTags[2] + "=" + (Global.TimePlayed + (DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                  writer.WriteLine(SaveTags[3] + "=" + (int)GameProg);
                                  writer.WriteLine(SaveTags[4] + "=" + Difficulty);
                                  writer.WriteLine(SaveTags[5] + "=" + LifeNecro);
@@ -492,7 +489,7 @@ namespace Evnelio.Quests
                              {
                                  writer.WriteLine("");
                                  writer.WriteLine(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                                 writer.WriteLine((Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                 writer.WriteLine((Global.TimePlayed + (DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                  writer.WriteLine((int)GameProg);
                                  writer.WriteLine(LifeNecro);
                                  writer.WriteLine(LifeCastle);
@@ -771,7 +768,7 @@ namespace Evnelio.Quests
                 if (Global.SaveDevice.IsReady && Global.QuestManager.GameProg >= GameProgress.END_GAME && Global.SaveDevice.IsReady)
                 {
                     // Taken now: DeleteSave below clears TimePlayed before the write may run.
-                    DateTime timePlayed = Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed);
+                    DateTime timePlayed = Global.TimePlayed + (DateTime.Now - Global.StartPlayed);
                     Global.SaveDevice.SaveAsync(
                         // The container for the file
                         Global.containerName,
@@ -877,7 +874,7 @@ namespace Evnelio.Quests
                 if (Global.SaveDevice.IsReady && Global.QuestManager.GameProg >= GameProgress.END_GAME && Global.SaveDevice.IsReady)
                 {
                     // Taken now: DeleteSave below clears TimePlayed before the write may run.
-                    DateTime timePlayed = Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed);
+                    DateTime timePlayed = Global.TimePlayed + (DateTime.Now - Global.StartPlayed);
                     Global.SaveDevice.SaveAsync(
                         // The container for the file
                         Global.containerName,
