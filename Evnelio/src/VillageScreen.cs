@@ -67,8 +67,8 @@ namespace Evnelio
 
             int height = ScreenManager.GraphicsDevice.Viewport.Height;
             int width = ScreenManager.GraphicsDevice.Viewport.Width;
-            int rad = (int)(height * 1.5f);
-            int rad2 = (int)(width * 0.2f);
+            int itemHeight = (int)(height * 1.5f);
+            int itemWidth = (int)(width * 0.2f);
 
             Vector2 portalDim = new Vector2(width * 0.413f, height * 0.241f);
             Vector2 wideMapDim = new Vector2(width * 0.74f, height * 0.241f);
@@ -76,7 +76,7 @@ namespace Evnelio
             Color col = new Color(255, 211, 0);
             
             // Sizes are authored for a 1920-wide screen; at 1280 wide the scale is 0.667.
-            float scale = (float)width;
+            float scale = width;
             scale /= 1920f;
 
             MenuTitle = LanguageXML.Strings[72];
@@ -92,13 +92,13 @@ namespace Evnelio
             Texture2D mapImage1 = null;
             Texture2D mapImage2 = null;
 
-            MenuButton entry0 = new MenuButton("", mapBlank, mapImage1, rad, rad2, scale, col);
-            MenuButton entry1 = new MenuButton("", mapBlank, mapImage2, rad, rad2, scale, col);
-            MenuButton entry2 = new MenuButton("", mapBlank, null, rad, rad2, scale, col);
-            MenuButton entry3 = new MenuButton("", mapBlank, null, rad, rad2, scale, col);
-            MenuButton entry4 = new MenuButton("", mapBlank, null, rad, rad2, scale, col);
-            MenuButton entry5 = new MenuButton("", mapBlank, null, rad, rad2, scale, col);
-            MenuButton entry6 = new MenuButton("", mapBlank, null, rad, rad2, scale, col);
+            MenuButton entry0 = new MenuButton("", mapBlank, mapImage1, itemHeight, itemWidth, scale, col);
+            MenuButton entry1 = new MenuButton("", mapBlank, mapImage2, itemHeight, itemWidth, scale, col);
+            MenuButton entry2 = new MenuButton("", mapBlank, null, itemHeight, itemWidth, scale, col);
+            MenuButton entry3 = new MenuButton("", mapBlank, null, itemHeight, itemWidth, scale, col);
+            MenuButton entry4 = new MenuButton("", mapBlank, null, itemHeight, itemWidth, scale, col);
+            MenuButton entry5 = new MenuButton("", mapBlank, null, itemHeight, itemWidth, scale, col);
+            MenuButton entry6 = new MenuButton("", mapBlank, null, itemHeight, itemWidth, scale, col);
 
 
             //INIT EVENTS
@@ -146,40 +146,40 @@ namespace Evnelio
             //Set up paintover
             Texture2D paintover = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/VillagePaintoverSmall");
 
-            rad = (int)(height * 1.0f);
-            rad2 = (int)(width * 2.0f);
+            itemHeight = (int)(height * 1.0f);
+            itemWidth = (int)(width * 2.0f);
 
-            MenuItem item1 = new MenuItem("", paintover, rad, rad2, scale, Color.White);
+            MenuItem item1 = new MenuItem("", paintover, itemHeight, itemWidth, scale, Color.White);
 
             item1.NewPosition(new Vector2(width * 0 , height * 0 ));
 
             m_menuItems.Add(item1);
 
-            m_villageGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/VillagePaintoverSmallGlow"), rad, rad2, scale, col);
-            m_villageGlow2 = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/VillagePaintoverSmallGlow2"), rad, rad2, scale, col);
+            m_villageGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/VillagePaintoverSmallGlow"), itemHeight, itemWidth, scale, col);
+            m_villageGlow2 = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/VillagePaintoverSmallGlow2"), itemHeight, itemWidth, scale, col);
             m_villageGlow.NewPosition(new Vector2(width * 0, height * 0));
             // The paintover is twice the screen width wide, so the scroll range is one screen
             // width. At 1920 wide, m_maxScroll is 3840 - 1920 = 1920.
-            m_maxScroll = rad2 - width;
+            m_maxScroll = itemWidth - width;
             
             //Set up indicators
             Texture2D questComplete = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/QuestComplete");
-            rad = (int)(height * 0.2f);
-            rad2 = (int)(width * 0.054f);
+            itemHeight = (int)(height * 0.2f);
+            itemWidth = (int)(width * 0.054f);
             
-            m_menuItems.Add(new MenuItem("", questComplete, rad, rad2, scale, col));
-            m_menuItems[1].NewPosition(new Vector2(width * 2 * 0.258f, height * 0.31f));
-            m_menuItems.Add(new MenuItem("", questComplete, rad, rad2, scale, col));
-            m_menuItems[2].NewPosition(new Vector2(width * 2 * 0.174f, height * 0.597f));
-            m_menuItems.Add(new MenuItem("", questComplete, rad, rad2, scale, col));
-            m_menuItems[3].NewPosition(new Vector2(width * 2 * 0.460f, height * 0.646f));
+            m_menuItems.Add(new MenuItem("", questComplete, itemHeight, itemWidth, scale, col));
+            m_menuItems[(int)Items.QUEST_COMPLETE_B].NewPosition(new Vector2(width * 2 * 0.258f, height * 0.31f));
+            m_menuItems.Add(new MenuItem("", questComplete, itemHeight, itemWidth, scale, col));
+            m_menuItems[(int)Items.QUEST_COMPLETE_C].NewPosition(new Vector2(width * 2 * 0.174f, height * 0.597f));
+            m_menuItems.Add(new MenuItem("", questComplete, itemHeight, itemWidth, scale, col));
+            m_menuItems[(int)Items.QUEST_COMPLETE_M].NewPosition(new Vector2(width * 2 * 0.460f, height * 0.646f));
 
-            rad = (int)(height * 0.134f * 1.5f);
-            rad2 = rad;
-            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/VillageCursor"), rad, rad2, scale, col));
-            m_menuItems[4].CenterOrigin();
-            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/VillageCursor"), rad, rad2, scale, col));
-            m_menuItems[5].CenterOrigin();
+            itemHeight = (int)(height * 0.134f * 1.5f);
+            itemWidth = itemHeight;
+            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/VillageCursor"), itemHeight, itemWidth, scale, col));
+            m_menuItems[(int)Items.CURSOR_1].CenterOrigin();
+            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/VillageCursor"), itemHeight, itemWidth, scale, col));
+            m_menuItems[(int)Items.CURSOR_2].CenterOrigin();
 
             m_baseItemPos = new Vector2[6];
             m_baseItemPos[(int)Items.WINDOW] = item1.Position;
@@ -189,13 +189,13 @@ namespace Evnelio
             }
             // The cursor slots start at zero and are filled by ChangeScroll from the selected
             // entry.
-            m_baseItemPos[4] = Vector2.Zero;
-            m_baseItemPos[5] = Vector2.Zero;
+            m_baseItemPos[(int)Items.CURSOR_1] = Vector2.Zero;
+            m_baseItemPos[(int)Items.CURSOR_2] = Vector2.Zero;
 
             //Set up thingy
-            rad = (int)(height * 0.13f);
-            rad2 = (int)(width * 0.3f);
-            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/VillageDarkness"), rad, rad2, scale, col)); //dark thing
+            itemHeight = (int)(height * 0.13f);
+            itemWidth = (int)(width * 0.3f);
+            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/VillageDarkness"), itemHeight, itemWidth, scale, col)); //dark thing
             // This is positioned in screen space, so the Update loop does not move it.
             m_menuItems[(int)Items.VILLAGE_DARK].NewPosition(new Vector2(width * 0.5f, height * 0.1f));
             m_menuItems[(int)Items.VILLAGE_DARK].CenterOrigin();
@@ -433,7 +433,6 @@ namespace Evnelio
             base.Draw(gameTime);
             // Draw Village Glow
 
-            GraphicsDevice graphics = ScreenManager.GraphicsDevice;
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             SpriteFont font = ScreenManager.Font;
 
