@@ -164,7 +164,7 @@ namespace Evnelio
 
             if (m_currentNPC == NPC.BLACKSMITH)
             {
-                m_menuItems[1].NewText(LanguageXML.Strings[74]);
+                m_menuItems[(int)Items.NPC_NAME].NewText(LanguageXML.Strings[74]);
                 startY = (int)(tH * 0.489f);
                 startX = (int)(tW * 0.2f);
                 Texture2D PortraitTexture = this.ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/portraitSmith");
@@ -186,7 +186,7 @@ namespace Evnelio
             }
             else if (m_currentNPC == NPC.CHEMIST)
             {
-                m_menuItems[1].NewText(LanguageXML.Strings[73]);
+                m_menuItems[(int)Items.NPC_NAME].NewText(LanguageXML.Strings[73]);
                 startY = (int)(tH * 0.489f);
                 startX = (int)(tW * 0.2f);
                 Texture2D PortraitTexture = this.ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/portraitChemist");
@@ -205,7 +205,7 @@ namespace Evnelio
             }
             else if (m_currentNPC == NPC.MAGE)
             {
-                m_menuItems[1].NewText(LanguageXML.Strings[75]);
+                m_menuItems[(int)Items.NPC_NAME].NewText(LanguageXML.Strings[75]);
                 startY = (int)(tH * 0.745f);
                 startX = (int)(tW * 0.2f);
                 Texture2D PortraitTexture = this.ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/portraitMage");
@@ -253,28 +253,28 @@ namespace Evnelio
             // The literal texts are placeholders that PowerChanged overwrites at the end of
             // LoadContent.
             m_menuItems.Add(new MenuItem("Level 1: Stats\nNext: Stats", null, startY, startX, fontSize, Color.Black));
-            m_menuItems[5].NewPosition(new Vector2(tW * 0.338f, tH * 0.230f));
-            m_menuItems[5].TextCentered = false;
-            m_menuItems[5].Bold = true;
+            m_menuItems[(int)Items.POWER_STATS].NewPosition(new Vector2(tW * 0.338f, tH * 0.230f));
+            m_menuItems[(int)Items.POWER_STATS].TextCentered = false;
+            m_menuItems[(int)Items.POWER_STATS].Bold = true;
             m_menuItems.Add(new MenuItem("Power Description", null, startY, startX, fontSize, Color.Black));
-            m_menuItems[6].NewPosition(new Vector2(tW * 0.338f, tH * 0.330f));
-            m_menuItems[6].TextCentered = false;
-            m_menuItems[6].Bold = true;
+            m_menuItems[(int)Items.POWER_DESC].NewPosition(new Vector2(tW * 0.338f, tH * 0.330f));
+            m_menuItems[(int)Items.POWER_DESC].TextCentered = false;
+            m_menuItems[(int)Items.POWER_DESC].Bold = true;
             m_menuItems.Add(new MenuItem("", null, startY, startX, fontSize, Color.Black));
-            m_menuItems[7].NewPosition(new Vector2(tW * 0.338f, tH * 0.452f));
-            m_menuItems[7].TextCentered = false;
-            m_menuItems[7].Italic = true;
+            m_menuItems[(int)Items.QUEST_DESC].NewPosition(new Vector2(tW * 0.338f, tH * 0.452f));
+            m_menuItems[(int)Items.QUEST_DESC].TextCentered = false;
+            m_menuItems[(int)Items.QUEST_DESC].Italic = true;
 
             if (Global.IsLowRez)
             {
-                m_menuItems[5].NewPosition(new Vector2(tW * 0.325f, tH * 0.230f));
+                m_menuItems[(int)Items.POWER_STATS].NewPosition(new Vector2(tW * 0.325f, tH * 0.230f));
                 
-                m_menuItems[6].NewPosition(new Vector2(tW * 0.325f, tH * 0.330f));
+                m_menuItems[(int)Items.POWER_DESC].NewPosition(new Vector2(tW * 0.325f, tH * 0.330f));
                 
-                m_menuItems[7].NewPosition(new Vector2(tW * 0.325f, tH * 0.452f));
+                m_menuItems[(int)Items.QUEST_DESC].NewPosition(new Vector2(tW * 0.325f, tH * 0.452f));
                 
                 // The portrait is shifted right on low-resolution screens, by 5% of the width.
-                m_menuItems[4].NewPosition(m_menuItems[4].Position + new Vector2(tW * 0.05f, 0));
+                m_menuItems[(int)Items.PORTRAIT].NewPosition(m_menuItems[(int)Items.PORTRAIT].Position + new Vector2(tW * 0.05f, 0));
             }
 
 
@@ -291,7 +291,7 @@ namespace Evnelio
             
 
             m_menuItems.Add(new MenuItem(LanguageXML.Strings[startQ], null, startY, startX, fontSize*0.9f, Text));
-            m_menuItems[8].NewPosition(new Vector2(tW * 0.595f, tH * 0.705f));
+            m_menuItems[(int)Items.NPC_FLAVOR].NewPosition(new Vector2(tW * 0.595f, tH * 0.705f));
 
             Texture2D GreenSelector = this.ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/GreenSelector");
             startY = (int)(tH * 0.159f);
@@ -336,7 +336,7 @@ namespace Evnelio
             startX = (int)((tW * 0.043f));
             Texture2D GreenDot = ScreenManager.Game.Content.Load<Texture2D>(@"Textures/Menus/GreenDot");
             m_menuItems.Add(new MenuDot("", GreenDot, startY, startX, fontSize, Color.White, tH*-0.05f));
-            m_menuItems[13].NewPosition(new Vector2(tW * 0.237f, tH * 0.614f));
+            m_menuItems[(int)Items.DOTS].NewPosition(new Vector2(tW * 0.237f, tH * 0.614f));
 
             // Fills the stats, description and title for the initially selected row.
             PowerChanged((int)m_selectedEntry.Y);
@@ -390,7 +390,7 @@ namespace Evnelio
             {
                    // A mouse click selects only while the pointer is over an entry; keyboard and
                    // pad selection always pass.
-                   if (!input.IsMouseButtonClicked(0) || this.m_mouseHovering)
+                   if (!input.IsMouseButtonClicked(MouseButtons.LEFT_BUTTON) || this.m_mouseHovering)
                    { OnSelectEntry((int)m_selectedEntry.X,(int)m_selectedEntry.Y, playerIndex); }
             }
             else if (input.IsMenuCancel(ControllingPlayer, out playerIndex))
@@ -440,12 +440,7 @@ namespace Evnelio
         /// </summary>
         protected int TrackedQuestInNPC()
         {
-            int id = -1;
-
-            id = Global.QuestManager.TrackedQuest.PowerNum;
-
-
-            return id;
+            return Global.QuestManager.TrackedQuest.PowerNum;
         }
         /// <summary>
         /// Quest lines are numbered NPC*3 + row, so the chemist owns lines 3..5. Level 5 means the
@@ -490,7 +485,6 @@ namespace Evnelio
                 qId += 6;
             }
             m_questLevel = Global.QuestManager.GetQuestLineLevel(qId);
-            int questLevel = m_questLevel ;
 
             // The stats string needs at least six lines (levels 0..5) because the next level is
             // read as powerInfo[level + 1].
@@ -502,14 +496,14 @@ namespace Evnelio
             {
                 m_menuItems[(int)Items.POWER_STATS].NewText(LanguageXML.Strings[81] + m_questLevel + ": " + powerInfo[m_questLevel] + "\n" + LanguageXML.Strings[82] + ": " + powerInfo[m_questLevel + 1]);
                 m_menuTitle = LanguageXML.Strings[startQint];
-                m_menuItems[6].NewText(LanguageXML.Strings[startQint + 1]);
-                m_questDescription = Global.QuestManager.GetQuest(qId, questLevel).Text;
+                m_menuItems[(int)Items.POWER_DESC].NewText(LanguageXML.Strings[startQint + 1]);
+                m_questDescription = Global.QuestManager.GetQuest(qId, m_questLevel).Text;
             }
             else
             {
-                m_menuItems[5].NewText(LanguageXML.Strings[81] + m_questLevel + ": " + powerInfo[m_questLevel] );
+                m_menuItems[(int)Items.POWER_STATS].NewText(LanguageXML.Strings[81] + m_questLevel + ": " + powerInfo[m_questLevel] );
                 m_menuTitle = LanguageXML.Strings[startQint];
-                m_menuItems[6].NewText(LanguageXML.Strings[startQint + 1]);
+                m_menuItems[(int)Items.POWER_DESC].NewText(LanguageXML.Strings[startQint + 1]);
                 m_questDescription = LanguageXML.Strings[83];
             }
 
@@ -544,7 +538,7 @@ namespace Evnelio
                     // select tracks a new quest instead of claiming again.
                     if (m_selectedEntry.Y == m_trackedID)
                     {
-                        m_menuItems[9].NewPosition(new Vector2(-1000, -1000));
+                        m_menuItems[(int)Items.ACTIVE_CURSOR].NewPosition(new Vector2(-1000, -1000));
                         Global.QuestManager.TrackedQuestID = new Vector2(-1, -1);
                         m_isCompleted[(int)m_selectedEntry.Y] = false;
                     }
@@ -729,7 +723,7 @@ namespace Evnelio
         {
             Global.QuestManager.TrackedQuestID = _questId;
             // Moves the green tracked cursor (item 9) onto the selected row.
-            m_menuItems[9].NewPosition(m_menuEntries[0, (int)m_selectedEntry.Y].Position);
+            m_menuItems[(int)Items.ACTIVE_CURSOR].NewPosition(m_menuEntries[0, (int)m_selectedEntry.Y].Position);
         }
         protected void ArenaConfirmed(object sender, PlayerIndexEventArgs e)
         {
