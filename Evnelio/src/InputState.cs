@@ -451,7 +451,7 @@ namespace Evnelio {
             // The keyboard is checked first; when it matches, playerIndex comes from the key
             // check. Otherwise the gamepad check overwrites it.
             if (!IsNewKeyPress(KeyControls[(int)Controls.MENU_ACCEPT], controllingPlayer, out playerIndex)) {
-                if (!useMouse || !IsMouseButtonClicked(0)) {
+                if (!useMouse || !IsMouseButtonClicked(MouseButtons.LEFT_BUTTON)) {
                     return IsNewButtonPress(DIButtonControls[(int)Controls.MENU_ACCEPT], controllingPlayer, out playerIndex);
                 }
             }
@@ -467,7 +467,7 @@ namespace Evnelio {
         /// </summary>
         public bool IsMenuSelected(PlayerIndex? controllingPlayer, out PlayerIndex playerIndex, bool useMouse) {
             if (!IsKeyPressed(KeyControls[(int)Controls.MENU_ACCEPT], controllingPlayer, out playerIndex)) {
-                if (!useMouse || !IsMouseButtonClicked(0)) {
+                if (!useMouse || !IsMouseButtonClicked(MouseButtons.LEFT_BUTTON)) {
                     return IsButtonPressed(DIButtonControls[(int)Controls.MENU_ACCEPT], controllingPlayer, out playerIndex);
                 }
             }
