@@ -31,12 +31,12 @@ namespace Evnelio
         {
             // Depth testing is off so the flare draws over scene geometry. The previous state is
             // restored afterwards.
-            DepthStencilState m_depthStencilState = Global.Game.ScreenManager.GraphicsDevice.DepthStencilState;
+            DepthStencilState originalState = Global.Game.ScreenManager.GraphicsDevice.DepthStencilState;
             Global.Game.ScreenManager.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
             base.Draw();
 
-            Global.Game.ScreenManager.GraphicsDevice.DepthStencilState = m_depthStencilState;
+            Global.Game.ScreenManager.GraphicsDevice.DepthStencilState = originalState;
         }
         #endregion
     }
@@ -89,12 +89,12 @@ namespace Evnelio
         #region Methods
         public override void Draw()
         {
-            DepthStencilState m_depthStencilState = Global.Game.ScreenManager.GraphicsDevice.DepthStencilState;
+            DepthStencilState originalState = Global.Game.ScreenManager.GraphicsDevice.DepthStencilState;
             Global.Game.ScreenManager.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
             base.Draw();
 
-            Global.Game.ScreenManager.GraphicsDevice.DepthStencilState = m_depthStencilState;
+            Global.Game.ScreenManager.GraphicsDevice.DepthStencilState = originalState;
         }
         #endregion
     }

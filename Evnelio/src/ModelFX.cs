@@ -169,7 +169,7 @@ namespace Evnelio
             {
                 // Culling is switched off so back faces of the effect mesh show. The previous
                 // state is restored after drawing.
-                RasterizerState m_rasterizerState = Global.Game.ScreenManager.GraphicsDevice.RasterizerState;
+                RasterizerState originalState = Global.Game.ScreenManager.GraphicsDevice.RasterizerState;
                 Global.Game.ScreenManager.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
                 foreach (ModelMesh mesh in m_model.Meshes)
@@ -195,7 +195,7 @@ namespace Evnelio
                     mesh.Draw();
                 }
 
-                Global.Game.ScreenManager.GraphicsDevice.RasterizerState = m_rasterizerState;
+                Global.Game.ScreenManager.GraphicsDevice.RasterizerState = originalState;
             }
         }
         #endregion
