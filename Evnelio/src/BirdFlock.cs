@@ -75,16 +75,16 @@ namespace Evnelio
                 m_sendTimer = 0;
                 // Next(-100, 100) gives -100 to 99, so the factor is in -1 to 0.99. With the
                 // defaults the interval ranges from 0 to about 1 s.
-                float moreTime = Global.Rand.Next(-100, 100) / (float)100;
-                m_sendTime = SendTime + (moreTime * RandomSendTime);
+                float randomFactor = Global.Rand.Next(-100, 100) / 100f;
+                m_sendTime = SendTime + (randomFactor * RandomSendTime);
 
                 // The same offset moves start and end, so the path shifts without turning.
                 // RandomPosOffset must not be negative.
                 Vector2 randomPos = new Vector2(Global.Rand.Next(-RandomPosOffset, RandomPosOffset), Global.Rand.Next(-RandomPosOffset, RandomPosOffset));
                 // One factor drives both speed and scale, so when both random ranges are positive,
                 // faster birds are also bigger.
-                moreTime = Global.Rand.Next(-100, 100) / (float)100;
-                m_birds[m_currentBird].Send(m_start + randomPos, m_end + randomPos, m_speed + (moreTime * RandomSpeed), m_scale + (moreTime * RandomScale));
+                randomFactor = Global.Rand.Next(-100, 100) / 100f;
+                m_birds[m_currentBird].Send(m_start + randomPos, m_end + randomPos, m_speed + (randomFactor * RandomSpeed), m_scale + (randomFactor * RandomScale));
                 m_currentBird++;
                 if (m_currentBird >= m_birds.Length)
                 {
