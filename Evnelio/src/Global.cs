@@ -89,10 +89,10 @@ namespace Evnelio
         public static Vector3 AngleTo(Vector3 from, Vector3 location)
         {
             Vector3 angle = new Vector3();
-            Vector3 v3 = Vector3.Normalize(location - from);
+            Vector3 direction = Vector3.Normalize(location - from);
             // Y of the unit vector is the sine of the pitch, so Asin stays within -Pi/2 to Pi/2.
-            angle.X = (float)Math.Asin(v3.Y);
-            angle.Y = ArcTanAngle(-v3.Z, -v3.X);
+            angle.X = (float)Math.Asin(direction.Y);
+            angle.Y = ArcTanAngle(-direction.Z, -direction.X);
             return angle;
         }
 
@@ -105,7 +105,7 @@ namespace Evnelio
             Vector3 dir = Vector3.Transform(Vector3.Forward, rotation);
             Vector3 up = Vector3.Transform(Vector3.Up, rotation);
 
-            v = Global.AngleTo(new Vector3(0, 0, 0), dir);
+            v = Global.AngleTo(Vector3.Zero, dir);
             // Looking straight up or down makes yaw and roll the same axis, so yaw is read from
             // the up vector and roll is fixed at 0. These exact float comparisons only match when
             // Asin returns exactly a quarter turn.

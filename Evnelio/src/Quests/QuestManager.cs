@@ -97,7 +97,7 @@ namespace Evnelio.Quests
             int length;
             int idx;
 
-            int line = 0;
+            int powerNum = 0;
             for (int i = 0; i < m_quests.GetLength(0); i++)
             {
                 for (int j = 0; j < m_quests.GetLength(1); j++)
@@ -122,7 +122,7 @@ namespace Evnelio.Quests
                     // Every three consecutive lines share one NPC (lines 0 to 2 give 0, lines 3 to
                     // 5 give 1, lines 6 to 8 give 2). PowerNum cycles 0, 1, 2 within each group.
                     m_quests[i, j].NPC = i / 3;
-                    m_quests[i, j].PowerNum = line;
+                    m_quests[i, j].PowerNum = powerNum;
                     m_quests[i, j].Name = questXML[idx].Name;
                     m_quests[i, j].Text = questXML[idx].Text;
                     m_quests[i, j].Type = (Quest.QuestType)questXML[idx].Type;
@@ -148,14 +148,14 @@ namespace Evnelio.Quests
                         m_quests[i, j].HotZoneMin[k] = new Vector4(tempHotZone[k].Position, tempHotZone[k].Dimensions.X, tempHotZone[k].Dimensions.Y);
                     }
                 }
-                line++;
-                if (line == 3)
+                powerNum++;
+                if (powerNum == 3)
                 {
-                    line = 0;
+                    powerNum = 0;
                 }
             }
 
-            m_trackedQuest = new Vector2(0, 0);
+            m_trackedQuest = Vector2.Zero;
         }
 
         public void UnloadContent()

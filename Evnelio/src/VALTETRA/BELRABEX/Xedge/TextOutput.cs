@@ -140,7 +140,7 @@ namespace VALTETRA.BELRABEX.Xedge
                 {
                     m_SpriteBatch.DrawString(m_SpriteFont, aNode.Text,
                                              new Vector2(aNode.X, aNode.Y), aNode.FontColor, aNode.Rotation,
-                                             new Vector2(0,0), aNode.Scale, SpriteEffects.None, 0.5f);
+                                             Vector2.Zero, aNode.Scale, SpriteEffects.None, 0.5f);
                 }
 
                 m_SpriteBatch.End();
