@@ -118,8 +118,8 @@ namespace Evnelio
             // 1280. The later divide and multiply pairs undo one factor and apply the next.
             float fontSize = tW;
             fontSize /= 1920f;
-            Color Text;
-            Text = new Color(255, 211, 0);
+            Color textColor;
+            textColor = new Color(255, 211, 0);
             fontSize *= 0.6f;
 
             Texture2D TitleTexture = this.ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BaseQuestGiver");
@@ -131,15 +131,15 @@ namespace Evnelio
             startY = (int)(tH* 0.023f);
             startX = (int)(tW * 0.225f);
 
-            MenuItem wandering = new MenuItem(LanguageXML.Strings[96], null, startY, startX, fontSize, Text);
-            MenuItem apprentice = new MenuItem(LanguageXML.Strings[97], null, startY, startX, fontSize, Text);
+            MenuItem wandering = new MenuItem(LanguageXML.Strings[96], null, startY, startX, fontSize, textColor);
+            MenuItem apprentice = new MenuItem(LanguageXML.Strings[97], null, startY, startX, fontSize, textColor);
             wandering.TextCentered = false;
             apprentice.TextCentered = false;
             
             fontSize /= 0.6f;
             fontSize *= 0.7f;
             
-            MenuItem TextName = new MenuItem(LanguageXML.Strings[101], null, startY, startX, fontSize, Text);
+            MenuItem TextName = new MenuItem(LanguageXML.Strings[101], null, startY, startX, fontSize, textColor);
             fontSize /= 0.7f;
             fontSize *= 0.6f;
 
@@ -239,7 +239,7 @@ namespace Evnelio
             m_menuEntries = new MenuEntry[1,3];
             for (int i = 0; i < m_menuEntries.GetLength(1); i++)
             {
-                m_menuEntries[0,i] = new MenuButton("", this.ScreenManager.Game.Content.Load<Texture2D>(powers[i]), BlueSelector, startY, startX, fontSize, Text);
+                m_menuEntries[0,i] = new MenuButton("", this.ScreenManager.Game.Content.Load<Texture2D>(powers[i]), BlueSelector, startY, startX, fontSize, textColor);
                 m_menuEntries[0,i].Selected += NewQuestSelected;
                 m_menuEntries[0,i].NewPosition(new Vector2(tW * 0.136f, tH * 0.285f + tH * 0.191f * i));
             }
@@ -290,7 +290,7 @@ namespace Evnelio
 
             
 
-            m_menuItems.Add(new MenuItem(LanguageXML.Strings[startQ], null, startY, startX, fontSize*0.9f, Text));
+            m_menuItems.Add(new MenuItem(LanguageXML.Strings[startQ], null, startY, startX, fontSize*0.9f, textColor));
             m_menuItems[(int)Items.NPC_FLAVOR].NewPosition(new Vector2(tW * 0.595f, tH * 0.705f));
 
             Texture2D GreenSelector = this.ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/GreenSelector");
