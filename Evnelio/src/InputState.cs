@@ -200,7 +200,7 @@ namespace Evnelio {
             if (controllingPlayer != null) {
                 _playerIndex = (PlayerIndex)controllingPlayer;
 
-                int i = (int)(PlayerIndex)controllingPlayer;
+                int i = (int)_playerIndex;
                 Keys[] keysPressed = CurrentKeyboardStates[i].GetPressedKeys();
                 for (int k = 0; k < keysPressed.Length; k++) {
                     if (LastKeyboardStates[i].IsKeyUp(keysPressed[k])) {
