@@ -1,10 +1,7 @@
 using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using System.IO;
-using EasyStorage;
 
 using XMLGameLibrary;
 
@@ -100,7 +97,7 @@ namespace Evnelio.Quests
             int length;
             int idx;
 
-            int line = 0;
+            int powerNum = 0;
             for (int i = 0; i < m_quests.GetLength(0); i++)
             {
                 for (int j = 0; j < m_quests.GetLength(1); j++)
@@ -125,7 +122,7 @@ namespace Evnelio.Quests
                     // Every three consecutive lines share one NPC (lines 0 to 2 give 0, lines 3 to
                     // 5 give 1, lines 6 to 8 give 2). PowerNum cycles 0, 1, 2 within each group.
                     m_quests[i, j].NPC = i / 3;
-                    m_quests[i, j].PowerNum = line;
+                    m_quests[i, j].PowerNum = powerNum;
                     m_quests[i, j].Name = questXML[idx].Name;
                     m_quests[i, j].Text = questXML[idx].Text;
                     m_quests[i, j].Type = (Quest.QuestType)questXML[idx].Type;
@@ -151,14 +148,14 @@ namespace Evnelio.Quests
                         m_quests[i, j].HotZoneMin[k] = new Vector4(tempHotZone[k].Position, tempHotZone[k].Dimensions.X, tempHotZone[k].Dimensions.Y);
                     }
                 }
-                line++;
-                if (line == 3)
+                powerNum++;
+                if (powerNum == 3)
                 {
-                    line = 0;
+                    powerNum = 0;
                 }
             }
 
-            m_trackedQuest = new Vector2(0, 0);
+            m_trackedQuest = Vector2.Zero;
         }
 
         public void UnloadContent()
@@ -400,7 +397,7 @@ namespace Evnelio.Quests
                                  // LoadStep maps each step number to a tag by position.
                                  writer.WriteLine(SaveTags[0] + "=");
                                  writer.WriteLine(SaveTags[1] + "=" + DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                                 writer.WriteLine(SaveTags[2] + "=" + (Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                 writer.WriteLine(SaveTags[2] + "=" + (Global.TimePlayed + (DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                  writer.WriteLine(SaveTags[3] + "=" + (int)GameProg);
                                  writer.WriteLine(SaveTags[4] + "=" + Difficulty);
                                  writer.WriteLine(SaveTags[5] + "=" + LifeNecro);
@@ -492,7 +489,7 @@ namespace Evnelio.Quests
                              {
                                  writer.WriteLine("");
                                  writer.WriteLine(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                                 writer.WriteLine((Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                 writer.WriteLine((Global.TimePlayed + (DateTime.Now - Global.StartPlayed)).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                  writer.WriteLine((int)GameProg);
                                  writer.WriteLine(LifeNecro);
                                  writer.WriteLine(LifeCastle);
@@ -771,7 +768,7 @@ namespace Evnelio.Quests
                 if (Global.SaveDevice.IsReady && Global.QuestManager.GameProg >= GameProgress.END_GAME && Global.SaveDevice.IsReady)
                 {
                     // Taken now: DeleteSave below clears TimePlayed before the write may run.
-                    DateTime timePlayed = Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed);
+                    DateTime timePlayed = Global.TimePlayed + (DateTime.Now - Global.StartPlayed);
                     Global.SaveDevice.SaveAsync(
                         // The container for the file
                         Global.containerName,
@@ -877,7 +874,7 @@ namespace Evnelio.Quests
                 if (Global.SaveDevice.IsReady && Global.QuestManager.GameProg >= GameProgress.END_GAME && Global.SaveDevice.IsReady)
                 {
                     // Taken now: DeleteSave below clears TimePlayed before the write may run.
-                    DateTime timePlayed = Global.TimePlayed + (System.DateTime.Now - Global.StartPlayed);
+                    DateTime timePlayed = Global.TimePlayed + (DateTime.Now - Global.StartPlayed);
                     Global.SaveDevice.SaveAsync(
                         // The container for the file
                         Global.containerName,
