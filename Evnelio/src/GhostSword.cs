@@ -1,9 +1,6 @@
 namespace Evnelio {
     using Microsoft.Xna.Framework;
-    using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
-    using Microsoft.Xna.Framework.Input;
-    using System;
     using Evnelio.Physics;
 
     /// <summary>

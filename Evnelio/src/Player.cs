@@ -2,13 +2,11 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using XNAnimation.Controllers;
 using XNAnimation;
 using Evnelio.Physics;
 

@@ -1,12 +1,7 @@
 using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Audio;
 using Evnelio.Physics;
-using Evnelio.Particles;
 
 namespace Evnelio
 {

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Evnelio.Particles;
 using Microsoft.Xna.Framework.Audio;
 

@@ -1,10 +1,6 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Graphics;
 
-using XMLGameLibrary;
 using Evnelio.Particles;
-using Evnelio.Physics;
 
 namespace Evnelio.SwordViewer
 {
