@@ -84,7 +84,7 @@ namespace Evnelio
         protected bool m_touchingGround;
 
         protected ParticleEmitter m_poisonEmitter;
-        protected Evnelio.Particles.PoisonedFX m_poisonedFX;
+        protected PoisonedFX m_poisonedFX;
 
         protected List<PoisonStack> m_poisonStacks;
 

@@ -275,7 +275,7 @@ namespace Evnelio
                     // Tendrils start at 0.2, 0.4 and 0.6 along the sword and are spaced 0.5 apart
                     // in the facing direction.
                     tempPos = Global.Game.Player.Sword.GetPositionAt(0.2f * (count + 1));
-                    tempPos.X += 0.5f * count * (float)Global.Game.Player.GetFacing();
+                    tempPos.X += 0.5f * count * Global.Game.Player.GetFacing();
                     m_fxBasePosition[count] = tempPos;
 
                     // While not attacking the particles stay on the blade; the offset base
@@ -311,7 +311,7 @@ namespace Evnelio
                         yPos *= 0.5f;
 
                         tempPos.X = m_fxBasePosition[count].X + m_fxLerpValue
-                            * (float)Global.Game.Player.GetFacing();
+                            * Global.Game.Player.GetFacing();
                         tempPos.Y = m_fxBasePosition[count].Y + yPos;
                         tempPos.Z = m_fxBasePosition[count].Z;
 

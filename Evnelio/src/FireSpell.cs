@@ -350,7 +350,7 @@ namespace Evnelio
 
         protected void DrawBillboard(GameTime gameTime)
         {
-            Microsoft.Xna.Framework.Graphics.ModelMesh mesh = m_model.Meshes[0];
+            ModelMesh mesh = m_model.Meshes[0];
             m_rotationMatrix = Matrix.CreateFromQuaternion(Global.Game.Player.Sword.ProcessedRotation);
 
             m_effect.Parameters["view"].SetValue(Global.Game.View);

@@ -1,5 +1,4 @@
 #region Using Statements
-using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -122,13 +121,13 @@ namespace Evnelio
         public override void SetLevel(int _level, float _refine)
         {
             base.SetLevel(_level, _refine);
-            int _damage = (int)System.Math.Round((decimal)SWORD_DAMAGE[m_level]);
+            int damage = SWORD_DAMAGE[m_level];
 
             // Rebuilds every sword, so a level change drops any swords in flight.
             for (int j = 0; j < m_ghostSwords.Length; j++)
             {
                 m_ghostSwords[j] = new GhostSword();
-                m_ghostSwords[j].Damage = _damage;
+                m_ghostSwords[j].Damage = damage;
             }
         }
     }

@@ -1037,7 +1037,7 @@ namespace Evnelio
             {
                 // The avatar bone is rotated a quarter turn about its own right axis to align the
                 // sword; only the processed rotation uses this result.
-                world *= Matrix.CreateFromAxisAngle(world.Right, (float)Math.PI * 0.5f);
+                world *= Matrix.CreateFromAxisAngle(world.Right, MathHelper.PiOver2);
                 world.Decompose(out pos, out quat, out scale);
             }
 
@@ -1560,7 +1560,7 @@ namespace Evnelio
 
 
 
-                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(Global.Game.GetEnemy(i - 1).Polygon.Center3d, new Vector3((float)Math.PI * 0.5f, 0, 0));
+                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(Global.Game.GetEnemy(i - 1).Polygon.Center3d, new Vector3(MathHelper.PiOver2, 0, 0));
 
                             Global.Game.Play2DSound(m_sfxHitDash, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), Global.Game.GetEnemy(i - 1).Position);
                         }
@@ -1906,7 +1906,7 @@ namespace Evnelio
                 // gives 7.
                 int inRange = (int)Vector2.Distance(m_position, m_heavyStartPos) + 2;
 
-                inRange = (int)MathHelper.Clamp(inRange, 4, 13);
+                inRange = MathHelper.Clamp(inRange, 4, 13);
 
                 m_fireSpell.Launch(m_position, inRange, (int)m_movementFacing, m_fireFromJump);
 
@@ -2301,7 +2301,7 @@ namespace Evnelio
         public void Heal(int _hp)
         {
             m_health += _hp;
-            m_health = (int)MathHelper.Clamp(m_health, 0, m_healthMax);
+            m_health = MathHelper.Clamp(m_health, 0, m_healthMax);
             Global.Game.UpdateHealthBar();
         }
 

@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Evnelio.Physics;
@@ -149,7 +148,7 @@ namespace Evnelio
                             // effect is placed halfway between the blade and the enemy.
                             center += (Global.Game.GetEnemy(i - 1).Polygon.Center3d - center) * 0.5f;
                             Global.Game.GetEnemy(i - 1).Damage(m_damage);
-                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(center, new Vector3((float)Math.PI / 2, -m_rotation, 0));
+                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(center, new Vector3(MathHelper.PiOver2, -m_rotation, 0));
                             Global.Game.Player.PlayQuickHitSound(m_position);
                         }
                     }
@@ -164,7 +163,7 @@ namespace Evnelio
 
             effect.View = Global.Game.View;
             effect.Projection = Global.Game.Projection;
-            effect.World = Global.Game.World * Matrix.CreateScale(new Vector3(1, 1, 1)) * mesh.ParentBone.Transform * Matrix.CreateRotationY((float)Math.PI / 2) * Matrix.CreateRotationZ(m_rotation) * Matrix.CreateTranslation(m_position3d);
+            effect.World = Global.Game.World * Matrix.CreateScale(new Vector3(1, 1, 1)) * mesh.ParentBone.Transform * Matrix.CreateRotationY(MathHelper.PiOver2) * Matrix.CreateRotationZ(m_rotation) * Matrix.CreateTranslation(m_position3d);
             effect.DiffuseColor = m_color;
 
             mesh.MeshParts[0].Effect = effect;

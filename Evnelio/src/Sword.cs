@@ -325,7 +325,7 @@ namespace Evnelio
             float angle = (float)(Math.Atan2(direction.Y, direction.X) - Math.Atan2(normal.Y, normal.X));
             // Next(15) gives 0..14, so rand is in 0.10..0.24 and the heavy effect's roll is offset
             // by 18° to 43° more than the angle.
-            float rand = (float)(Global.Game.Random.Next(15) + 10) * 0.01f;
+            float rand = (Global.Game.Random.Next(15) + 10) * 0.01f;
             m_heavyFx.Rotation = new Vector3(MathHelper.PiOver2, angle + MathHelper.Pi * rand, 0);
             // Launch FX for the part hitted of the enemy
             Global.Game.GetEnemy(_index).LaunchHurtFX(m_heavyFx.Position, m_heavyFx.Rotation);

@@ -68,7 +68,7 @@ namespace Evnelio
 
             // Calculate rotation matrix
             m_rotationMatrix =
-              Microsoft.Xna.Framework.Matrix.CreateFromQuaternion(m_rotationQuaternion);
+              Matrix.CreateFromQuaternion(m_rotationQuaternion);
 
             // Choose matrix view arrangements
 

@@ -240,7 +240,7 @@ namespace Evnelio {
         protected void AddVertex(VertexPositionColorTexture _vertex)
         {
             m_vertices[m_currentVertexID] = _vertex;
-            m_vertexIndexes[m_currentVertexID] = (int)m_currentVertexID;
+            m_vertexIndexes[m_currentVertexID] = m_currentVertexID;
             m_vertexTimers[m_currentVertexID] = 0;
             m_currentVertexID++;
             if (m_currentVertexID >= m_vertices.Length)
