@@ -175,7 +175,7 @@ namespace Evnelio
         protected float m_heavyRelease = 0.5f;
         protected float m_heavyCooldown = 1f;
         protected List<int> m_heavyEnemyIDs = new List<int>();
-        protected int m_heavyDamage = 14;
+        protected int m_heavyDamage = DEF_HEAVY_DAMAGE;
         protected int m_heavyTrailID;
         protected float m_heavyTrailStart = 0.367f;
         protected Vector2 m_heavyStartPos;
@@ -382,7 +382,7 @@ namespace Evnelio
 
         protected override void LateInit()
         {
-            base.PlayAnimation("Idle", JUMP_LERP_START, SPEED, true, true);
+            base.PlayAnimation("Idle", 0.1f, SPEED, true, true);
             ToJump(true);
         }
 
@@ -527,7 +527,7 @@ namespace Evnelio
 
             // List is filled with identities so BonesToWorldSpace can assign by index.
             m_bonesWorldSpace = new List<Matrix>(AvatarRenderer.BoneCount);
-            for (int i = 0; i < 71; i++)
+            for (int i = 0; i < AvatarRenderer.BoneCount; i++)
                 m_bonesWorldSpace.Add(Matrix.Identity);
 
             m_blendedAnimation = new AvatarBlendedAnimation(m_avatarAnimations[0]);
@@ -660,8 +660,8 @@ namespace Evnelio
                     // the floor below keeps it from stalling near zero.
                     m_animationController.Speed = m_speed.Length() / m_targetSpeed.Length();
 
-                    if (m_animationController.Speed < JUMP_MOVE_SPEED)
-                        m_animationController.Speed = JUMP_MOVE_SPEED;
+                    if (m_animationController.Speed < 0.6f)
+                        m_animationController.Speed = 0.6f;
                 }
 
                 if (m_dashTimer < m_dashCDTime && m_currentState != CharState.DASH)
@@ -849,7 +849,7 @@ namespace Evnelio
                             {
                                 if (m_currentState != CharState.RUN || m_movementFacing != Facing.LEFT)
                                 {
-                                    if (m_velocity.X < JUMP_LERP_START)
+                                    if (m_velocity.X < 0.1f)
                                     {
                                         ChangeDirection(Facing.LEFT);
                                         ToRun();
@@ -971,7 +971,7 @@ namespace Evnelio
             }
             else
             {
-                m_gravityForce = 1f;
+                m_gravityForce = DEFAULT_GRAVITY;
             }
 
             base.Gravity();
@@ -1015,7 +1015,7 @@ namespace Evnelio
                 // In avatar mode the decomposed scale slot is reused to hold a sword position: the
                 // bone's right and up axes nudge it by 0.05 each and the player position is added
                 // below.
-                scale += (world.Right * GROUND_GRAVITY) + (world.Up * GROUND_GRAVITY);
+                scale += (world.Right * 0.05f) + (world.Up * 0.05f);
             }
 
             m_swordRot += Global.Game.DeltaTime;
@@ -1169,7 +1169,7 @@ namespace Evnelio
                 }
                 else
                 {
-                    PlayAnimation("Idle", DEAD_ZONE, SPEED, true, true);
+                    PlayAnimation("Idle", 0.2f, SPEED, true, true);
                 }
                 m_currentState = CharState.IDLE;
             }
@@ -1184,7 +1184,7 @@ namespace Evnelio
         {
             if (m_alive)
             {
-                PlayAnimation("Walk", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("Walk", 0.1f, SPEED, true, true);
                 m_currentState = CharState.RUN;
                 Global.Game.CancelReturn();
             }
@@ -1299,7 +1299,7 @@ namespace Evnelio
                 m_currentState = CharState.DASH;
                 m_dashTimer = 0f;
                 m_dashState = DashState.CHARGE;
-                PlayAnimation("Dash", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("Dash", 0.1f, SPEED, true, true);
                 CheckDirection();
 
                 if (m_timeSpell.Level != 0)
@@ -1346,7 +1346,7 @@ namespace Evnelio
                 m_dashState = DashState.HIT;
                 m_dashTimer = 0f;
 
-                PlayAnimation("DashHit", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("DashHit", 0.1f, SPEED, true, true);
                 m_dashTrailID = m_sword.AddTrail(999f);
 
                 m_polygon.Enabled = false;
@@ -1372,8 +1372,8 @@ namespace Evnelio
                 // height; the nearest hit shortens the dash and enemies are merged by ID.
                 for (int i = 0; i < 5; i++)
                 {
-                    Vector2 targetF = new Vector2(target.X, target.Y + 0.78f * i + JUMP_LERP_START);
-                    Vector2 posF = new Vector2(m_position.X, m_position.Y + 0.78f * i + JUMP_LERP_START);
+                    Vector2 targetF = new Vector2(target.X, target.Y + 0.78f * i + 0.1f);
+                    Vector2 posF = new Vector2(m_position.X, m_position.Y + 0.78f * i + 0.1f);
                     DashCastResult result = DashCast(posF, targetF, false);
 
                     if (Vector2.DistanceSquared(posF, result.intersectionPoint) < distanceCheck)
@@ -1413,7 +1413,7 @@ namespace Evnelio
                 Vector2 change = target - m_position;
                 // Target is pulled back one unit toward the player (0.05 times 20) so the body
                 // does not end inside whatever it reached.
-                target += Vector2.Normalize(-change) * GROUND_GRAVITY * 20;
+                target += Vector2.Normalize(-change) * 0.05f * 20;
 
                 change = target - m_position;
 
@@ -1429,7 +1429,7 @@ namespace Evnelio
 
                     temp.Copy(m_polygon);
                     temp.Offset(change);
-                    temp.Offset(new Vector2(0, GROUND_GRAVITY));
+                    temp.Offset(new Vector2(0, 0.05f));
 
                     for (int i = 0; i < Global.Game.ColliderList.Count; i++)
                     {
@@ -1510,7 +1510,7 @@ namespace Evnelio
             else if (m_dashLerpValue >= 0.8f && m_animationController.AnimationClip != null
                 && m_animationController.AnimationClip.Name != "DashEnd")
             {
-                PlayAnimation("DashEnd", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("DashEnd", 0.1f, SPEED, true, true);
             }
             else if (m_dashLerpValue >= 0.9f)
             {
@@ -1562,7 +1562,7 @@ namespace Evnelio
 
                             Global.Game.GetEnemy(i - 1).LaunchHurtFX(Global.Game.GetEnemy(i - 1).Polygon.Center3d, new Vector3(MathHelper.PiOver2, 0, 0));
 
-                            Global.Game.Play2DSound(m_sfxHitDash, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), Global.Game.GetEnemy(i - 1).Position);
+                            Global.Game.Play2DSound(m_sfxHitDash, Global.Game.RandomFloat(-0.2f, 0.2f), Global.Game.GetEnemy(i - 1).Position);
                         }
                     }
                 }
@@ -1912,7 +1912,7 @@ namespace Evnelio
 
                 m_nuke.Launch();
 
-                PlayAnimation("HeavyEnd", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("HeavyEnd", 0.1f, SPEED, true, true);
                 m_sword.RemoveTrail(m_heavyTrailID);
                 m_heavyTimer = 0;
                 m_velocity = Vector2.Zero;
@@ -2007,7 +2007,7 @@ namespace Evnelio
             Global.Game.CancelReturn();
             m_currentState = CharState.DEAD;
 
-            PlayAnimation("Death", DEAD_ZONE, SPEED, true, true);
+            PlayAnimation("Death", 0.2f, SPEED, true, true);
         }
         protected void Dead()
         {
@@ -2225,7 +2225,7 @@ namespace Evnelio
 
                     if (blocked)
                     {
-                        Global.Game.Play2DSound(m_sfxBlock, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), m_position);
+                        Global.Game.Play2DSound(m_sfxBlock, Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
                         // A block within 0.2 s of raising the guard cancels all damage and shows
                         // the reflect effect.
                         if (m_blockRTimer < m_blockRTime)
@@ -2254,7 +2254,7 @@ namespace Evnelio
                             Vector3 bladePos = m_sword.GetPositionAt(0.3f);
                             // Block spark sits 20% of the way from a point on the blade toward the
                             // hit position.
-                            m_blockFX.Position = bladePos + (_fxPosition - bladePos) * DEAD_ZONE;
+                            m_blockFX.Position = bladePos + (_fxPosition - bladePos) * 0.2f;
                             m_blockFX.Start();
                         }
                         
@@ -2269,11 +2269,11 @@ namespace Evnelio
                 {
                     if (!Global.AvatarMode)
                     {
-                        Global.Game.Play2DSound(m_sfxHurt, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), m_position);
+                        Global.Game.Play2DSound(m_sfxHurt, Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
                     }
                     else
                     {
-                        Global.Game.Play2DSound(m_sfxHitQuick, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), m_position);
+                        Global.Game.Play2DSound(m_sfxHitQuick, Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
                     }
                 }
 
@@ -2328,13 +2328,13 @@ namespace Evnelio
 
             m_targetSpeed = Vector2.Zero;
 
-            if (m_speed.X < JUMP_LERP_START && m_speed.X > -0.1f)
+            if (m_speed.X < 0.1f && m_speed.X > -0.1f)
                 m_speed.X = 0;
 
-            if (m_velocity.Y < JUMP_LERP_START && m_velocity.Y > -0.1f)
+            if (m_velocity.Y < 0.1f && m_velocity.Y > -0.1f)
                 m_velocity.Y = 0;
 
-            if (m_velocity.X < JUMP_LERP_START && m_velocity.X > -0.1f)
+            if (m_velocity.X < 0.1f && m_velocity.X > -0.1f)
                 m_velocity.X = 0;
         }
 
@@ -2406,11 +2406,10 @@ namespace Evnelio
 
         public void ApplyStrengthen(float _multiplier)
         {
-            m_quickDamage = (int)(Math.Round((5 * _multiplier) + 0.01f));
-            m_heavyDamage = (int)(Math.Round((14 * _multiplier) + 0.01f));
-            // Dash damage scales from DASH_RANGE (10), which happens to equal the default dash
-            // damage; the +0.01 pushes exact halves upward before rounding.
-            m_dashDamage = (int)(Math.Round((DASH_RANGE * _multiplier) + 0.01f));
+            m_quickDamage = (int)(Math.Round((DEF_QUICK_DAMAGE * _multiplier) + 0.01f));
+            m_heavyDamage = (int)(Math.Round((DEF_HEAVY_DAMAGE * _multiplier) + 0.01f));
+            // The +0.01 pushes exact halves upward before rounding.
+            m_dashDamage = (int)(Math.Round((DEF_DASH_DAMAGE * _multiplier) + 0.01f));
             m_timeSpell.NewDamage((int)(Math.Round(m_timeSpell.DefDamage * _multiplier + 0.01f)));
         }
 
