@@ -78,7 +78,7 @@ namespace Evnelio
         public void DrawAdditive(GameTime gameTime)
         {
             // Culling is turned off for the sword draw, then the previous state is restored.
-            RasterizerState _rasterizerState = Global.Game.ScreenManager.GraphicsDevice.RasterizerState;
+            RasterizerState rasterizerState = Global.Game.ScreenManager.GraphicsDevice.RasterizerState;
             Global.Game.ScreenManager.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             for (int i = 0; i < m_ghostSwords.Length; i++)
@@ -86,7 +86,7 @@ namespace Evnelio
                 m_ghostSwords[i].DrawAdditive(gameTime);
             }
 
-            Global.Game.ScreenManager.GraphicsDevice.RasterizerState = _rasterizerState;
+            Global.Game.ScreenManager.GraphicsDevice.RasterizerState = rasterizerState;
         }
 
         public void Holding()
@@ -95,17 +95,17 @@ namespace Evnelio
             {
                 m_launchTimer = 0;
 
-                int[] _enemyIDs = Global.Game.GetEnemyIDsInRange(m_position + m_addVector, ATTACK_RADIUS[m_level], true);
-                if (_enemyIDs.Length != 0)
+                int[] enemyIDs = Global.Game.GetEnemyIDsInRange(m_position + m_addVector, ATTACK_RADIUS[m_level], true);
+                if (enemyIDs.Length != 0)
                 {
                     // If the next sword in rotation is still in flight, this launch is skipped,
                     // but the timer is already reset.
                     if (!m_ghostSwords[m_ghostIndex].Started())
                     {
-                        int _rand = Global.Game.Random.Next(_enemyIDs.Length);
+                        int rand = Global.Game.Random.Next(enemyIDs.Length);
                         // Enemy IDs from the range query are 1-based; GetEnemy takes a 0-based
                         // index, hence the minus one.
-                        m_ghostSwords[m_ghostIndex].Start(Global.Game.GetEnemy(_enemyIDs[_rand] - 1).Polygon.Center3d, ref m_notWanted, _enemyIDs[_rand] - 1);
+                        m_ghostSwords[m_ghostIndex].Start(Global.Game.GetEnemy(enemyIDs[rand] - 1).Polygon.Center3d, ref m_notWanted, enemyIDs[rand] - 1);
                         m_ghostIndex += 1;
 
                         if (m_ghostIndex >= m_ghostSwords.Length)

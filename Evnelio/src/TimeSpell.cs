@@ -86,20 +86,20 @@ namespace Evnelio
             if (m_level != 0)
             {
                 UpdateSwordTrail(gameTime);
-                bool TimeImagesAreDone = true;
+                bool timeImagesAreDone = true;
                 for (int i = 0; i < m_timeImages.Length; i++)
                 {
                     m_timeImages[i].Update();
                     if (!m_timeImages[i].IsDone())
                     {
-                        TimeImagesAreDone = false;
+                        timeImagesAreDone = false;
                     }
                 }
                 // The dash stays tied to the spell until every time image has finished, then the
                 // player is told once.
                 if (m_started)
                 {
-                    if (TimeImagesAreDone)
+                    if (timeImagesAreDone)
                     {
                         m_started = false;
                         Global.Game.Player.DashTimeSpellEnd();

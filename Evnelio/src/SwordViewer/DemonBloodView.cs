@@ -184,14 +184,14 @@ namespace Evnelio.SwordViewer
             // Update tendrils
             if (m_tendrilEmitters.Count > 0)
             {
-                Vector3 _position = Vector3.Zero;
+                Vector3 position = Vector3.Zero;
                 
                 for (int e = 0; e < m_tendrilEmitters.Count; e++)
                 {
                     // Emitter e sits at fraction 0.2*(e+1) along the sword, giving 0.2, 0.4 and
                     // 0.6.
-                    _position = Global.SwordViewer.SwordView.GetPositionAt(0.2f * (e+1));
-                    m_fxBasePosition[e] = _position;
+                    position = Global.SwordViewer.SwordView.GetPositionAt(0.2f * (e+1));
+                    m_fxBasePosition[e] = position;
                     m_fxPosition[e] = m_fxBasePosition[e];
                     m_tendrilEmitters[e].Update(gameTime, m_fxPosition[e]);
                 }
