@@ -394,12 +394,12 @@ namespace Evnelio
                     // Check for Hit
                     PolygonCollisionResult result;
                     Polygon collider;
-                    Vector2 venemp = new Vector2(0f, 0f);
+                    Vector2 velocity = new Vector2(0f, 0f);
                     for (int index = 0; index < Global.Game.ColliderList.Count; index++)
                     {
                         collider = Global.Game.ColliderList[index];
                         result = CollisionDetection.PolygonCollision(
-                            ref m_hitPolygon, ref collider, ref venemp);
+                            ref m_hitPolygon, ref collider, ref velocity);
 
                         if (result.WillIntersect && collider.Tag == "Enemy")
                         {

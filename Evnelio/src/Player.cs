@@ -2377,20 +2377,20 @@ namespace Evnelio
 
         public void CheckHealthPickup(int _bountyValue, Vector3 _position)
         {
-            int health;
+            int roll;
 
             if (Global.QuestManager.Difficulty == 0)
             {
                 // Drop chance is bounty out of 425, or out of 850 on other difficulties; bounty 85
                 // gives 20% or 10%.
-                health = Global.Game.Random.Next(425);
+                roll = Global.Game.Random.Next(425);
             }
             else
             {
-                health = Global.Game.Random.Next(850);
+                roll = Global.Game.Random.Next(850);
             }
 
-            if (health < _bountyValue)
+            if (roll < _bountyValue)
             {
                 m_healthPickup.Launch(_position, 5);
             }

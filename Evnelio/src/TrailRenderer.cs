@@ -57,7 +57,7 @@ namespace Evnelio {
         /// </summary>
         public void Update()
         {
-            VertexPositionColorTexture pColor;
+            VertexPositionColorTexture vertex;
 
             if (enabled)
             {
@@ -69,19 +69,19 @@ namespace Evnelio {
                 {
                     for (int i = m_currentVertexID - 2; i < m_currentVertexID; i++)
                     {
-                        pColor = new VertexPositionColorTexture();
+                        vertex = new VertexPositionColorTexture();
                         // The even index is the lower edge and the odd index the upper edge, the
                         // same order in which AddVertex receives new pairs.
                         if (i == m_currentVertexID - 2)
                         {
-                            pColor.Position = m_position - (m_up * m_width * 0.5f);
+                            vertex.Position = m_position - (m_up * m_width * 0.5f);
                         }
                         else
                         {
-                            pColor.Position = m_position + (m_up * m_width * 0.5f);
+                            vertex.Position = m_position + (m_up * m_width * 0.5f);
                         }
-                        pColor.TextureCoordinate = m_vertices[i].TextureCoordinate;
-                        m_vertices[i] = pColor;
+                        vertex.TextureCoordinate = m_vertices[i].TextureCoordinate;
+                        m_vertices[i] = vertex;
                         m_vertexTimers[i] = 0;
                     }
                 }
@@ -103,19 +103,19 @@ namespace Evnelio {
 
                     for (int i = 0; i < 2; i++)
                     {
-                        pColor = new VertexPositionColorTexture();
+                        vertex = new VertexPositionColorTexture();
                         if (i == 0)
                         {
-                            pColor.Position = m_position - (m_up * m_width * 0.5f);
-                            pColor.TextureCoordinate = new Vector2(lenght, 0);
+                            vertex.Position = m_position - (m_up * m_width * 0.5f);
+                            vertex.TextureCoordinate = new Vector2(lenght, 0);
                         }
                         else
                         {
-                            pColor.Position = m_position + (m_up * m_width * 0.5f);
-                            pColor.TextureCoordinate = new Vector2(lenght, 1);
+                            vertex.Position = m_position + (m_up * m_width * 0.5f);
+                            vertex.TextureCoordinate = new Vector2(lenght, 1);
                         }
-                        pColor.Color = m_startColor;
-                        AddVertex(pColor);
+                        vertex.Color = m_startColor;
+                        AddVertex(vertex);
                     }
                     if (m_hasStarted == false)
                     {
@@ -134,14 +134,14 @@ namespace Evnelio {
                 if (m_currentVertexID > 0)
                     m_vertexTimers[i] += Global.Game.DeltaTime;
                 t = m_vertexTimers[i] / m_lifeTime;
-                pColor = new VertexPositionColorTexture();
-                pColor.Color = Color.Lerp(m_startColor, m_endColor, t);
+                vertex = new VertexPositionColorTexture();
+                vertex.Color = Color.Lerp(m_startColor, m_endColor, t);
                 // j = 1 copies the same colour onto the lower vertex of the pair.
                 for (int j = 0; j < 2; j++)
                 {
-                    pColor.Position = m_vertices[i - j].Position;
-                    pColor.TextureCoordinate = m_vertices[i - j].TextureCoordinate;
-                    m_vertices[i - j] = pColor;
+                    vertex.Position = m_vertices[i - j].Position;
+                    vertex.TextureCoordinate = m_vertices[i - j].TextureCoordinate;
+                    m_vertices[i - j] = vertex;
                 }
             }
         }

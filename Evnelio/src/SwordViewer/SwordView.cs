@@ -120,7 +120,7 @@ namespace Evnelio.SwordViewer
         {
             if (Global.SwordViewer != null && Global.SwordViewer.SwordView != null)
             {
-                ModelMesh slayer = m_model.Meshes[0];
+                ModelMesh mesh = m_model.Meshes[0];
                 
                 // An identity matrix; the real rotation is the Z tilt followed by the Y spin.
                 m_rotationMatrix = Matrix.CreateFromYawPitchRoll(0, 0, 0);
@@ -145,8 +145,8 @@ namespace Evnelio.SwordViewer
                 m_effect.Parameters["modelTexture"].SetValue(m_texture);
 
                 // The model's own effect is replaced with this view's one on every draw.
-                slayer.MeshParts[0].Effect = m_effect;
-                slayer.Draw();
+                mesh.MeshParts[0].Effect = m_effect;
+                mesh.Draw();
             }
         }
 
