@@ -58,7 +58,7 @@ namespace Evnelio
         // Darkness Counter
         protected int m_darknessCounters;
         protected Vector3 m_defaultAmbient;
-        protected Vector3 m_damageAmbient = new Vector3(1f, 1f, 1f);
+        protected Vector3 m_damageAmbient = Vector3.One;
         protected ParticleEmitter m_darknessMaxEmitter;
         protected DemonMaxFX m_darknessMaxFX;
         protected int m_darknessMaxParticuleNum;
@@ -117,24 +117,24 @@ namespace Evnelio
             // The three tendril emitters share index order with m_fxPosition, m_fxBasePosition and
             // m_fxAmplitude; every Add here must keep the four lists the same length.
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX1, m_particlesPerSecond, m_position3d));
-            m_fxPosition.Add(new Vector3(0f));
-            m_fxBasePosition.Add(new Vector3(0f));
+            m_fxPosition.Add(Vector3.Zero);
+            m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0f);
 
             m_demonFX2 = new DemonFX2(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             m_demonFX2.DrawOrder = (int)Global.DrawPriority.Splatter;
             m_demonFX2.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX2, m_particlesPerSecond, m_position3d));
-            m_fxPosition.Add(new Vector3(0f));
-            m_fxBasePosition.Add(new Vector3(0f));
+            m_fxPosition.Add(Vector3.Zero);
+            m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0f);
 
             m_demonFX3 = new DemonFX3(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             m_demonFX3.DrawOrder = (int)Global.DrawPriority.Splatter;
             m_demonFX3.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX3, m_particlesPerSecond, m_position3d));
-            m_fxPosition.Add(new Vector3(0f));
-            m_fxBasePosition.Add(new Vector3(0f));
+            m_fxPosition.Add(Vector3.Zero);
+            m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0f);
 
             m_darknessMaxFX = new DemonMaxFX(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
@@ -154,7 +154,7 @@ namespace Evnelio
             m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
 
             // Create Hit Polygon
-            m_hitPolygon.Points.Add(new Vector2(0f, 0f));
+            m_hitPolygon.Points.Add(Vector2.Zero);
             m_hitPolygon.Points.Add(new Vector2(0f, HIT_HEIGHT));
             m_hitPolygon.Points.Add(new Vector2(m_tendrilRange, 0f));
             m_hitPolygon.Points.Add(new Vector2(m_tendrilRange, HIT_HEIGHT));
@@ -394,7 +394,7 @@ namespace Evnelio
                     // Check for Hit
                     PolygonCollisionResult result;
                     Polygon collider;
-                    Vector2 velocity = new Vector2(0f, 0f);
+                    Vector2 velocity = Vector2.Zero;
                     for (int index = 0; index < Global.Game.ColliderList.Count; index++)
                     {
                         collider = Global.Game.ColliderList[index];

@@ -42,8 +42,8 @@ namespace Evnelio {
 
         float m_positionLerp = 1.0f;
         float m_positionLerpSpeed = 8.0f;
-        Vector3 m_startColor = new Vector3(0,0,0);
-        Vector3 m_endColor = new Vector3(1,1,1);
+        Vector3 m_startColor = Vector3.Zero;
+        Vector3 m_endColor = Vector3.One;
         float m_colorLerpSpeed = 4.0f;
         int m_damage = 5;
 

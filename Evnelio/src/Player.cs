@@ -90,7 +90,7 @@ namespace Evnelio
 
         protected Vector2 m_speed;
         protected float m_speedAccel = 9.395f;
-        protected Vector2 m_targetSpeed = new Vector2(0, 0);
+        protected Vector2 m_targetSpeed = Vector2.Zero;
         protected Vector2 m_runSpeed = new Vector2(12, 0);
         protected Vector2 m_jumpMoveSpeed = new Vector2(1f, 0f);
         protected Vector2 m_runStairSpeed = new Vector2(10f, 11f);

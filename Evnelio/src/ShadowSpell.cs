@@ -114,7 +114,7 @@ namespace Evnelio
             m_effect.Parameters["projection"].SetValue(Global.Game.Projection);
             // Bone transform is applied first, then the sword's rotation, then the move to the
             // sword's 3D position.
-            m_effect.Parameters["world"].SetValue(Global.Game.World * Matrix.CreateScale(new Vector3(1 , 1 , 1)) * mesh.ParentBone.Transform * m_rotationMatrix * Matrix.CreateTranslation(m_position3d));
+            m_effect.Parameters["world"].SetValue(Global.Game.World * Matrix.CreateScale(Vector3.One) * mesh.ParentBone.Transform * m_rotationMatrix * Matrix.CreateTranslation(m_position3d));
             m_effect.Parameters["modelTexture"].SetValue(m_texture);
             m_effect.Parameters["textureScrolling"].SetValue(m_textureCoords);
             m_effect.Parameters["color"].SetValue(m_color);

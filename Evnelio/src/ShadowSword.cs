@@ -28,7 +28,7 @@ namespace Evnelio
         /// below are indexed the same way.
         /// </summary>
         protected float[] m_rotations = new float[]{1.5708f, 1.9548f, 1.1694f};
-        protected Vector3[] m_startPositions = new Vector3[]{new Vector3(0, 0, 0), new Vector3(2, 2, 0), new Vector3(2, -2, 0)};
+        protected Vector3[] m_startPositions = new Vector3[]{Vector3.Zero, new Vector3(2, 2, 0), new Vector3(2, -2, 0)};
         protected Vector3[] m_endPositions = new Vector3[]{new Vector3(-3.5f, 0, 0), new Vector3(-3.5f, 0, 0), new Vector3(-3.5f, 0, 0)};
 
         protected Vector3 m_startPosition;
@@ -44,8 +44,8 @@ namespace Evnelio
         protected float m_positionLerp = 0;
         protected float m_positionLerpSpeed = 8;
 
-        protected Vector3 m_startColor = new Vector3(0);
-        protected Vector3 m_endColor = new Vector3(1);
+        protected Vector3 m_startColor = Vector3.Zero;
+        protected Vector3 m_endColor = Vector3.One;
 
         protected Vector3 m_color;
 
@@ -163,7 +163,7 @@ namespace Evnelio
 
             effect.View = Global.Game.View;
             effect.Projection = Global.Game.Projection;
-            effect.World = Global.Game.World * Matrix.CreateScale(new Vector3(1, 1, 1)) * mesh.ParentBone.Transform * Matrix.CreateRotationY(MathHelper.PiOver2) * Matrix.CreateRotationZ(m_rotation) * Matrix.CreateTranslation(m_position3d);
+            effect.World = Global.Game.World * Matrix.CreateScale(Vector3.One) * mesh.ParentBone.Transform * Matrix.CreateRotationY(MathHelper.PiOver2) * Matrix.CreateRotationZ(m_rotation) * Matrix.CreateTranslation(m_position3d);
             effect.DiffuseColor = m_color;
 
             mesh.MeshParts[0].Effect = effect;

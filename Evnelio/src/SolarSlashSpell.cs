@@ -48,8 +48,8 @@ namespace Evnelio
         protected float m_positionLerp = 1f;
         protected float m_positionLerpSpeed = 6f;
 
-        protected Vector3 m_startColor = new Vector3(0f, 0f, 0f);
-        protected Vector3 m_endColor = new Vector3(1f, 1f, 1f);
+        protected Vector3 m_startColor = Vector3.Zero;
+        protected Vector3 m_endColor = Vector3.One;
         protected Vector3 m_color;
         protected float m_colorLerp;
         protected float m_colorLerpSpeed = 8f;

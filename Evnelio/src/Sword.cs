@@ -22,10 +22,10 @@ namespace Evnelio
         protected Quaternion m_rotation;
         protected Quaternion m_processedRotation;
         protected Matrix m_rotationMatrix;
-        protected Vector3 m_defaultAmbient = new Vector3(1f,1f,1f);
+        protected Vector3 m_defaultAmbient = Vector3.One;
         protected Vector3 m_flashAmbient = new Vector3(10f,1.3f,0f);
-        protected Vector3 m_effectDiffuse = new Vector3(1,1,1);
-        protected Vector3 m_effectAmbient = new Vector3(1,1,1);
+        protected Vector3 m_effectDiffuse = Vector3.One;
+        protected Vector3 m_effectAmbient = Vector3.One;
         protected float m_flashLerpValue;
         protected int m_flashing;
         protected QuickFX m_quickFx;

@@ -17,7 +17,7 @@ namespace Evnelio
 
         protected TimeImage m_timeImage;
         protected Vector3 m_position;
-        protected Vector3 m_halfWidth = new Vector3(3, 0, 0);
+        protected Vector3 m_halfWidth = new Vector3(HALF_WIDTH, 0, 0);
         protected Vector3 m_startPos;
         protected Vector3 m_endPos;
         protected float m_posLerp;

@@ -101,7 +101,7 @@ namespace Evnelio.SwordViewer
             // Scale, then the bone transform, then the sword's rotation, then the move to the
             // sword's position: matrix order matters, so swapping rotation and translation would
             // swing the runes around the origin.
-            m_effect.Parameters["world"].SetValue(Global.SwordViewer.World * Matrix.CreateScale(new Vector3(1, 1, 1)) * mesh.ParentBone.Transform * m_rotationMatrix * Matrix.CreateTranslation(m_position3d));
+            m_effect.Parameters["world"].SetValue(Global.SwordViewer.World * Matrix.CreateScale(Vector3.One) * mesh.ParentBone.Transform * m_rotationMatrix * Matrix.CreateTranslation(m_position3d));
             m_effect.Parameters["modelTexture"].SetValue(m_texture);
             m_effect.Parameters["textureScrolling"].SetValue(m_textureCoords);
             m_effect.Parameters["color"].SetValue(m_color);
