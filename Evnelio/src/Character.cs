@@ -362,7 +362,7 @@ namespace Evnelio
                             {
                                 // Without m_collideWithPlayer, collider 0 is ignored; levers never
                                 // push in either case.
-                                otherSprite = o != 0 && useCollider != false && comparePolygon.Tag != "Lever";
+                                otherSprite = o != 0 && useCollider && comparePolygon.Tag != "Lever";
                             }
                             else
                             {

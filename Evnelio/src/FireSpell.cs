@@ -184,7 +184,7 @@ namespace Evnelio
                 {
                     for (int i = 0; i < m_particleEmitters.Length - 1; ++i)
                     {
-                        if (m_particleEmitters[i].Enabled == true)
+                        if (m_particleEmitters[i].Enabled)
                         {
                             // Emitter i follows height i - 1, so the first two share the ground
                             // row.
@@ -294,8 +294,6 @@ namespace Evnelio
 
                 PolygonCollisionResult pRes;
 
-                Vector2 polygon1Center = hitPoly.Center;
-
                 Polygon poly;
 
                 for (int p = 0; p < Global.Game.ColliderList.Count; ++p)
@@ -304,8 +302,6 @@ namespace Evnelio
 
                     if (poly != null && poly.Enabled && poly.Edges.Count > 0)
                     {
-                        Vector2 polygon2Center = poly.Center;
-
                         pRes = CollisionDetection.PolygonCollision(ref hitPoly, ref poly, ref velocity);
 
                         if (pRes.WillIntersect)

@@ -217,8 +217,6 @@ namespace Evnelio
                         // the third past 10.
                         m_counterEmitters[i].Enabled = m_soulCounters > i * 5;
                         
-                        float raw = m_soulCounters - 4*i;
-                        float counter = MathHelper.Clamp(raw,0,5); 
                         m_counterEmitters[i].SetParticlePerSecond(60 );
                     }
                 }

@@ -257,8 +257,6 @@ namespace Evnelio {
         {
             if (_id >= 0)
             {
-                var v = m_vertices[_id];
-
                 if (_id < m_vertices.Length - 1)
                 {
                     for (int i = _id; i < m_currentVertexID; i++)

@@ -78,7 +78,7 @@ namespace Evnelio.SwordViewer
 
             // Demon FX shit
             m_demonFX1 = new DemonFX1(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
-            m_demonFX1.DrawOrder = 00;
+            m_demonFX1.DrawOrder = 0;
             m_demonFX1.Initialize();
             // The emitter is built while m_position3d is still zero; the real positions come from
             // UpdateParticles.
@@ -88,7 +88,7 @@ namespace Evnelio.SwordViewer
             m_fxAmplitude.Add(0);
 
             m_demonFX2 = new DemonFX2(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
-            m_demonFX2.DrawOrder = 00;
+            m_demonFX2.DrawOrder = 0;
             m_demonFX2.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX2, m_particlesPerSecond, m_position3d));
             m_fxPosition.Add(Vector3.Zero);
@@ -96,7 +96,7 @@ namespace Evnelio.SwordViewer
             m_fxAmplitude.Add(0);
 
             m_demonFX3 = new DemonFX3(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
-            m_demonFX3.DrawOrder = 00;
+            m_demonFX3.DrawOrder = 0;
             m_demonFX3.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX3, m_particlesPerSecond, m_position3d));
             m_fxPosition.Add(Vector3.Zero);
