@@ -1000,36 +1000,35 @@ namespace Evnelio
                 }
             }
 
-            Vector3 pos;
-            Quaternion quat;
             Vector3 scale;
+            Quaternion quat;
+            Vector3 translation;
 
             Vector2 newPosition = Vector2.Zero;
 
             Matrix world = GetBoneWorld(m_boneIndex);
 
-            world.Decompose(out pos, out quat, out scale);
+            world.Decompose(out scale, out quat, out translation);
 
             if (Global.AvatarMode)
             {
-                // In avatar mode the decomposed scale slot is reused to hold a sword position: the
-                // bone's right and up axes nudge it by 0.05 each and the player position is added
-                // below.
-                scale += (world.Right * 0.05f) + (world.Up * 0.05f);
+                // In avatar mode the bone's right and up axes nudge the decomposed translation by
+                // 0.05 each and the player position is added below.
+                translation += (world.Right * 0.05f) + (world.Up * 0.05f);
             }
 
             m_swordRot += Global.Game.DeltaTime;
 
             if (Global.AvatarMode)
             {
-                scale += m_position3d;
+                translation += m_position3d;
             }
 
-            newPosition.X = scale.X;
-            newPosition.Y = scale.Y;
+            newPosition.X = translation.X;
+            newPosition.Y = translation.Y;
 
             m_sword.Position = newPosition;
-            m_sword.Position3d = scale;
+            m_sword.Position3d = translation;
 
             m_sword.Rotation = quat;
 
@@ -1038,7 +1037,7 @@ namespace Evnelio
                 // The avatar bone is rotated a quarter turn about its own right axis to align the
                 // sword; only the processed rotation uses this result.
                 world *= Matrix.CreateFromAxisAngle(world.Right, MathHelper.PiOver2);
-                world.Decompose(out pos, out quat, out scale);
+                world.Decompose(out scale, out quat, out translation);
             }
 
             m_sword.ProcessedRotation = quat;
