@@ -372,24 +372,24 @@ namespace Evnelio
                 // Attack if Hitting, Otherwise Guard
                 if (m_hitting)
                 {
-                    Vector2 temp = Vector2.Zero;
+                    Vector2 corner = Vector2.Zero;
 
                     // Play Sound
                     Global.Game.Play2DSound(m_sfxDemon,
                         Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
 
                     // Update Hit Polygon Width
-                    temp = Global.Game.Player.Position;
+                    corner = Global.Game.Player.Position;
                     // Box from the player's feet to HIT_HEIGHT up, reaching range + 1 toward the
                     // facing side; points follow the same order as the constructor's.
-                    m_hitPolygon.Points[0] = temp;
-                    temp.Y = temp.Y + HIT_HEIGHT; 
-                    m_hitPolygon.Points[1] = temp;
-                    temp.X = Global.Game.Player.Position.X +
+                    m_hitPolygon.Points[0] = corner;
+                    corner.Y = corner.Y + HIT_HEIGHT; 
+                    m_hitPolygon.Points[1] = corner;
+                    corner.X = Global.Game.Player.Position.X +
                         ((m_tendrilRange + 1f) * Global.Game.Player.GetFacing());
-                    m_hitPolygon.Points[2] = temp;
-                    temp.Y = Global.Game.Player.Position.Y;
-                    m_hitPolygon.Points[3] = temp;
+                    m_hitPolygon.Points[2] = corner;
+                    corner.Y = Global.Game.Player.Position.Y;
+                    m_hitPolygon.Points[3] = corner;
 
                     // Check for Hit
                     PolygonCollisionResult result;

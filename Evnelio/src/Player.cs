@@ -1417,7 +1417,7 @@ namespace Evnelio
                 change = target - m_position;
 
                 bool intersected = true;
-                Polygon temp = new Polygon();
+                Polygon movedPolygon = new Polygon();
 
                 // Repeats until no enemy or level collider nearer than the target overlaps the
                 // player's polygon moved to the target; each overlap pulls the target back to that
@@ -1426,9 +1426,9 @@ namespace Evnelio
                 {
                     intersected = false;
 
-                    temp.Copy(m_polygon);
-                    temp.Offset(change);
-                    temp.Offset(new Vector2(0, 0.05f));
+                    movedPolygon.Copy(m_polygon);
+                    movedPolygon.Offset(change);
+                    movedPolygon.Offset(new Vector2(0, 0.05f));
 
                     for (int i = 0; i < Global.Game.ColliderList.Count; i++)
                     {
@@ -1440,7 +1440,7 @@ namespace Evnelio
                             PolygonCollisionResult r = new PolygonCollisionResult();
                             r.WillIntersect = false;
 
-                            r = CollisionDetection.PolygonCollision(ref temp, ref m_checkPoly, ref m_velocity);
+                            r = CollisionDetection.PolygonCollision(ref movedPolygon, ref m_checkPoly, ref m_velocity);
 
                             if (r.WillIntersect)
                             {
