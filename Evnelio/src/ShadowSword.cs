@@ -64,10 +64,10 @@ namespace Evnelio
 
             // Placeholder points only; UpdateHit overwrites all four and rebuilds the edges before
             // each use.
-            m_hitPolygon.Points.Add(new Vector2(0, 1));
-            m_hitPolygon.Points.Add(new Vector2(0, 3));
-            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, 1));
-            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, 3));
+            m_hitPolygon.Points.Add(new Vector2(0, HIT_LHEIGHT));
+            m_hitPolygon.Points.Add(new Vector2(0, HIT_HEIGHT));
+            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, HIT_LHEIGHT));
+            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, HIT_HEIGHT));
             m_hitPolygon.BuildEdgesOrdered();
         }
 

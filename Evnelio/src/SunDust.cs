@@ -37,7 +37,7 @@ namespace Evnelio
 
             m_sunDustFX1 = new SunDustFX1(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             // Draw order 600 places this system among the game's drawable components.
-            m_sunDustFX1.DrawOrder = 600;
+            m_sunDustFX1.DrawOrder = (int)Global.DrawPriority.PlayerPowerGFX;
 
             // Both emitters feed the same particle system at different points along the sword.
             m_particleEmitter[0] = new ParticleEmitter(m_sunDustFX1, PARTICLE_COUNTS[m_level], Vector3.Zero);
