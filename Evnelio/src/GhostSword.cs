@@ -174,7 +174,7 @@ namespace Evnelio {
 
             _notWanted = m_currentIndex;
 
-            m_rotation = (float)Global.ArcTanAngle(direction.X, direction.Y) + MathHelper.PiOver2;
+            m_rotation = Global.ArcTanAngle(direction.X, direction.Y) + MathHelper.PiOver2;
             // The blade flies from 3 units on one side of the target point, through it, to 2 units
             // past it.
             m_startPosition = m_position3d + (new Vector3(direction, 0.0f) * 3.0f);
