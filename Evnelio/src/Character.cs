@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Evnelio.Physics;
 using XNAnimation;
 using Evnelio.Particles;
@@ -86,7 +84,7 @@ namespace Evnelio
         protected bool m_touchingGround;
 
         protected ParticleEmitter m_poisonEmitter;
-        protected Evnelio.Particles.PoisonedFX m_poisonedFX;
+        protected PoisonedFX m_poisonedFX;
 
         protected List<PoisonStack> m_poisonStacks;
 
@@ -364,7 +362,7 @@ namespace Evnelio
                             {
                                 // Without m_collideWithPlayer, collider 0 is ignored; levers never
                                 // push in either case.
-                                otherSprite = o != 0 && useCollider != false && comparePolygon.Tag != "Lever";
+                                otherSprite = o != 0 && useCollider && comparePolygon.Tag != "Lever";
                             }
                             else
                             {

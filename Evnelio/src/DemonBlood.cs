@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 
-using XMLGameLibrary;
 using Evnelio.Particles;
 using Evnelio.Physics;
 
@@ -59,7 +58,7 @@ namespace Evnelio
         // Darkness Counter
         protected int m_darknessCounters;
         protected Vector3 m_defaultAmbient;
-        protected Vector3 m_damageAmbient = new Vector3(1f, 1f, 1f);
+        protected Vector3 m_damageAmbient = Vector3.One;
         protected ParticleEmitter m_darknessMaxEmitter;
         protected DemonMaxFX m_darknessMaxFX;
         protected int m_darknessMaxParticuleNum;
@@ -118,24 +117,24 @@ namespace Evnelio
             // The three tendril emitters share index order with m_fxPosition, m_fxBasePosition and
             // m_fxAmplitude; every Add here must keep the four lists the same length.
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX1, m_particlesPerSecond, m_position3d));
-            m_fxPosition.Add(new Vector3(0f));
-            m_fxBasePosition.Add(new Vector3(0f));
+            m_fxPosition.Add(Vector3.Zero);
+            m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0f);
 
             m_demonFX2 = new DemonFX2(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             m_demonFX2.DrawOrder = (int)Global.DrawPriority.Splatter;
             m_demonFX2.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX2, m_particlesPerSecond, m_position3d));
-            m_fxPosition.Add(new Vector3(0f));
-            m_fxBasePosition.Add(new Vector3(0f));
+            m_fxPosition.Add(Vector3.Zero);
+            m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0f);
 
             m_demonFX3 = new DemonFX3(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
             m_demonFX3.DrawOrder = (int)Global.DrawPriority.Splatter;
             m_demonFX3.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX3, m_particlesPerSecond, m_position3d));
-            m_fxPosition.Add(new Vector3(0f));
-            m_fxBasePosition.Add(new Vector3(0f));
+            m_fxPosition.Add(Vector3.Zero);
+            m_fxBasePosition.Add(Vector3.Zero);
             m_fxAmplitude.Add(0f);
 
             m_darknessMaxFX = new DemonMaxFX(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
@@ -155,7 +154,7 @@ namespace Evnelio
             m_effect = Global.ScreenManager.Game.Content.Load<Effect>("Effects/TextureColorScrolling").Clone();
 
             // Create Hit Polygon
-            m_hitPolygon.Points.Add(new Vector2(0f, 0f));
+            m_hitPolygon.Points.Add(Vector2.Zero);
             m_hitPolygon.Points.Add(new Vector2(0f, HIT_HEIGHT));
             m_hitPolygon.Points.Add(new Vector2(m_tendrilRange, 0f));
             m_hitPolygon.Points.Add(new Vector2(m_tendrilRange, HIT_HEIGHT));
@@ -276,7 +275,7 @@ namespace Evnelio
                     // Tendrils start at 0.2, 0.4 and 0.6 along the sword and are spaced 0.5 apart
                     // in the facing direction.
                     tempPos = Global.Game.Player.Sword.GetPositionAt(0.2f * (count + 1));
-                    tempPos.X += 0.5f * count * (float)Global.Game.Player.GetFacing();
+                    tempPos.X += 0.5f * count * Global.Game.Player.GetFacing();
                     m_fxBasePosition[count] = tempPos;
 
                     // While not attacking the particles stay on the blade; the offset base
@@ -312,7 +311,7 @@ namespace Evnelio
                         yPos *= 0.5f;
 
                         tempPos.X = m_fxBasePosition[count].X + m_fxLerpValue
-                            * (float)Global.Game.Player.GetFacing();
+                            * Global.Game.Player.GetFacing();
                         tempPos.Y = m_fxBasePosition[count].Y + yPos;
                         tempPos.Z = m_fxBasePosition[count].Z;
 
@@ -373,34 +372,34 @@ namespace Evnelio
                 // Attack if Hitting, Otherwise Guard
                 if (m_hitting)
                 {
-                    Vector2 temp = Vector2.Zero;
+                    Vector2 corner = Vector2.Zero;
 
                     // Play Sound
                     Global.Game.Play2DSound(m_sfxDemon,
                         Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
 
                     // Update Hit Polygon Width
-                    temp = Global.Game.Player.Position;
+                    corner = Global.Game.Player.Position;
                     // Box from the player's feet to HIT_HEIGHT up, reaching range + 1 toward the
                     // facing side; points follow the same order as the constructor's.
-                    m_hitPolygon.Points[0] = temp;
-                    temp.Y = temp.Y + HIT_HEIGHT; 
-                    m_hitPolygon.Points[1] = temp;
-                    temp.X = Global.Game.Player.Position.X +
+                    m_hitPolygon.Points[0] = corner;
+                    corner.Y = corner.Y + HIT_HEIGHT; 
+                    m_hitPolygon.Points[1] = corner;
+                    corner.X = Global.Game.Player.Position.X +
                         ((m_tendrilRange + 1f) * Global.Game.Player.GetFacing());
-                    m_hitPolygon.Points[2] = temp;
-                    temp.Y = Global.Game.Player.Position.Y;
-                    m_hitPolygon.Points[3] = temp;
+                    m_hitPolygon.Points[2] = corner;
+                    corner.Y = Global.Game.Player.Position.Y;
+                    m_hitPolygon.Points[3] = corner;
 
                     // Check for Hit
                     PolygonCollisionResult result;
                     Polygon collider;
-                    Vector2 venemp = new Vector2(0f, 0f);
+                    Vector2 velocity = Vector2.Zero;
                     for (int index = 0; index < Global.Game.ColliderList.Count; index++)
                     {
                         collider = Global.Game.ColliderList[index];
                         result = CollisionDetection.PolygonCollision(
-                            ref m_hitPolygon, ref collider, ref venemp);
+                            ref m_hitPolygon, ref collider, ref velocity);
 
                         if (result.WillIntersect && collider.Tag == "Enemy")
                         {

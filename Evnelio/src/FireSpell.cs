@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;
 
 using Evnelio.Particles;
@@ -189,7 +184,7 @@ namespace Evnelio
                 {
                     for (int i = 0; i < m_particleEmitters.Length - 1; ++i)
                     {
-                        if (m_particleEmitters[i].Enabled == true)
+                        if (m_particleEmitters[i].Enabled)
                         {
                             // Emitter i follows height i - 1, so the first two share the ground
                             // row.
@@ -299,8 +294,6 @@ namespace Evnelio
 
                 PolygonCollisionResult pRes;
 
-                Vector2 polygon1Center = hitPoly.Center;
-
                 Polygon poly;
 
                 for (int p = 0; p < Global.Game.ColliderList.Count; ++p)
@@ -309,8 +302,6 @@ namespace Evnelio
 
                     if (poly != null && poly.Enabled && poly.Edges.Count > 0)
                     {
-                        Vector2 polygon2Center = poly.Center;
-
                         pRes = CollisionDetection.PolygonCollision(ref hitPoly, ref poly, ref velocity);
 
                         if (pRes.WillIntersect)
@@ -355,7 +346,7 @@ namespace Evnelio
 
         protected void DrawBillboard(GameTime gameTime)
         {
-            Microsoft.Xna.Framework.Graphics.ModelMesh mesh = m_model.Meshes[0];
+            ModelMesh mesh = m_model.Meshes[0];
             m_rotationMatrix = Matrix.CreateFromQuaternion(Global.Game.Player.Sword.ProcessedRotation);
 
             m_effect.Parameters["view"].SetValue(Global.Game.View);

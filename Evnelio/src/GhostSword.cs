@@ -1,9 +1,6 @@
 namespace Evnelio {
     using Microsoft.Xna.Framework;
-    using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
-    using Microsoft.Xna.Framework.Input;
-    using System;
     using Evnelio.Physics;
 
     /// <summary>
@@ -45,8 +42,8 @@ namespace Evnelio {
 
         float m_positionLerp = 1.0f;
         float m_positionLerpSpeed = 8.0f;
-        Vector3 m_startColor = new Vector3(0,0,0);
-        Vector3 m_endColor = new Vector3(1,1,1);
+        Vector3 m_startColor = Vector3.Zero;
+        Vector3 m_endColor = Vector3.One;
         float m_colorLerpSpeed = 4.0f;
         int m_damage = 5;
 
@@ -177,7 +174,7 @@ namespace Evnelio {
 
             _notWanted = m_currentIndex;
 
-            m_rotation = (float)Global.ArcTanAngle(direction.X, direction.Y) + MathHelper.PiOver2;
+            m_rotation = Global.ArcTanAngle(direction.X, direction.Y) + MathHelper.PiOver2;
             // The blade flies from 3 units on one side of the target point, through it, to 2 units
             // past it.
             m_startPosition = m_position3d + (new Vector3(direction, 0.0f) * 3.0f);

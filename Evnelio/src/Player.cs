@@ -2,13 +2,11 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using XNAnimation.Controllers;
 using XNAnimation;
 using Evnelio.Physics;
 
@@ -92,7 +90,7 @@ namespace Evnelio
 
         protected Vector2 m_speed;
         protected float m_speedAccel = 9.395f;
-        protected Vector2 m_targetSpeed = new Vector2(0, 0);
+        protected Vector2 m_targetSpeed = Vector2.Zero;
         protected Vector2 m_runSpeed = new Vector2(12, 0);
         protected Vector2 m_jumpMoveSpeed = new Vector2(1f, 0f);
         protected Vector2 m_runStairSpeed = new Vector2(10f, 11f);
@@ -177,7 +175,7 @@ namespace Evnelio
         protected float m_heavyRelease = 0.5f;
         protected float m_heavyCooldown = 1f;
         protected List<int> m_heavyEnemyIDs = new List<int>();
-        protected int m_heavyDamage = 14;
+        protected int m_heavyDamage = DEF_HEAVY_DAMAGE;
         protected int m_heavyTrailID;
         protected float m_heavyTrailStart = 0.367f;
         protected Vector2 m_heavyStartPos;
@@ -384,7 +382,7 @@ namespace Evnelio
 
         protected override void LateInit()
         {
-            base.PlayAnimation("Idle", JUMP_LERP_START, SPEED, true, true);
+            base.PlayAnimation("Idle", 0.1f, SPEED, true, true);
             ToJump(true);
         }
 
@@ -529,7 +527,7 @@ namespace Evnelio
 
             // List is filled with identities so BonesToWorldSpace can assign by index.
             m_bonesWorldSpace = new List<Matrix>(AvatarRenderer.BoneCount);
-            for (int i = 0; i < 71; i++)
+            for (int i = 0; i < AvatarRenderer.BoneCount; i++)
                 m_bonesWorldSpace.Add(Matrix.Identity);
 
             m_blendedAnimation = new AvatarBlendedAnimation(m_avatarAnimations[0]);
@@ -662,8 +660,8 @@ namespace Evnelio
                     // the floor below keeps it from stalling near zero.
                     m_animationController.Speed = m_speed.Length() / m_targetSpeed.Length();
 
-                    if (m_animationController.Speed < JUMP_MOVE_SPEED)
-                        m_animationController.Speed = JUMP_MOVE_SPEED;
+                    if (m_animationController.Speed < 0.6f)
+                        m_animationController.Speed = 0.6f;
                 }
 
                 if (m_dashTimer < m_dashCDTime && m_currentState != CharState.DASH)
@@ -851,7 +849,7 @@ namespace Evnelio
                             {
                                 if (m_currentState != CharState.RUN || m_movementFacing != Facing.LEFT)
                                 {
-                                    if (m_velocity.X < JUMP_LERP_START)
+                                    if (m_velocity.X < 0.1f)
                                     {
                                         ChangeDirection(Facing.LEFT);
                                         ToRun();
@@ -973,7 +971,7 @@ namespace Evnelio
             }
             else
             {
-                m_gravityForce = 1f;
+                m_gravityForce = DEFAULT_GRAVITY;
             }
 
             base.Gravity();
@@ -1002,36 +1000,35 @@ namespace Evnelio
                 }
             }
 
-            Vector3 pos;
-            Quaternion quat;
             Vector3 scale;
+            Quaternion quat;
+            Vector3 translation;
 
             Vector2 newPosition = Vector2.Zero;
 
             Matrix world = GetBoneWorld(m_boneIndex);
 
-            world.Decompose(out pos, out quat, out scale);
+            world.Decompose(out scale, out quat, out translation);
 
             if (Global.AvatarMode)
             {
-                // In avatar mode the decomposed scale slot is reused to hold a sword position: the
-                // bone's right and up axes nudge it by 0.05 each and the player position is added
-                // below.
-                scale += (world.Right * GROUND_GRAVITY) + (world.Up * GROUND_GRAVITY);
+                // In avatar mode the bone's right and up axes nudge the decomposed translation by
+                // 0.05 each and the player position is added below.
+                translation += (world.Right * 0.05f) + (world.Up * 0.05f);
             }
 
             m_swordRot += Global.Game.DeltaTime;
 
             if (Global.AvatarMode)
             {
-                scale += m_position3d;
+                translation += m_position3d;
             }
 
-            newPosition.X = scale.X;
-            newPosition.Y = scale.Y;
+            newPosition.X = translation.X;
+            newPosition.Y = translation.Y;
 
             m_sword.Position = newPosition;
-            m_sword.Position3d = scale;
+            m_sword.Position3d = translation;
 
             m_sword.Rotation = quat;
 
@@ -1039,8 +1036,8 @@ namespace Evnelio
             {
                 // The avatar bone is rotated a quarter turn about its own right axis to align the
                 // sword; only the processed rotation uses this result.
-                world *= Matrix.CreateFromAxisAngle(world.Right, (float)Math.PI * 0.5f);
-                world.Decompose(out pos, out quat, out scale);
+                world *= Matrix.CreateFromAxisAngle(world.Right, MathHelper.PiOver2);
+                world.Decompose(out scale, out quat, out translation);
             }
 
             m_sword.ProcessedRotation = quat;
@@ -1171,7 +1168,7 @@ namespace Evnelio
                 }
                 else
                 {
-                    PlayAnimation("Idle", DEAD_ZONE, SPEED, true, true);
+                    PlayAnimation("Idle", 0.2f, SPEED, true, true);
                 }
                 m_currentState = CharState.IDLE;
             }
@@ -1186,7 +1183,7 @@ namespace Evnelio
         {
             if (m_alive)
             {
-                PlayAnimation("Walk", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("Walk", 0.1f, SPEED, true, true);
                 m_currentState = CharState.RUN;
                 Global.Game.CancelReturn();
             }
@@ -1301,7 +1298,7 @@ namespace Evnelio
                 m_currentState = CharState.DASH;
                 m_dashTimer = 0f;
                 m_dashState = DashState.CHARGE;
-                PlayAnimation("Dash", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("Dash", 0.1f, SPEED, true, true);
                 CheckDirection();
 
                 if (m_timeSpell.Level != 0)
@@ -1348,7 +1345,7 @@ namespace Evnelio
                 m_dashState = DashState.HIT;
                 m_dashTimer = 0f;
 
-                PlayAnimation("DashHit", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("DashHit", 0.1f, SPEED, true, true);
                 m_dashTrailID = m_sword.AddTrail(999f);
 
                 m_polygon.Enabled = false;
@@ -1374,8 +1371,8 @@ namespace Evnelio
                 // height; the nearest hit shortens the dash and enemies are merged by ID.
                 for (int i = 0; i < 5; i++)
                 {
-                    Vector2 targetF = new Vector2(target.X, target.Y + 0.78f * i + JUMP_LERP_START);
-                    Vector2 posF = new Vector2(m_position.X, m_position.Y + 0.78f * i + JUMP_LERP_START);
+                    Vector2 targetF = new Vector2(target.X, target.Y + 0.78f * i + 0.1f);
+                    Vector2 posF = new Vector2(m_position.X, m_position.Y + 0.78f * i + 0.1f);
                     DashCastResult result = DashCast(posF, targetF, false);
 
                     if (Vector2.DistanceSquared(posF, result.intersectionPoint) < distanceCheck)
@@ -1415,12 +1412,12 @@ namespace Evnelio
                 Vector2 change = target - m_position;
                 // Target is pulled back one unit toward the player (0.05 times 20) so the body
                 // does not end inside whatever it reached.
-                target += Vector2.Normalize(-change) * GROUND_GRAVITY * 20;
+                target += Vector2.Normalize(-change) * 0.05f * 20;
 
                 change = target - m_position;
 
                 bool intersected = true;
-                Polygon temp = new Polygon();
+                Polygon movedPolygon = new Polygon();
 
                 // Repeats until no enemy or level collider nearer than the target overlaps the
                 // player's polygon moved to the target; each overlap pulls the target back to that
@@ -1429,9 +1426,9 @@ namespace Evnelio
                 {
                     intersected = false;
 
-                    temp.Copy(m_polygon);
-                    temp.Offset(change);
-                    temp.Offset(new Vector2(0, GROUND_GRAVITY));
+                    movedPolygon.Copy(m_polygon);
+                    movedPolygon.Offset(change);
+                    movedPolygon.Offset(new Vector2(0, 0.05f));
 
                     for (int i = 0; i < Global.Game.ColliderList.Count; i++)
                     {
@@ -1443,7 +1440,7 @@ namespace Evnelio
                             PolygonCollisionResult r = new PolygonCollisionResult();
                             r.WillIntersect = false;
 
-                            r = CollisionDetection.PolygonCollision(ref temp, ref m_checkPoly, ref m_velocity);
+                            r = CollisionDetection.PolygonCollision(ref movedPolygon, ref m_checkPoly, ref m_velocity);
 
                             if (r.WillIntersect)
                             {
@@ -1512,7 +1509,7 @@ namespace Evnelio
             else if (m_dashLerpValue >= 0.8f && m_animationController.AnimationClip != null
                 && m_animationController.AnimationClip.Name != "DashEnd")
             {
-                PlayAnimation("DashEnd", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("DashEnd", 0.1f, SPEED, true, true);
             }
             else if (m_dashLerpValue >= 0.9f)
             {
@@ -1562,9 +1559,9 @@ namespace Evnelio
 
 
 
-                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(Global.Game.GetEnemy(i - 1).Polygon.Center3d, new Vector3((float)Math.PI * 0.5f, 0, 0));
+                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(Global.Game.GetEnemy(i - 1).Polygon.Center3d, new Vector3(MathHelper.PiOver2, 0, 0));
 
-                            Global.Game.Play2DSound(m_sfxHitDash, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), Global.Game.GetEnemy(i - 1).Position);
+                            Global.Game.Play2DSound(m_sfxHitDash, Global.Game.RandomFloat(-0.2f, 0.2f), Global.Game.GetEnemy(i - 1).Position);
                         }
                     }
                 }
@@ -1908,13 +1905,13 @@ namespace Evnelio
                 // gives 7.
                 int inRange = (int)Vector2.Distance(m_position, m_heavyStartPos) + 2;
 
-                inRange = (int)MathHelper.Clamp(inRange, 4, 13);
+                inRange = MathHelper.Clamp(inRange, 4, 13);
 
                 m_fireSpell.Launch(m_position, inRange, (int)m_movementFacing, m_fireFromJump);
 
                 m_nuke.Launch();
 
-                PlayAnimation("HeavyEnd", JUMP_LERP_START, SPEED, true, true);
+                PlayAnimation("HeavyEnd", 0.1f, SPEED, true, true);
                 m_sword.RemoveTrail(m_heavyTrailID);
                 m_heavyTimer = 0;
                 m_velocity = Vector2.Zero;
@@ -2009,7 +2006,7 @@ namespace Evnelio
             Global.Game.CancelReturn();
             m_currentState = CharState.DEAD;
 
-            PlayAnimation("Death", DEAD_ZONE, SPEED, true, true);
+            PlayAnimation("Death", 0.2f, SPEED, true, true);
         }
         protected void Dead()
         {
@@ -2227,7 +2224,7 @@ namespace Evnelio
 
                     if (blocked)
                     {
-                        Global.Game.Play2DSound(m_sfxBlock, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), m_position);
+                        Global.Game.Play2DSound(m_sfxBlock, Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
                         // A block within 0.2 s of raising the guard cancels all damage and shows
                         // the reflect effect.
                         if (m_blockRTimer < m_blockRTime)
@@ -2256,7 +2253,7 @@ namespace Evnelio
                             Vector3 bladePos = m_sword.GetPositionAt(0.3f);
                             // Block spark sits 20% of the way from a point on the blade toward the
                             // hit position.
-                            m_blockFX.Position = bladePos + (_fxPosition - bladePos) * DEAD_ZONE;
+                            m_blockFX.Position = bladePos + (_fxPosition - bladePos) * 0.2f;
                             m_blockFX.Start();
                         }
                         
@@ -2271,11 +2268,11 @@ namespace Evnelio
                 {
                     if (!Global.AvatarMode)
                     {
-                        Global.Game.Play2DSound(m_sfxHurt, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), m_position);
+                        Global.Game.Play2DSound(m_sfxHurt, Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
                     }
                     else
                     {
-                        Global.Game.Play2DSound(m_sfxHitQuick, Global.Game.RandomFloat(-0.2f, DEAD_ZONE), m_position);
+                        Global.Game.Play2DSound(m_sfxHitQuick, Global.Game.RandomFloat(-0.2f, 0.2f), m_position);
                     }
                 }
 
@@ -2303,7 +2300,7 @@ namespace Evnelio
         public void Heal(int _hp)
         {
             m_health += _hp;
-            m_health = (int)MathHelper.Clamp(m_health, 0, m_healthMax);
+            m_health = MathHelper.Clamp(m_health, 0, m_healthMax);
             Global.Game.UpdateHealthBar();
         }
 
@@ -2330,13 +2327,13 @@ namespace Evnelio
 
             m_targetSpeed = Vector2.Zero;
 
-            if (m_speed.X < JUMP_LERP_START && m_speed.X > -0.1f)
+            if (m_speed.X < 0.1f && m_speed.X > -0.1f)
                 m_speed.X = 0;
 
-            if (m_velocity.Y < JUMP_LERP_START && m_velocity.Y > -0.1f)
+            if (m_velocity.Y < 0.1f && m_velocity.Y > -0.1f)
                 m_velocity.Y = 0;
 
-            if (m_velocity.X < JUMP_LERP_START && m_velocity.X > -0.1f)
+            if (m_velocity.X < 0.1f && m_velocity.X > -0.1f)
                 m_velocity.X = 0;
         }
 
@@ -2379,20 +2376,20 @@ namespace Evnelio
 
         public void CheckHealthPickup(int _bountyValue, Vector3 _position)
         {
-            int health;
+            int roll;
 
             if (Global.QuestManager.Difficulty == 0)
             {
                 // Drop chance is bounty out of 425, or out of 850 on other difficulties; bounty 85
                 // gives 20% or 10%.
-                health = Global.Game.Random.Next(425);
+                roll = Global.Game.Random.Next(425);
             }
             else
             {
-                health = Global.Game.Random.Next(850);
+                roll = Global.Game.Random.Next(850);
             }
 
-            if (health < _bountyValue)
+            if (roll < _bountyValue)
             {
                 m_healthPickup.Launch(_position, 5);
             }
@@ -2408,11 +2405,10 @@ namespace Evnelio
 
         public void ApplyStrengthen(float _multiplier)
         {
-            m_quickDamage = (int)(Math.Round((5 * _multiplier) + 0.01f));
-            m_heavyDamage = (int)(Math.Round((14 * _multiplier) + 0.01f));
-            // Dash damage scales from DASH_RANGE (10), which happens to equal the default dash
-            // damage; the +0.01 pushes exact halves upward before rounding.
-            m_dashDamage = (int)(Math.Round((DASH_RANGE * _multiplier) + 0.01f));
+            m_quickDamage = (int)(Math.Round((DEF_QUICK_DAMAGE * _multiplier) + 0.01f));
+            m_heavyDamage = (int)(Math.Round((DEF_HEAVY_DAMAGE * _multiplier) + 0.01f));
+            // The +0.01 pushes exact halves upward before rounding.
+            m_dashDamage = (int)(Math.Round((DEF_DASH_DAMAGE * _multiplier) + 0.01f));
             m_timeSpell.NewDamage((int)(Math.Round(m_timeSpell.DefDamage * _multiplier + 0.01f)));
         }
 

@@ -1,12 +1,6 @@
-using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Audio;
 using Evnelio.Physics;
-using Evnelio.Particles;
 
 namespace Evnelio
 {
@@ -34,7 +28,7 @@ namespace Evnelio
         /// below are indexed the same way.
         /// </summary>
         protected float[] m_rotations = new float[]{1.5708f, 1.9548f, 1.1694f};
-        protected Vector3[] m_startPositions = new Vector3[]{new Vector3(0, 0, 0), new Vector3(2, 2, 0), new Vector3(2, -2, 0)};
+        protected Vector3[] m_startPositions = new Vector3[]{Vector3.Zero, new Vector3(2, 2, 0), new Vector3(2, -2, 0)};
         protected Vector3[] m_endPositions = new Vector3[]{new Vector3(-3.5f, 0, 0), new Vector3(-3.5f, 0, 0), new Vector3(-3.5f, 0, 0)};
 
         protected Vector3 m_startPosition;
@@ -50,8 +44,8 @@ namespace Evnelio
         protected float m_positionLerp = 0;
         protected float m_positionLerpSpeed = 8;
 
-        protected Vector3 m_startColor = new Vector3(0);
-        protected Vector3 m_endColor = new Vector3(1);
+        protected Vector3 m_startColor = Vector3.Zero;
+        protected Vector3 m_endColor = Vector3.One;
 
         protected Vector3 m_color;
 
@@ -70,10 +64,10 @@ namespace Evnelio
 
             // Placeholder points only; UpdateHit overwrites all four and rebuilds the edges before
             // each use.
-            m_hitPolygon.Points.Add(new Vector2(0, 1));
-            m_hitPolygon.Points.Add(new Vector2(0, 3));
-            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, 1));
-            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, 3));
+            m_hitPolygon.Points.Add(new Vector2(0, HIT_LHEIGHT));
+            m_hitPolygon.Points.Add(new Vector2(0, HIT_HEIGHT));
+            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, HIT_LHEIGHT));
+            m_hitPolygon.Points.Add(new Vector2(HIT_WIDTH, HIT_HEIGHT));
             m_hitPolygon.BuildEdgesOrdered();
         }
 
@@ -154,7 +148,7 @@ namespace Evnelio
                             // effect is placed halfway between the blade and the enemy.
                             center += (Global.Game.GetEnemy(i - 1).Polygon.Center3d - center) * 0.5f;
                             Global.Game.GetEnemy(i - 1).Damage(m_damage);
-                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(center, new Vector3((float)Math.PI / 2, -m_rotation, 0));
+                            Global.Game.GetEnemy(i - 1).LaunchHurtFX(center, new Vector3(MathHelper.PiOver2, -m_rotation, 0));
                             Global.Game.Player.PlayQuickHitSound(m_position);
                         }
                     }
@@ -169,7 +163,7 @@ namespace Evnelio
 
             effect.View = Global.Game.View;
             effect.Projection = Global.Game.Projection;
-            effect.World = Global.Game.World * Matrix.CreateScale(new Vector3(1, 1, 1)) * mesh.ParentBone.Transform * Matrix.CreateRotationY((float)Math.PI / 2) * Matrix.CreateRotationZ(m_rotation) * Matrix.CreateTranslation(m_position3d);
+            effect.World = Global.Game.World * Matrix.CreateScale(Vector3.One) * mesh.ParentBone.Transform * Matrix.CreateRotationY(MathHelper.PiOver2) * Matrix.CreateRotationZ(m_rotation) * Matrix.CreateTranslation(m_position3d);
             effect.DiffuseColor = m_color;
 
             mesh.MeshParts[0].Effect = effect;

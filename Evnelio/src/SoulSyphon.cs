@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Evnelio.Particles;
 using Microsoft.Xna.Framework.Audio;
 
@@ -219,8 +217,6 @@ namespace Evnelio
                         // the third past 10.
                         m_counterEmitters[i].Enabled = m_soulCounters > i * 5;
                         
-                        float raw = m_soulCounters - 4*i;
-                        float counter = MathHelper.Clamp(raw,0,5); 
                         m_counterEmitters[i].SetParticlePerSecond(60 );
                     }
                 }

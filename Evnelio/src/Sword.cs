@@ -1,10 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 
 namespace Evnelio
 {
@@ -26,10 +22,10 @@ namespace Evnelio
         protected Quaternion m_rotation;
         protected Quaternion m_processedRotation;
         protected Matrix m_rotationMatrix;
-        protected Vector3 m_defaultAmbient = new Vector3(1f,1f,1f);
+        protected Vector3 m_defaultAmbient = Vector3.One;
         protected Vector3 m_flashAmbient = new Vector3(10f,1.3f,0f);
-        protected Vector3 m_effectDiffuse = new Vector3(1,1,1);
-        protected Vector3 m_effectAmbient = new Vector3(1,1,1);
+        protected Vector3 m_effectDiffuse = Vector3.One;
+        protected Vector3 m_effectAmbient = Vector3.One;
         protected float m_flashLerpValue;
         protected int m_flashing;
         protected QuickFX m_quickFx;
@@ -329,7 +325,7 @@ namespace Evnelio
             float angle = (float)(Math.Atan2(direction.Y, direction.X) - Math.Atan2(normal.Y, normal.X));
             // Next(15) gives 0..14, so rand is in 0.10..0.24 and the heavy effect's roll is offset
             // by 18° to 43° more than the angle.
-            float rand = (float)(Global.Game.Random.Next(15) + 10) * 0.01f;
+            float rand = (Global.Game.Random.Next(15) + 10) * 0.01f;
             m_heavyFx.Rotation = new Vector3(MathHelper.PiOver2, angle + MathHelper.Pi * rand, 0);
             // Launch FX for the part hitted of the enemy
             Global.Game.GetEnemy(_index).LaunchHurtFX(m_heavyFx.Position, m_heavyFx.Rotation);

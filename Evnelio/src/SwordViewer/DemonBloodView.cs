@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Audio;
 
 using Evnelio.Particles;
 
@@ -79,7 +78,7 @@ namespace Evnelio.SwordViewer
 
             // Demon FX shit
             m_demonFX1 = new DemonFX1(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
-            m_demonFX1.DrawOrder = 00;
+            m_demonFX1.DrawOrder = 0;
             m_demonFX1.Initialize();
             // The emitter is built while m_position3d is still zero; the real positions come from
             // UpdateParticles.
@@ -89,7 +88,7 @@ namespace Evnelio.SwordViewer
             m_fxAmplitude.Add(0);
 
             m_demonFX2 = new DemonFX2(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
-            m_demonFX2.DrawOrder = 00;
+            m_demonFX2.DrawOrder = 0;
             m_demonFX2.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX2, m_particlesPerSecond, m_position3d));
             m_fxPosition.Add(Vector3.Zero);
@@ -97,7 +96,7 @@ namespace Evnelio.SwordViewer
             m_fxAmplitude.Add(0);
 
             m_demonFX3 = new DemonFX3(Global.ScreenManager.Game, Global.ScreenManager.Game.Content);
-            m_demonFX3.DrawOrder = 00;
+            m_demonFX3.DrawOrder = 0;
             m_demonFX3.Initialize();
             m_tendrilEmitters.Add(new ParticleEmitter(m_demonFX3, m_particlesPerSecond, m_position3d));
             m_fxPosition.Add(Vector3.Zero);
@@ -185,14 +184,14 @@ namespace Evnelio.SwordViewer
             // Update tendrils
             if (m_tendrilEmitters.Count > 0)
             {
-                Vector3 _position = Vector3.Zero;
+                Vector3 position = Vector3.Zero;
                 
                 for (int e = 0; e < m_tendrilEmitters.Count; e++)
                 {
                     // Emitter e sits at fraction 0.2*(e+1) along the sword, giving 0.2, 0.4 and
                     // 0.6.
-                    _position = Global.SwordViewer.SwordView.GetPositionAt(0.2f * (e+1));
-                    m_fxBasePosition[e] = _position;
+                    position = Global.SwordViewer.SwordView.GetPositionAt(0.2f * (e+1));
+                    m_fxBasePosition[e] = position;
                     m_fxPosition[e] = m_fxBasePosition[e];
                     m_tendrilEmitters[e].Update(gameTime, m_fxPosition[e]);
                 }
