@@ -1,12 +1,7 @@
 using System;
-using System.IO.IsolatedStorage;
 using System.Threading;
-using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using XMLGameLibrary;
-using Microsoft.Xna.Framework.GamerServices;
 using Evnelio.SwordViewer;
 
 namespace Evnelio

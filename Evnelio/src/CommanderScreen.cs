@@ -2,13 +2,9 @@ namespace Evnelio
 {
   #region Using Statements
 
-  using System.Linq;
-
   using Microsoft.Xna.Framework;
-  using Microsoft.Xna.Framework.Input;
   using Microsoft.Xna.Framework.Graphics;
   using Microsoft.Xna.Framework.Audio;
-  using Microsoft.Xna.Framework.Content;
 
   #endregion
 

@@ -1,10 +1,7 @@
 namespace Evnelio {
     using System;
     using Microsoft.Xna.Framework;
-    using Microsoft.Xna.Framework.Audio;
-    using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
-    using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Media;
     using Evnelio.SwordViewer;
 

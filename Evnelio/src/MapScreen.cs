@@ -1,5 +1,4 @@
 namespace Evnelio {
-    using System;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

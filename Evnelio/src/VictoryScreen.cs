@@ -1,14 +1,9 @@
 #region Using Statements
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
-using System.IO;
-using Microsoft.Xna.Framework.Content;
-using BinaryWriter = System.IO.BinaryWriter;
 using Microsoft.Xna.Framework.Audio;
 using Evnelio.Quests;
 #endregion
