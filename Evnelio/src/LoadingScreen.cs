@@ -88,17 +88,17 @@ namespace Evnelio
 
             Viewport _viewPort = ScreenManager.GraphicsDevice.Viewport;
             int height = ScreenManager.GraphicsDevice.Viewport.Height;
-            int height2 = ScreenManager.GraphicsDevice.Viewport.Width;
-            int height4 = (int)(height * 0.159f);
-            int height5 = (int)(height2 * 0.095f);
-            float num = height2;
+            int width = ScreenManager.GraphicsDevice.Viewport.Width;
+            int itemHeight = (int)(height * 0.159f);
+            int itemWidth = (int)(width * 0.095f);
+            float scale = width;
             // Scale relative to a 1920 pixel wide screen; at 1280 wide this is 0.667, then times
             // 0.7 gives about 0.467.
-            num /= 1920.0f;
+            scale /= 1920.0f;
 
             Color textColor = new Color(255, 211, 0);
 
-            num *= 0.7f;
+            scale *= 0.7f;
             if (loadingIsSlow)
             {
 
@@ -107,29 +107,29 @@ namespace Evnelio
                 int value = 174;
                 value += Global.Rand.Next(LanguageXML.Strings.Length - 1 - value);
 
-                m_loadingQuote = new MenuItem(LanguageXML.Strings[value], null, height4, height5, num, textColor);
-                m_loadingQuote.NewPosition(new Vector2(height2 * 0.5f, height * 0.83f));
+                m_loadingQuote = new MenuItem(LanguageXML.Strings[value], null, itemHeight, itemWidth, scale, textColor);
+                m_loadingQuote.NewPosition(new Vector2(width * 0.5f, height * 0.83f));
 
-                height4 = (int)(height * 0.083f * 0.75f);
-                height5 = (int)(height2 * 0.205f * 0.75f);
-                m_loadingBarWidth = height5;
+                itemHeight = (int)(height * 0.083f * 0.75f);
+                itemWidth = (int)(width * 0.205f * 0.75f);
+                m_loadingBarWidth = itemWidth;
 
-                m_loadingBar = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/hud_healthBarSimple"), height4, 0, num, textColor);
-                m_loadingBar.NewPosition(new Vector2(height2 * 0.422f, height * 0.706f));
+                m_loadingBar = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/hud_healthBarSimple"), itemHeight, 0, scale, textColor);
+                m_loadingBar.NewPosition(new Vector2(width * 0.422f, height * 0.706f));
                 // Starts the bar at 5 percent of its full width so it is visible before any
                 // progress is reported.
                 SetLoadingBar(0.05f);
 
 
-                height4 = (int)(height * 0.21f * 0.75f);
-                height5 = (int)(height2 * 0.309f * 0.75f);
-                m_loadingBg = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/LoadingBarMenu"), height4, height5, num, textColor);
-                m_loadingBg.NewPosition(new Vector2(height2 * 0.383f, height * 0.657f));
+                itemHeight = (int)(height * 0.21f * 0.75f);
+                itemWidth = (int)(width * 0.309f * 0.75f);
+                m_loadingBg = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/LoadingBarMenu"), itemHeight, itemWidth, scale, textColor);
+                m_loadingBg.NewPosition(new Vector2(width * 0.383f, height * 0.657f));
 
-                height4 = (int)(height * 0.2f);
-                height5 = (int)(height * 0.2f);
-                m_loadingRotator = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_timeCircleFX"), height4, height5, num, textColor);
-                m_loadingRotator.NewPosition(new Vector2(height2 * 0.85f, height * 0.7f));
+                itemHeight = (int)(height * 0.2f);
+                itemWidth = (int)(height * 0.2f);
+                m_loadingRotator = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_timeCircleFX"), itemHeight, itemWidth, scale, textColor);
+                m_loadingRotator.NewPosition(new Vector2(width * 0.85f, height * 0.7f));
                 // Rotation needs a centred origin so the emblem spins in place rather than around
                 // its corner.
                 m_loadingRotator.CenterOrigin();
