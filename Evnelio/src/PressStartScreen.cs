@@ -38,11 +38,9 @@ namespace Evnelio
 
             m_bgTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/StartScreen");
 
-            // The names are swapped: w holds the viewport height and h the width, and the lines
-            // below depend on that order.
-            int w = this.ScreenManager.GraphicsDevice.Viewport.Height;
-            int h = this.ScreenManager.GraphicsDevice.Viewport.Width;
-            float scale = h;
+            int height = this.ScreenManager.GraphicsDevice.Viewport.Height;
+            int width = this.ScreenManager.GraphicsDevice.Viewport.Width;
+            float scale = width;
             // Text scale is taken relative to a 1920-pixel-wide screen, so a 1280-wide viewport
             // gives a scale of about 0.667.
             scale /= 1920;
@@ -50,10 +48,9 @@ namespace Evnelio
             scale *= 1;
             string text = "Press Start";
 
-            m_menuItems.Add(new MenuItem(text, null, (int)(w * 0.039f), (int)(h*0.03f), scale, color));
-            // The x position uses h (the width) and the y uses w (the height), which places the
-            // prompt at 65% across and 85.5% down.
-            m_menuItems[0].NewPosition(new Vector2(h * 0.65f, w * 0.855f));
+            m_menuItems.Add(new MenuItem(text, null, (int)(height * 0.039f), (int)(width*0.03f), scale, color));
+            // The prompt sits 65% across and 85.5% down.
+            m_menuItems[0].NewPosition(new Vector2(width * 0.65f, height * 0.855f));
 
             ((EvnelioGame)ScreenManager.Game).PlaySong(EvnelioGame.Music.MENU);
         }
