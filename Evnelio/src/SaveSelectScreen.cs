@@ -59,10 +59,9 @@ namespace Evnelio
             int height = viewport.Height;
             int width = ScreenManager.GraphicsDevice.Viewport.Width;
 
-            // The x value is computed from the height and the y value from the width; both are
-            // ignored because each slot is placed later by NewPositions.
-            int x = (int)(0.222f * (float)height);
-            int y = (int)(0.553f * (float)width);
+            // The slot size; each slot is placed later by NewPositions.
+            int itemHeight = (int)(0.222f * (float)height);
+            int itemWidth = (int)(0.553f * (float)width);
             float scale = (float)width;
             scale /= 1920f;
             Color color = Color.Black;
@@ -100,20 +99,20 @@ namespace Evnelio
                         {
                             using (StreamReader reader = new StreamReader(stream))
                             {
-                                string tempString = reader.ReadLine();
+                                string firstLine = reader.ReadLine();
                                 // A file with the tag on the first line gives lastPlayed,
                                 // timePlayed and two ints. The second int overwrites the first, so
                                 // only the last one read becomes the difficulty.
-                                if (!tempString.Contains("-1"))
+                                if (!firstLine.Contains("-1"))
                                 {
                                     fileEmpty = false;
-                                    if (tempString.Contains(Global.QuestManager.SaveTags[0]))
+                                    if (firstLine.Contains(Global.QuestManager.SaveTags[0]))
                                     {
-                                        string tempString2;
-                                        Global.QuestManager.LoadString(Global.QuestManager.SaveTags[1], reader.ReadLine(), out tempString2);
-                                        lastPlayed = DateTime.Parse(tempString2, CultureInfo.InvariantCulture);
-                                        Global.QuestManager.LoadString(Global.QuestManager.SaveTags[2], reader.ReadLine(), out tempString2);
-                                        timePlayed = DateTime.Parse(tempString2, CultureInfo.InvariantCulture);
+                                        string tagValue;
+                                        Global.QuestManager.LoadString(Global.QuestManager.SaveTags[1], reader.ReadLine(), out tagValue);
+                                        lastPlayed = DateTime.Parse(tagValue, CultureInfo.InvariantCulture);
+                                        Global.QuestManager.LoadString(Global.QuestManager.SaveTags[2], reader.ReadLine(), out tagValue);
+                                        timePlayed = DateTime.Parse(tagValue, CultureInfo.InvariantCulture);
                                         Global.QuestManager.LoadInt(Global.QuestManager.SaveTags[3], reader.ReadLine(), out difficulty);
                                         Global.QuestManager.LoadInt(Global.QuestManager.SaveTags[4], reader.ReadLine(), out difficulty);
                                     }
@@ -158,7 +157,7 @@ namespace Evnelio
                         text = LanguageXML.Strings[65];
                     }
 
-                    headers[i] = new MenuSaveSlot(text, LanguageXML.Strings[62] + (i + 1).ToString(), loadingBar, loadingHighlight, x, y, (float)scale * 0.7f, color);
+                    headers[i] = new MenuSaveSlot(text, LanguageXML.Strings[62] + (i + 1).ToString(), loadingBar, loadingHighlight, itemHeight, itemWidth, scale * 0.7f, color);
                     
                     headers[i].Selected += SaveSelected;
                     m_menuEntries[0, i] = headers[i];
@@ -172,13 +171,13 @@ namespace Evnelio
             Texture2D baseLoading = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BaseLoading");
             Texture2D loadingSlider = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/LoadingSlider");
 
-            x = (int)(0.8f * (float)height);
-            y = (int)(0.8f * (float)width);
+            itemHeight = (int)(0.8f * (float)height);
+            itemWidth = (int)(0.8f * (float)width);
 
-            MenuItem baseItem = new MenuItem("", baseLoading, x, y, scale, Color.White);
-            x = (int)(0.272f * (float)height);
-            y = (int)(0.053f * (float)width);
-            MenuItem sliderItem = new MenuItem("", loadingSlider, x, y, scale, Color.White);
+            MenuItem baseItem = new MenuItem("", baseLoading, itemHeight, itemWidth, scale, Color.White);
+            itemHeight = (int)(0.272f * (float)height);
+            itemWidth = (int)(0.053f * (float)width);
+            MenuItem sliderItem = new MenuItem("", loadingSlider, itemHeight, itemWidth, scale, Color.White);
 
             baseItem.NewPosition(new Vector2(0.102f * width, 0.102f * height));
 
@@ -187,11 +186,11 @@ namespace Evnelio
             m_menuItems.Add(baseItem);
             m_menuItems.Add(sliderItem);
 
-            x = (int)(0.119f * (float)height);
-            y = (int)(0.067f * (float)width);
-            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonX"), x, y, scale, Color.White));
+            itemHeight = (int)(0.119f * (float)height);
+            itemWidth = (int)(0.067f * (float)width);
+            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonX"), itemHeight, itemWidth, scale, Color.White));
             m_menuItems[m_menuItems.Count - 1].NewPosition(new Vector2(0.295f * width, 0.879f * height));
-            m_menuItems.Add(new MenuItem(LanguageXML.Strings[66], null, x, y, scale * 0.66f, new Color(255, 211, 0)));
+            m_menuItems.Add(new MenuItem(LanguageXML.Strings[66], null, itemHeight, itemWidth, scale * 0.66f, new Color(255, 211, 0)));
             m_menuItems[m_menuItems.Count - 1].NewPosition(new Vector2(0.35f * width, 0.918f * height));
             m_menuItems[m_menuItems.Count - 1].TextCentered = false;
 
