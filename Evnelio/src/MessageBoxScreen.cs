@@ -121,30 +121,30 @@ namespace Evnelio
             height = viewport.Height;
             width = ScreenManager.GraphicsDevice.Viewport.Width;
             // These first two values are overwritten below before any use.
-            int picWidth = (int)(height * 0.044f);
-            int picHeight = (int)(width * 0.196f);
+            int picHeight = (int)(height * 0.044f);
+            int picWidth = (int)(width * 0.196f);
             float scaleC = width;
             // Scale relative to a 1920-wide screen, so at 1280 wide scaleC is about 0.667.
             scaleC /= 1920;
             bgRec = new Rectangle(0, 0, width, height);
 
             //ITEMS
-            picWidth = (int)(height * 0.26f);
             picHeight = (int)(height * 0.26f);
+            picWidth = (int)(height * 0.26f);
             // Index 0, which must stay GEAR_1 for the casts below to reach it.
-            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog3"), picWidth, picHeight, 1, Color.Black));
+            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog3"), picHeight, picWidth, 1, Color.Black));
             m_menuItems[(int)Items.GEAR_1].CenterOrigin();
             if (Global.IsWideScreen) { m_menuItems[(int)Items.GEAR_1].NewPosition(new Vector2(width * 0.26f, height * 0.33f)); }
             else { m_menuItems[(int)Items.GEAR_1].NewPosition(new Vector2(width * 0.26f, height * 0.33f)); }
 
             // Glow sprites are square and sized from the width only, so their height does not
             // follow a change in aspect ratio.
-            picWidth = (int)(width * 0.065f);
             picHeight = (int)(width * 0.065f);
+            picWidth = (int)(width * 0.065f);
 
             //ITEMS
-            m_buttonAGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), picWidth, picHeight, 1, Color.White);
-            m_buttonBGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonB"), picWidth, picHeight, 1, Color.White);
+            m_buttonAGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), picHeight, picWidth, 1, Color.White);
+            m_buttonBGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonB"), picHeight, picWidth, 1, Color.White);
 
             // Text like "a§b§c" becomes pieces "a", "b", "c", drawn in the normal, alternate and
             // normal colours; a fresh colour cycle starts on each line.
