@@ -46,7 +46,7 @@ namespace Evnelio
             Viewport vp = this.ScreenManager.GraphicsDevice.Viewport;
             float height = vp.Height;
             float width = this.ScreenManager.GraphicsDevice.Viewport.Width;
-            float scale = (float)width;
+            float scale = width;
             // Layout sizes are scaled against a 1920-pixel-wide reference. For example, at 1280
             // wide the scale is 0.667.
             scale /= 1920; // Max resolution setting
@@ -54,8 +54,8 @@ namespace Evnelio
             // Small button
             Color color = new Color(255, 211, 0);
 
-            int menuEntryHeight = (int)((float)height * 0.159f * 0.66f);
-            int menuEntryWidth = (int)((float)width * 0.095f * 0.66f);
+            int menuEntryHeight = (int)(height * 0.159f * 0.66f);
+            int menuEntryWidth = (int)(width * 0.095f * 0.66f);
 
             MenuTitle = LanguageXML.Strings[94];
             m_titlePosition = new Vector2(width * 0.26f, height * 0.175f);
@@ -64,8 +64,8 @@ namespace Evnelio
             m_titleScale = scale;
 
             scale *= 0.6f;
-            Texture2D brownBkg = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Blank");
-            Texture2D menu = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/BlueSelector");
+            Texture2D blankTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Blank");
+            Texture2D selectorTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/BlueSelector");
             // The grid is indexed [column, row]. X moves across the three power lines and Y across
             // the three powers within a line.
             m_menuEntries = new MenuEntry[3, 3]; // Create menu entries
@@ -73,7 +73,7 @@ namespace Evnelio
             {
                 for (int j = 0; j < m_menuEntries.GetLength(1); j++)
                 {
-                    m_menuEntries[i, j] = new MenuButton("", brownBkg, menu, menuEntryHeight, menuEntryWidth, scale, color);
+                    m_menuEntries[i, j] = new MenuButton("", blankTexture, selectorTexture, menuEntryHeight, menuEntryWidth, scale, color);
                     m_menuEntries[i, j].NewPosition(new Vector2(width * ( 0.151f + 0.087f * i ), height * (0.268f + 0.134f * j)));
                 }
             }
@@ -82,20 +82,20 @@ namespace Evnelio
 
             // Item List
             // Window
-            menuEntryHeight = (int)((float)height * 0.8f);
-            menuEntryWidth = (int)((float)width * 0.8f);
-            Texture2D wdoh = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePowerLog");
-            MenuItem window = new MenuItem("", wdoh, menuEntryHeight, menuEntryWidth, scale, color);
+            menuEntryHeight = (int)(height * 0.8f);
+            menuEntryWidth = (int)(width * 0.8f);
+            Texture2D windowTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BasePowerLog");
+            MenuItem window = new MenuItem("", windowTexture, menuEntryHeight, menuEntryWidth, scale, color);
             // Buttons
             // Back button
             scale *= 0.65f;
-            menuEntryHeight = (int)((float)height * 0.023f);
-            menuEntryWidth = (int)((float)width * 0.125f);
+            menuEntryHeight = (int)(height * 0.023f);
+            menuEntryWidth = (int)(width * 0.125f);
             MenuItem backButton = new MenuItem(LanguageXML.Strings[95], null, menuEntryHeight, menuEntryWidth, scale, color);
 
             // Select button
-            menuEntryHeight = (int)((float)height * 0.023f);
-            menuEntryWidth = (int)((float)width * 0.225f);
+            menuEntryHeight = (int)(height * 0.023f);
+            menuEntryWidth = (int)(width * 0.225f);
             MenuItem selectButton = new MenuItem(LanguageXML.Strings[96], null, menuEntryHeight, menuEntryWidth, scale, color);
             MenuItem deselectButton = new MenuItem(LanguageXML.Strings[97], null, menuEntryHeight, menuEntryWidth, scale, color);
             // Assing text centeron to be left positioned
@@ -124,8 +124,8 @@ namespace Evnelio
 
             // Load dot images
             Texture2D dot = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/GreenDot");
-            menuEntryHeight = (int)((float)height * 0.077f * 0.5f);
-            menuEntryWidth = (int)((float)width * 0.043f * 0.5f);
+            menuEntryHeight = (int)(height * 0.077f * 0.5f);
+            menuEntryWidth = (int)(width * 0.043f * 0.5f);
             MenuDot[,] dotset = new MenuDot[3, 3];
             // The dots and progress bar read power levels only once, at load time, so they are not
             // updated while the screen is open.
@@ -145,8 +145,8 @@ namespace Evnelio
             }
             // Progress bar
             Texture2D progbar = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ProgbarYellow");
-            menuEntryHeight = (int)((float)height * 0.04f);
-            menuEntryWidth = (int)((float)width * 0.012f);
+            menuEntryHeight = (int)(height * 0.04f);
+            menuEntryWidth = (int)(width * 0.012f);
             // Create each progress bar
             for (int i = 0; i < progressSize - 1; i++)
             {
@@ -280,17 +280,17 @@ namespace Evnelio
         /// </summary>
         protected void NewPowerSelected()
         {
-            int tempX = (int)m_selectedEntry.X, tempY = (int)m_selectedEntry.Y;
+            int column = (int)m_selectedEntry.X, row = (int)m_selectedEntry.Y;
             // The quest line index is column * 3 + row, so it runs from 0 to 8.
-            int value = tempX * 3 + tempY;
+            int value = column * 3 + row;
             // String IDs start at 101, with three per power, and each column shifts the base by
             // nine. For example, column 2, row 1 gives 101 + 3 + 18 = 122 for the name and 124 for
             // the stats.
-            int powerIndex = 101 + tempY * 3;
+            int powerIndex = 101 + row * 3;
             int levelValue = Global.QuestManager.GetQuestLineLevel(value);
-            if (tempX == 1)
+            if (column == 1)
                 powerIndex += 9;
-            if (tempX == 2)
+            if (column == 2)
                 powerIndex += 18;
             // Locate new poer name.
             string[] text = LanguageXML.Strings[powerIndex + 2].Split("\n".ToCharArray());
