@@ -50,7 +50,7 @@ namespace Evnelio
             v_scale *= 0.66f;
             // Created first but added to the list at index 2; Update moves items by index, so the
             // order of the adds matters.
-            MenuItem v_tempText = new MenuItem(LanguageXML.Strings[129], null, v_containerHeight, v_containerWidth, v_scale, v_textColor);
+            MenuItem v_creditsText = new MenuItem(LanguageXML.Strings[129], null, v_containerHeight, v_containerWidth, v_scale, v_textColor);
 
             // Divides by 0.6, not 0.66, so the sprites end up at 1.1 times the width scale, not
             // the base scale.
@@ -65,7 +65,7 @@ namespace Evnelio
             Texture2D v_topTexture = ScreenManager.Game.Content.Load<Texture2D>( "Textures/Menus/CreditsTop" );
             MenuItem v_topSprite = new MenuItem( "", v_topTexture, v_containerHeight, v_containerWidth, v_scale, v_textColor);
 
-            v_tempText.NewPosition(new Vector2(v_width * 0.5f, v_height * 1));
+            v_creditsText.NewPosition(new Vector2(v_width * 0.5f, v_height * 1));
             v_bgSprite.NewPosition(new Vector2(v_width * 0, v_height * 0.06f));
             v_topSprite.NewPosition(new Vector2(v_width * 0.235f, v_height * 0.000f));
 
@@ -73,7 +73,7 @@ namespace Evnelio
             // top overlay.
             m_menuItems.Add( new MenuItem( "", ScreenManager.Game.Content.Load<Texture2D>( "Textures/Menus/ArmoryDarkness" ), v_height, v_width, v_scale, v_textColor) );
             m_menuItems.Add( v_bgSprite );
-            m_menuItems.Add( v_tempText );
+            m_menuItems.Add( v_creditsText );
             m_menuItems.Add( v_topSprite );
 
             // The top overlay stays hidden until the fade-in completes.

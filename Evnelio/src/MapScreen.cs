@@ -214,20 +214,20 @@ namespace Evnelio {
 
             // Needs a tracked quest; the Necropolis zones are the default for any level other than
             // Castle or Mine.
-            Vector4[] temp = Global.QuestManager.TrackedQuest.HotZoneNec;
+            Vector4[] hotZones = Global.QuestManager.TrackedQuest.HotZoneNec;
 
             if (m_currentLevel == GameplayScreen.GameLevel.CASTLE) {
-                temp = Global.QuestManager.TrackedQuest.HotZoneCas;
+                hotZones = Global.QuestManager.TrackedQuest.HotZoneCas;
             }
             else if (m_currentLevel == GameplayScreen.GameLevel.MINE) {
-                temp = Global.QuestManager.TrackedQuest.HotZoneMin;
+                hotZones = Global.QuestManager.TrackedQuest.HotZoneMin;
             }
 
-            for (int i = 0; i < temp.Length; i++) {
+            for (int i = 0; i < hotZones.Length; i++) {
                 // Zones are given as X, Y, Z = width, W = height in 1920x1080 pixels and scaled to
                 // the real screen, so a zone of Z=96 becomes 64 pixels wide at 1280.
-                m_menuItems.Add(new MenuItem("", pixelTexture, (int)(screenHeight * (temp[i].W / 1080.0f)), (int)(screenWidth * (temp[i].Z / 1920.0f)), 1.0f, Color.Black));
-                m_menuItems[m_menuItems.Count - 1].NewPosition(new Vector2((int)(screenWidth * (temp[i].X / 1920.0f)) + _pos.X, (int)(screenHeight * (temp[i].Y / 1080.0f)) + _pos.Y));
+                m_menuItems.Add(new MenuItem("", pixelTexture, (int)(screenHeight * (hotZones[i].W / 1080.0f)), (int)(screenWidth * (hotZones[i].Z / 1920.0f)), 1.0f, Color.Black));
+                m_menuItems[m_menuItems.Count - 1].NewPosition(new Vector2((int)(screenWidth * (hotZones[i].X / 1920.0f)) + _pos.X, (int)(screenHeight * (hotZones[i].Y / 1080.0f)) + _pos.Y));
             }
         }
 

@@ -40,15 +40,15 @@ namespace Evnelio
             int viewportHeight = viewport.Height;
             int viewportWidth = ScreenManager.GraphicsDevice.Viewport.Width;
 
-            float f = viewportWidth;
-            f /= 1920f;
-            m_menuItems.Add(new MenuItem("", null, (int)(viewportHeight * .03f), (int)(viewportWidth * .03f), f, Color.White));
+            float scale = viewportWidth;
+            scale /= 1920f;
+            m_menuItems.Add(new MenuItem("", null, (int)(viewportHeight * .03f), (int)(viewportWidth * .03f), scale, Color.White));
             // Positions are fractions of the viewport, and the scale is relative to a 1920-wide
             // layout.
             m_menuItems[0].NewPosition(new Vector2(viewportWidth * 0.7f, viewportHeight * 0.75f));
             m_menuItems[0].TextCentered = false;
 
-            m_menuItems.Add(new MenuItem("", null, (int)(viewportHeight * .03f), (int)(viewportWidth * .03f), f, Color.White));
+            m_menuItems.Add(new MenuItem("", null, (int)(viewportHeight * .03f), (int)(viewportWidth * .03f), scale, Color.White));
             m_menuItems[1].NewPosition(new Vector2(viewportWidth * 0.6f, viewportHeight * 0.75f));
             ((EvnelioGame)ScreenManager.Game).PlaySong(EvnelioGame.Music.VILLAGE);
 
