@@ -559,21 +559,20 @@ namespace Evnelio
         /// </summary>
         public void ReturnToStart()
         {
-            int num;
             if (isInitialized)
             {
-                for (num = 0; num < screens.Count; num++)
+                for (int i = 0; i < screens.Count; i++)
                 {
-                    screens[num].UnloadContent();
+                    screens[i].UnloadContent();
                 }
                 screens.Clear();
                 screensToUpdate.Clear();
             }
             Global.SaveDevice = null;
             // The start screen goes first so the message box sits above it and takes input.
-            AddScreen(new PressStartScreen(), new PlayerIndex?());
+            AddScreen(new PressStartScreen(), null);
             MessageBoxScreen messageBox = new MessageBoxScreen(LanguageXML.Strings[8], false);
-            AddScreen(messageBox, new PlayerIndex?());
+            AddScreen(messageBox, null);
             EndLoadingRotator();
         }
     }
