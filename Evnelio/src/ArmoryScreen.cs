@@ -69,8 +69,8 @@ namespace Evnelio
             Loaded = false;
             ScreenManager.StartLoadingRotator();
 
-            ThreadStart BackroundThread = new ThreadStart(LoadArmory);
-            m_backgroundThread = new Thread(BackroundThread);
+            ThreadStart backgroundThreadStart = new ThreadStart(LoadArmory);
+            m_backgroundThread = new Thread(backgroundThreadStart);
             if (m_backgroundThread != null) m_backgroundThread.Start();
         }
 
@@ -98,8 +98,8 @@ namespace Evnelio
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
             int height = viewport.Height;
             int width = ScreenManager.GraphicsDevice.Viewport.Width;
-            int yPos = (int)(height * 0.105f * 0.6f);
-            int xPos = (int)(width * 0.32f * 0.6f);
+            int itemHeight = (int)(height * 0.105f * 0.6f);
+            int itemWidth = (int)(width * 0.32f * 0.6f);
             float fontSize = width;
             fontSize /= 1920.0f;
             Color buttonTextColor = new Color(255, 211, 00);
@@ -139,11 +139,11 @@ namespace Evnelio
             int[] images = new int[m_swordAmount];
             int[] swordsLevels = new int[9];
 
-            string[] Names = new string[m_swordAmount];
+            string[] names = new string[m_swordAmount];
 
             for (int i = 0; i < m_swordAmount; i++)
             {
-                swordsLevels = Global.QuestManager.ProcessPowerLevels(Global.fileName_closedSave + (i + 1),out Names[i], out images[i]);
+                swordsLevels = Global.QuestManager.ProcessPowerLevels(Global.fileName_closedSave + (i + 1),out names[i], out images[i]);
 
                 for (int j = 0; j < swordsLevels.Length; j++)
                 {
@@ -154,14 +154,11 @@ namespace Evnelio
             MenuButton[] buttons;
             buttons = new MenuButton[m_swordAmount];
             m_menuEntries = new MenuEntry[1, m_swordAmount];
-            string savename;
 
             for (int i = 0; i < m_swordAmount; i++)
             {
-                savename = Names[i];
-
                 // Saves whose image flag is 1 get the gold button.
-                buttons[i] = new MenuButton(savename, (images[i] == 1) ? buttonGoldTex : buttonTex, focusTex, yPos, xPos, fontSize, Color.Black);
+                buttons[i] = new MenuButton(names[i], (images[i] == 1) ? buttonGoldTex : buttonTex, focusTex, itemHeight, itemWidth, fontSize, Color.Black);
                 buttons[i].Selected += new EventHandler<PlayerIndexEventArgs>(SaveSelected);
                 m_menuEntries[0, i] = buttons[i];
             }
@@ -169,14 +166,14 @@ namespace Evnelio
             Texture2D windowTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Base/BaseArmory");
             Texture2D arrowTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Pointer");
 
-            yPos = (int)(height * 0.8f);
-            xPos = (int)(width * 0.8f);
-            MenuItem windowMenu = new MenuItem("", windowTexture, yPos, xPos, fontSize, Color.White);
+            itemHeight = (int)(height * 0.8f);
+            itemWidth = (int)(width * 0.8f);
+            MenuItem windowMenu = new MenuItem("", windowTexture, itemHeight, itemWidth, fontSize, Color.White);
 
-            yPos = (int)(height * 0.074f);
-            xPos = (int)(width * 0.031f);
-            MenuItem arrowTopMenu = new MenuItem("", arrowTexture, yPos, xPos, fontSize, Color.White);
-            MenuItem arrowBotMenu = new MenuItem("", arrowTexture, yPos, xPos, fontSize, Color.White);
+            itemHeight = (int)(height * 0.074f);
+            itemWidth = (int)(width * 0.031f);
+            MenuItem arrowTopMenu = new MenuItem("", arrowTexture, itemHeight, itemWidth, fontSize, Color.White);
+            MenuItem arrowBotMenu = new MenuItem("", arrowTexture, itemHeight, itemWidth, fontSize, Color.White);
             arrowBotMenu.FlipVertically = true;
 
             windowMenu.NewPosition(new Vector2(width * 0.102f, height * 0.102f));
@@ -195,40 +192,40 @@ namespace Evnelio
 
             Texture2D icons = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ArmoryBlackSquare");
 
-            yPos = (int)(height * 0.106f);
-            xPos = (int)(width * 0.064f);
+            itemHeight = (int)(height * 0.106f);
+            itemWidth = (int)(width * 0.064f);
 
-            m_menuItems.Add(new MenuItem("", icons, yPos, xPos, fontSize, Color.White));
+            m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
             m_menuItems[3].NewPosition(new Vector2(width * 0.364f, height * 0.629f));
 
-            m_menuItems.Add(new MenuItem("", icons, yPos, xPos, fontSize, Color.White));
+            m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
             m_menuItems[4].NewPosition(new Vector2(width * 0.439f, height * 0.674f));
 
-            m_menuItems.Add(new MenuItem("", icons, yPos, xPos, fontSize, Color.White));
+            m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
             m_menuItems[5].NewPosition(new Vector2(width * 0.513f, height * 0.674f));
 
-            m_menuItems.Add(new MenuItem("", icons, yPos, xPos, fontSize, Color.White));
+            m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
             m_menuItems[6].NewPosition(new Vector2(width * 0.587f, height * 0.629f));
 
             // Both sizes come from the width, which keeps the button square.
-            yPos = (int)(width * 0.065f);
-            xPos = (int)(width * 0.065f);
+            itemHeight = (int)(width * 0.065f);
+            itemWidth = (int)(width * 0.065f);
 
-            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), yPos, xPos, fontSize, buttonTextColor));
+            m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), itemHeight, itemWidth, fontSize, buttonTextColor));
             m_menuItems[7].NewPosition(new Vector2(width * 0.400f, height * 0.79f));
 
-            m_menuItems.Add(new MenuItem(LanguageXML.Strings[19], null, yPos, xPos, fontSize, buttonTextColor));
+            m_menuItems.Add(new MenuItem(LanguageXML.Strings[19], null, itemHeight, itemWidth, fontSize, buttonTextColor));
             m_menuItems[8].NewPosition(new Vector2(width * 0.46f, height * 0.83f));
 
             m_menuItems[8].TextCentered = false;
 
-            m_buttonAGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), yPos, xPos, 1, Color.White);
+            m_buttonAGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), itemHeight, itemWidth, 1, Color.White);
             m_buttonAGlow.NewPosition(m_menuItems[7].Position);
 
             Texture2D dotTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/GreenDot");
 
-            yPos = (int)(height * 0.077f * 0.5f);
-            xPos = (int)(width * 0.043f * 0.5f);
+            itemHeight = (int)(height * 0.077f * 0.5f);
+            itemWidth = (int)(width * 0.043f * 0.5f);
 
             m_dots = new MenuDot[3, 3];
             for (int i = 0; i < m_dots.GetLength(0); i++)
@@ -237,7 +234,7 @@ namespace Evnelio
                 {
                     // Dots fill the grid by columns: i moves along X and j along Y, and each dot
                     // shows level i*3+j.
-                    m_dots[i, j] = new MenuDot("", dotTexture, yPos, xPos, fontSize, Color.White, ((float)height) * -0.02f);
+                    m_dots[i, j] = new MenuDot("", dotTexture, itemHeight, itemWidth, fontSize, Color.White, ((float)height) * -0.02f);
                     m_dots[i, j].NewPosition(new Vector2(width * 0.374f + width * 0.087f * i, height * 0.308f + height * 0.131f * j));
                     m_dots[i, j].DotAmount = 0;
                     m_menuItems.Add(m_dots[i, j]);
