@@ -97,12 +97,12 @@ namespace Evnelio
             Texture2D bgHighlight = ScreenManager.Game.Content.Load<Texture2D>(
                 "Textures/Menus/ButtonHighlightWide");
 
-            Texture2D fileDisk = ScreenManager.Game.Content.Load<Texture2D>(
+            Texture2D pointerTexture = ScreenManager.Game.Content.Load<Texture2D>(
                 "Textures/Menus/Pointer");
             Texture2D pointHighlight = ScreenManager.Game.Content.Load<Texture2D>(
                 "Textures/Menus/PointerHighLight");
 
-            MenuSlider musicEntry = new MenuSlider("", fileDisk, pointHighlight,
+            MenuSlider musicEntry = new MenuSlider("", pointerTexture, pointHighlight,
                 sliderWidth, sliderHeight,
                 sliderTextureScale, Color.White,
                 startLocation, endLocation);
@@ -113,7 +113,7 @@ namespace Evnelio
             startLocation = new Vector2(screenWidth * 0.413f, baseScreenSize * 0.322f);
             endLocation = new Vector2(screenWidth * 0.74f, baseScreenSize * 0.322f);
 
-            MenuSlider soundEntry = new MenuSlider("", fileDisk, pointHighlight,
+            MenuSlider soundEntry = new MenuSlider("", pointerTexture, pointHighlight,
                 sliderWidth, sliderHeight,
                 sliderTextureScale, Color.White,
                 startLocation, endLocation);
@@ -206,9 +206,9 @@ namespace Evnelio
             sliderHeight = (int) (baseScreenSize * 0.038f);
             sliderWidth = (int) (screenWidth * 0.354f);
 
-            MenuItem soundSlider = new MenuItem("", slider, sliderHeight, sliderWidth,
-                                                sliderTextureScale, Color.White);
             MenuItem musicSlider = new MenuItem("", slider, sliderHeight, sliderWidth,
+                                                sliderTextureScale, Color.White);
+            MenuItem soundSlider = new MenuItem("", slider, sliderHeight, sliderWidth,
                                                 sliderTextureScale, Color.White);
 
             sliderHeight = (int)(baseScreenSize * 0.033f);
@@ -216,60 +216,60 @@ namespace Evnelio
 
             sliderTextureScale *= 0.6f;
             // Row labels on the left, lined up with the sliders and buttons at the same heights.
-            MenuItem tempItem = new MenuItem(LanguageXML.Strings[21],
+            MenuItem musicLabel = new MenuItem(LanguageXML.Strings[21],
                                              null, sliderHeight, sliderWidth,
                                              sliderTextureScale, Color.Black);
 
-            MenuItem tempItem2 = new MenuItem(LanguageXML.Strings[22],
+            MenuItem soundLabel = new MenuItem(LanguageXML.Strings[22],
                                               null, sliderHeight, sliderWidth,
                                               sliderTextureScale, Color.Black);
 
-            MenuItem tempItem3 = new MenuItem(LanguageXML.Strings[23],
+            MenuItem languageLabel = new MenuItem(LanguageXML.Strings[23],
                                               null, sliderHeight, sliderWidth,
                                               sliderTextureScale, Color.Black);
 
-            MenuItem tempItem4 = new MenuItem(LanguageXML.Strings[24],
+            MenuItem songInfoLabel = new MenuItem(LanguageXML.Strings[24],
                                               null, sliderHeight, sliderWidth,
                                               sliderTextureScale, Color.Black);
 
-            MenuItem tempItem5 = new MenuItem(LanguageXML.Strings[25],
+            MenuItem avatarLabel = new MenuItem(LanguageXML.Strings[25],
                                               null, sliderHeight, sliderWidth,
                                               sliderTextureScale, Color.Black);
 
-            tempItem.TextCentered = false;
-            tempItem2.TextCentered = false;
-            tempItem3.TextCentered = false;
-            tempItem4.TextCentered = false;
-            tempItem5.TextCentered = false;
+            musicLabel.TextCentered = false;
+            soundLabel.TextCentered = false;
+            languageLabel.TextCentered = false;
+            songInfoLabel.TextCentered = false;
+            avatarLabel.TextCentered = false;
 
             bgItem.NewPosition(new
                                Vector2(screenWidth * 0.102f,
                                        baseScreenSize * 0.102f));
-            soundSlider.NewPosition(new
+            musicSlider.NewPosition(new
                                Vector2(screenWidth * 0.413f,
                                        baseScreenSize * 0.281f));
-            musicSlider.NewPosition(new
+            soundSlider.NewPosition(new
                                Vector2(screenWidth * 0.413f, baseScreenSize * 0.362f));
 
-            tempItem.NewPosition(new Vector2(screenWidth * 0.25f,
+            musicLabel.NewPosition(new Vector2(screenWidth * 0.25f,
                                              baseScreenSize * 0.281f));
-            tempItem2.NewPosition(new Vector2(screenWidth * 0.25f,
+            soundLabel.NewPosition(new Vector2(screenWidth * 0.25f,
                                               baseScreenSize * 0.362f));
-            tempItem3.NewPosition(new Vector2(screenWidth * 0.25f,
+            languageLabel.NewPosition(new Vector2(screenWidth * 0.25f,
                                               baseScreenSize * 0.448f));
-            tempItem4.NewPosition(new Vector2(screenWidth * 0.25f,
+            songInfoLabel.NewPosition(new Vector2(screenWidth * 0.25f,
                                               baseScreenSize * 0.530f));
-            tempItem5.NewPosition(new Vector2(screenWidth * 0.25f,
+            avatarLabel.NewPosition(new Vector2(screenWidth * 0.25f,
                                               baseScreenSize * 0.612f));
 
             m_menuItems.Add(bgItem);
-            m_menuItems.Add(soundSlider);
             m_menuItems.Add(musicSlider);
-            m_menuItems.Add(tempItem);
-            m_menuItems.Add(tempItem2);
-            m_menuItems.Add(tempItem3);
-            m_menuItems.Add(tempItem4);
-            m_menuItems.Add(tempItem5);
+            m_menuItems.Add(soundSlider);
+            m_menuItems.Add(musicLabel);
+            m_menuItems.Add(soundLabel);
+            m_menuItems.Add(languageLabel);
+            m_menuItems.Add(songInfoLabel);
+            m_menuItems.Add(avatarLabel);
         }
 
         public override void HandleInput(InputState input)
