@@ -132,8 +132,8 @@ namespace Evnelio
 
       // Scale is relative to a 1920-pixel-wide layout. For example, a 1280 width gives about
       // 0.667.
-      float _scaleText = (float)viewportWidth;
-      _scaleText /= 1920f;
+      float scaleText = (float)viewportWidth;
+      scaleText /= 1920f;
 
       Color titleColor = new Color(255, 211, 0);
 
@@ -148,24 +148,24 @@ namespace Evnelio
       m_titleOrigin.Y = 0f;
 
       m_titleColor = titleColor;
-      m_titleScale = _scaleText * 1.1f;
+      m_titleScale = scaleText * 1.1f;
 
       height = (int)(viewportWidth * 0.065f);
       width = (int)(viewportWidth * 0.065f);
 
       // Create our menu entries.
-      MenuItem a =
+      MenuItem buttonA =
         new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>
         ("Textures/Menus/ButtonA"),
-        height, width, _scaleText, titleColor);
+        height, width, scaleText, titleColor);
 
       m_buttonAGlow =
         new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>
         ("Textures/Menus/ButtonA"),
-        height, width, _scaleText, titleColor);
+        height, width, scaleText, titleColor);
 
       // Full-screen overlays use 60 percent of the text scale.
-      _scaleText *= 0.6f;
+      scaleText *= 0.6f;
 
       height = viewportHeight;
       width = viewportWidth;
@@ -173,30 +173,30 @@ namespace Evnelio
       m_commanderGlow =
         new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>
         ("Textures/Menus/Base/commanderGlow"),
-        height, width, _scaleText, titleColor);
+        height, width, scaleText, titleColor);
 
       m_darkenImage =
         new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>
         ("Textures/Menus/Base/commanderDark"),
-        height, width, _scaleText, titleColor);
+        height, width, scaleText, titleColor);
 
       m_godRayGlow =
         new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>
         ("Textures/Menus/Base/commanderDarkGlow"),
-        height, width, _scaleText, titleColor);
+        height, width, scaleText, titleColor);
 
       m_blackRectangle =
         new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>
         ("Textures/Menus/ArmoryDarkness"),
-        height, width, _scaleText, titleColor);
+        height, width, scaleText, titleColor);
 
-      a.NewPosition
+      buttonA.NewPosition
         (new Vector2(viewportWidth * 0.85f, viewportHeight * 0.85f));
 
       // The glow sits exactly on the A button so the additive pass brightens it.
-      m_buttonAGlow.NewPosition(a.Position);
+      m_buttonAGlow.NewPosition(buttonA.Position);
 
-      m_menuItems.Add(a);
+      m_menuItems.Add(buttonA);
 
       m_sfxArrival =
         ScreenManager.Game.Content.Load<SoundEffect>
