@@ -74,7 +74,7 @@ namespace Evnelio
                     fileName = Global.fileName_options;
 
                     if (loadAction == null)
-                        loadAction = delegate(System.IO.Stream stream)
+                        loadAction = delegate(Stream stream)
                         {
                             using (StreamReader reader = new StreamReader(stream))
                             {

@@ -125,14 +125,14 @@ namespace Evnelio
             BackButtonDetect();
         }
 
-        protected virtual void OnSelectEntry(int entryIndex1, int entryIndex2, PlayerIndex playerIndex)
+        protected virtual void OnSelectEntry(int column, int row, PlayerIndex playerIndex)
         {
             // Indexing assumes the selected column and row are in range; an empty cell selects
             // nothing.
-            if (m_menuEntries != null && m_menuEntries.Length > 0 && m_menuEntries[entryIndex1, entryIndex2] != null)
+            if (m_menuEntries != null && m_menuEntries.Length > 0 && m_menuEntries[column, row] != null)
             {
                 ScreenManager.Accepted();
-                m_menuEntries[entryIndex1, entryIndex2].OnSelectEntry(playerIndex);
+                m_menuEntries[column, row].OnSelectEntry(playerIndex);
             }
         }
 
