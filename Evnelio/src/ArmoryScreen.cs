@@ -196,31 +196,31 @@ namespace Evnelio
             itemWidth = (int)(width * 0.064f);
 
             m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
-            m_menuItems[3].NewPosition(new Vector2(width * 0.364f, height * 0.629f));
+            m_menuItems[(int)Items.SOUL].NewPosition(new Vector2(width * 0.364f, height * 0.629f));
 
             m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
-            m_menuItems[4].NewPosition(new Vector2(width * 0.439f, height * 0.674f));
+            m_menuItems[(int)Items.SLASH].NewPosition(new Vector2(width * 0.439f, height * 0.674f));
 
             m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
-            m_menuItems[5].NewPosition(new Vector2(width * 0.513f, height * 0.674f));
+            m_menuItems[(int)Items.GHOST].NewPosition(new Vector2(width * 0.513f, height * 0.674f));
 
             m_menuItems.Add(new MenuItem("", icons, itemHeight, itemWidth, fontSize, Color.White));
-            m_menuItems[6].NewPosition(new Vector2(width * 0.587f, height * 0.629f));
+            m_menuItems[(int)Items.NUKE].NewPosition(new Vector2(width * 0.587f, height * 0.629f));
 
             // Both sizes come from the width, which keeps the button square.
             itemHeight = (int)(width * 0.065f);
             itemWidth = (int)(width * 0.065f);
 
             m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), itemHeight, itemWidth, fontSize, buttonTextColor));
-            m_menuItems[7].NewPosition(new Vector2(width * 0.400f, height * 0.79f));
+            m_menuItems[(int)Items.A_BUTTON].NewPosition(new Vector2(width * 0.400f, height * 0.79f));
 
             m_menuItems.Add(new MenuItem(LanguageXML.Strings[19], null, itemHeight, itemWidth, fontSize, buttonTextColor));
-            m_menuItems[8].NewPosition(new Vector2(width * 0.46f, height * 0.83f));
+            m_menuItems[(int)Items.ARENA].NewPosition(new Vector2(width * 0.46f, height * 0.83f));
 
-            m_menuItems[8].TextCentered = false;
+            m_menuItems[(int)Items.ARENA].TextCentered = false;
 
             m_buttonAGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/ButtonA"), itemHeight, itemWidth, 1, Color.White);
-            m_buttonAGlow.NewPosition(m_menuItems[7].Position);
+            m_buttonAGlow.NewPosition(m_menuItems[(int)Items.A_BUTTON].Position);
 
             Texture2D dotTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/GreenDot");
 

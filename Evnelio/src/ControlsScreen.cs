@@ -14,8 +14,7 @@ namespace Evnelio
     class ControlsScreen : MenuScreen
     {
         /// <summary>
-        /// Values index KeyControls and DIButtonControls; the second column pair starts at JUMP, so
-        /// the offset of 7 used in LoadContent must match (int)JUMP.
+        /// Values index KeyControls and DIButtonControls; the second column pair starts at JUMP.
         /// </summary>
         protected enum Items
         {
@@ -111,14 +110,14 @@ namespace Evnelio
                         }
                         else if (j == 2 && i < 6)
                         {
-                            m_menuEntries[j, i].Text = ScreenManager.input.KeyControls[i + 7].ToString();
+                            m_menuEntries[j, i].Text = ScreenManager.input.KeyControls[i + (int)Items.JUMP].ToString();
                         }
                         else if (j == 3 && i < 6)
                         {
                             if (ScreenManager.input.XBoxController)
-                                m_menuEntries[j, i].Text = ScreenManager.input.DIButtonControls[i + 7].ToString();
+                                m_menuEntries[j, i].Text = ScreenManager.input.DIButtonControls[i + (int)Items.JUMP].ToString();
                             else
-                                m_menuEntries[j, i].Text = ScreenManager.input.GetPCPadName(ScreenManager.input.DIButtonControls[i + 7]);
+                                m_menuEntries[j, i].Text = ScreenManager.input.GetPCPadName(ScreenManager.input.DIButtonControls[i + (int)Items.JUMP]);
                         }
                     }
                 }
@@ -379,7 +378,7 @@ namespace Evnelio
                         }
                         else if (j == 2 && i < 6)
                         {
-                            m_menuEntries[j, i].Text = ScreenManager.input.KeyControls[i + 7].ToString();
+                            m_menuEntries[j, i].Text = ScreenManager.input.KeyControls[i + (int)Items.JUMP].ToString();
                         }
                     }
                 }

@@ -87,16 +87,16 @@ namespace Evnelio
                 int height = (int)((float)vH * 0.235f);
                 int width = (int)((float)vH * 0.235f);
                 m_menuItems.Add(new MenuItem("" , ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog1") , height , width , ratio , Color.Black));
-                m_menuItems[0].CenterOrigin();
+                m_menuItems[(int)Items.GEAR_1].CenterOrigin();
             }
             {
                 int height = (int)((float)vH * 0.38f);
                 int width = (int)((float)vH * 0.38f);
                 m_menuItems.Add(new MenuItem("" , ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog2") , height , width , ratio , Color.Black));
-                m_menuItems[1].CenterOrigin();
+                m_menuItems[(int)Items.GEAR_2].CenterOrigin();
             }
-            m_menuItems[0].NewPosition(new Vector2((float)vW * 0.57f, vH * 0.75f));
-            m_menuItems[1].NewPosition(new Vector2((float)vW * 0.710f, vH * 0.65f));
+            m_menuItems[(int)Items.GEAR_1].NewPosition(new Vector2((float)vW * 0.57f, vH * 0.75f));
+            m_menuItems[(int)Items.GEAR_2].NewPosition(new Vector2((float)vW * 0.710f, vH * 0.65f));
 
             // Create the window Menu Item
             int windowHeight = (int)((float)vH * .468f);

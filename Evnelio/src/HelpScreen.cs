@@ -164,8 +164,8 @@ namespace Evnelio
 
             // The glow is sized and placed over the window item, so it covers the whole help
             // template.
-            m_arrowGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>( "Textures/Menus/BaseHelpGlowBlue" ), m_menuItems[0].Height, m_menuItems[0].Width, v_scale, v_textColor);
-            m_arrowGlow.NewPosition( m_menuItems[0].Position );
+            m_arrowGlow = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>( "Textures/Menus/BaseHelpGlowBlue" ), m_menuItems[(int)Items.WINDOW].Height, m_menuItems[(int)Items.WINDOW].Width, v_scale, v_textColor);
+            m_arrowGlow.NewPosition( m_menuItems[(int)Items.WINDOW].Position );
 
             // Moves from page 0 to page 1 and sets the visibility and textures for that page.
             ChangeScreen( true );

@@ -124,24 +124,24 @@ namespace Evnelio
                 // The gears must be added first so Items.GEAR_1 and GEAR_2 in Update find them at
                 // indices 0 and 1.
                 m_menuItems.Add(new MenuItem("" , ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog1") , height , width , ratio , Color.Black));
-                m_menuItems[0].CenterOrigin();
+                m_menuItems[(int)Items.GEAR_1].CenterOrigin();
             }
             {
                 int height = (int)((float)vH * 0.38f);
                 int width = (int)((float)vH * 0.38f);
                 m_menuItems.Add(new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Cog2"), height, width, ratio, Color.Black));
-                m_menuItems[1].CenterOrigin();
+                m_menuItems[(int)Items.GEAR_2].CenterOrigin();
             }
             // The short layout raises both gears by 5% of the height to match the shorter window.
             if (m_short)
             {
-                m_menuItems[0].NewPosition(new Vector2((float)vW * 0.628f, vH * 0.812f));
-                m_menuItems[1].NewPosition(new Vector2((float)vW * 0.768f, vH * 0.712f));
+                m_menuItems[(int)Items.GEAR_1].NewPosition(new Vector2((float)vW * 0.628f, vH * 0.812f));
+                m_menuItems[(int)Items.GEAR_2].NewPosition(new Vector2((float)vW * 0.768f, vH * 0.712f));
             }
             else
             {
-                m_menuItems[0].NewPosition(new Vector2((float)vW * 0.628f, vH * 0.862f));
-                m_menuItems[1].NewPosition(new Vector2((float)vW * 0.768f, vH * 0.762f));
+                m_menuItems[(int)Items.GEAR_1].NewPosition(new Vector2((float)vW * 0.628f, vH * 0.862f));
+                m_menuItems[(int)Items.GEAR_2].NewPosition(new Vector2((float)vW * 0.768f, vH * 0.762f));
             }
 
             // Create the window Menu Item
