@@ -66,8 +66,8 @@ namespace Evnelio
             // start a thread.
             if (loadingIsSlow)
             {
-                ThreadStart _threadStart = new ThreadStart(BackgroundWorkerThread);
-                m_backgroundThread = new Thread(_threadStart);
+                ThreadStart threadStart = new ThreadStart(BackgroundWorkerThread);
+                m_backgroundThread = new Thread(threadStart);
                 // The worker ends with the game, even if the game closes during the load.
                 m_backgroundThread.IsBackground = true;
 
@@ -86,7 +86,7 @@ namespace Evnelio
             m_bgTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Loadings/loading" + randNum);
             m_bgRectangle = new Rectangle(0, 0, ScreenManager.GraphicsDevice.Viewport.Width, ScreenManager.GraphicsDevice.Viewport.Height);
 
-            Viewport _viewPort = ScreenManager.GraphicsDevice.Viewport;
+            Viewport viewPort = ScreenManager.GraphicsDevice.Viewport;
             int height = ScreenManager.GraphicsDevice.Viewport.Height;
             int width = ScreenManager.GraphicsDevice.Viewport.Width;
             int itemHeight = (int)(height * 0.159f);
@@ -270,14 +270,14 @@ namespace Evnelio
         {
             if (loadingIsSlow)
             {
-                GraphicsDevice _graphicsDevice = ScreenManager.GraphicsDevice;
-                SpriteBatch _spriteBatch = ScreenManager.SpriteBatch;
-                SpriteFont _spriteFont = ScreenManager.Font;
+                GraphicsDevice graphicsDevice = ScreenManager.GraphicsDevice;
+                SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+                SpriteFont spriteFont = ScreenManager.Font;
 
-                _spriteBatch.Begin();
+                spriteBatch.Begin();
                 if (m_bgTexture != null)
                 {
-                    _spriteBatch.Draw(m_bgTexture, m_bgRectangle, Color.White * TransitionAlpha);
+                    spriteBatch.Draw(m_bgTexture, m_bgRectangle, Color.White * TransitionAlpha);
                 }
 
                 Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
@@ -296,14 +296,14 @@ namespace Evnelio
 
                 m_loadingBar.Draw(ScreenManager, gameTime, TransitionAlpha);
 
-                _spriteBatch.End();
+                spriteBatch.End();
 
                 // Second batch, additive, so the emblem glows over the bar.
-                _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
 
                 m_loadingRotator.Draw(ScreenManager, gameTime, TransitionAlpha);
 
-                _spriteBatch.End();
+                spriteBatch.End();
 
             }
         }

@@ -320,11 +320,11 @@ namespace Evnelio
         #region HELPER METHODS -----------//
         void TraceScreens()
         {
-            List<string> _screenNames = new List<string>();
+            List<string> screenNames = new List<string>();
 
             foreach (GameScreen screen in screens)
             {
-                _screenNames.Add(screen.GetType().Name);
+                screenNames.Add(screen.GetType().Name);
             }
 
         }
