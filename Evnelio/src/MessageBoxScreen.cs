@@ -380,17 +380,17 @@ namespace Evnelio
             // Button boxes are square and sized from the width, matching the glow sprite size set
             // in LoadContent.
             Rectangle startPos = new Rectangle((int)(viewport.Width * 0.45f), (int)(viewport.Height * 0.65f), (int)(viewport.Width * 0.065f), (int)(viewport.Width * 0.065f));
-            Vector2 Offset = new Vector2(0.05f, 0.035f);
+            Vector2 textOffset = new Vector2(0.05f, 0.035f);
 
             if (m_includeUsageText)
             {
                 spriteBatch.Draw(ATexture, startPos, Color.White * TransitionAlpha);
-                spriteBatch.DrawString(font, AString, new Vector2(startPos.X + viewport.Width * Offset.X, startPos.Y + viewport.Height * Offset.Y), color, 0, Vector2.Zero, scaleC * 0.9f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(font, AString, new Vector2(startPos.X + viewport.Width * textOffset.X, startPos.Y + viewport.Height * textOffset.Y), color, 0, Vector2.Zero, scaleC * 0.9f, SpriteEffects.None, 0);
                 m_buttonAGlow.NewPosition(new Vector2((float)startPos.X, (float)startPos.Y));
                 // The cancel button sits 15% of the width to the right of accept.
                 startPos.X = startPos.X + (int)(viewport.Width * 0.15f);
                 spriteBatch.Draw(BTexture, startPos, Color.White * TransitionAlpha);
-                spriteBatch.DrawString(font, BString, new Vector2(startPos.X + viewport.Width * Offset.X, startPos.Y + viewport.Height * Offset.Y), color, 0, Vector2.Zero, scaleC * 0.9f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(font, BString, new Vector2(startPos.X + viewport.Width * textOffset.X, startPos.Y + viewport.Height * textOffset.Y), color, 0, Vector2.Zero, scaleC * 0.9f, SpriteEffects.None, 0);
                 m_buttonBGlow.NewPosition(new Vector2((float)startPos.X, (float)startPos.Y));
             }
             else
