@@ -2,12 +2,7 @@
 using System;
 using System.Threading;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 using System.Diagnostics;
 #endregion
@@ -71,8 +66,8 @@ namespace Evnelio
             // start a thread.
             if (loadingIsSlow)
             {
-                ThreadStart _threadStart = new ThreadStart(BackgroundWorkerThread);
-                m_backgroundThread = new Thread(_threadStart);
+                ThreadStart threadStart = new ThreadStart(BackgroundWorkerThread);
+                m_backgroundThread = new Thread(threadStart);
                 // The worker ends with the game, even if the game closes during the load.
                 m_backgroundThread.IsBackground = true;
 
@@ -91,19 +86,19 @@ namespace Evnelio
             m_bgTexture = ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/Loadings/loading" + randNum);
             m_bgRectangle = new Rectangle(0, 0, ScreenManager.GraphicsDevice.Viewport.Width, ScreenManager.GraphicsDevice.Viewport.Height);
 
-            Viewport _viewPort = ScreenManager.GraphicsDevice.Viewport;
+            Viewport viewPort = ScreenManager.GraphicsDevice.Viewport;
             int height = ScreenManager.GraphicsDevice.Viewport.Height;
-            int height2 = ScreenManager.GraphicsDevice.Viewport.Width;
-            int height4 = (int)(height * 0.159f);
-            int height5 = (int)(height2 * 0.095f);
-            float num = height2;
+            int width = ScreenManager.GraphicsDevice.Viewport.Width;
+            int itemHeight = (int)(height * 0.159f);
+            int itemWidth = (int)(width * 0.095f);
+            float scale = width;
             // Scale relative to a 1920 pixel wide screen; at 1280 wide this is 0.667, then times
             // 0.7 gives about 0.467.
-            num /= 1920.0f;
+            scale /= 1920.0f;
 
             Color textColor = new Color(255, 211, 0);
 
-            num *= 0.7f;
+            scale *= 0.7f;
             if (loadingIsSlow)
             {
 
@@ -112,29 +107,29 @@ namespace Evnelio
                 int value = 174;
                 value += Global.Rand.Next(LanguageXML.Strings.Length - 1 - value);
 
-                m_loadingQuote = new MenuItem(LanguageXML.Strings[value], null, height4, height5, num, textColor);
-                m_loadingQuote.NewPosition(new Vector2(height2 * 0.5f, height * 0.83f));
+                m_loadingQuote = new MenuItem(LanguageXML.Strings[value], null, itemHeight, itemWidth, scale, textColor);
+                m_loadingQuote.NewPosition(new Vector2(width * 0.5f, height * 0.83f));
 
-                height4 = (int)(height * 0.083f * 0.75f);
-                height5 = (int)(height2 * 0.205f * 0.75f);
-                m_loadingBarWidth = height5;
+                itemHeight = (int)(height * 0.083f * 0.75f);
+                itemWidth = (int)(width * 0.205f * 0.75f);
+                m_loadingBarWidth = itemWidth;
 
-                m_loadingBar = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/hud_healthBarSimple"), height4, 0, num, textColor);
-                m_loadingBar.NewPosition(new Vector2(height2 * 0.422f, height * 0.706f));
+                m_loadingBar = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/hud_healthBarSimple"), itemHeight, 0, scale, textColor);
+                m_loadingBar.NewPosition(new Vector2(width * 0.422f, height * 0.706f));
                 // Starts the bar at 5 percent of its full width so it is visible before any
                 // progress is reported.
                 SetLoadingBar(0.05f);
 
 
-                height4 = (int)(height * 0.21f * 0.75f);
-                height5 = (int)(height2 * 0.309f * 0.75f);
-                m_loadingBg = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/LoadingBarMenu"), height4, height5, num, textColor);
-                m_loadingBg.NewPosition(new Vector2(height2 * 0.383f, height * 0.657f));
+                itemHeight = (int)(height * 0.21f * 0.75f);
+                itemWidth = (int)(width * 0.309f * 0.75f);
+                m_loadingBg = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Menus/LoadingBarMenu"), itemHeight, itemWidth, scale, textColor);
+                m_loadingBg.NewPosition(new Vector2(width * 0.383f, height * 0.657f));
 
-                height4 = (int)(height * 0.2f);
-                height5 = (int)(height * 0.2f);
-                m_loadingRotator = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_timeCircleFX"), height4, height5, num, textColor);
-                m_loadingRotator.NewPosition(new Vector2(height2 * 0.85f, height * 0.7f));
+                itemHeight = (int)(height * 0.2f);
+                itemWidth = (int)(height * 0.2f);
+                m_loadingRotator = new MenuItem("", ScreenManager.Game.Content.Load<Texture2D>("Textures/Effects/tex_timeCircleFX"), itemHeight, itemWidth, scale, textColor);
+                m_loadingRotator.NewPosition(new Vector2(width * 0.85f, height * 0.7f));
                 // Rotation needs a centred origin so the emblem spins in place rather than around
                 // its corner.
                 m_loadingRotator.CenterOrigin();
@@ -275,14 +270,14 @@ namespace Evnelio
         {
             if (loadingIsSlow)
             {
-                GraphicsDevice _graphicsDevice = ScreenManager.GraphicsDevice;
-                SpriteBatch _spriteBatch = ScreenManager.SpriteBatch;
-                SpriteFont _spriteFont = ScreenManager.Font;
+                GraphicsDevice graphicsDevice = ScreenManager.GraphicsDevice;
+                SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+                SpriteFont spriteFont = ScreenManager.Font;
 
-                _spriteBatch.Begin();
+                spriteBatch.Begin();
                 if (m_bgTexture != null)
                 {
-                    _spriteBatch.Draw(m_bgTexture, m_bgRectangle, Color.White * TransitionAlpha);
+                    spriteBatch.Draw(m_bgTexture, m_bgRectangle, Color.White * TransitionAlpha);
                 }
 
                 Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
@@ -301,14 +296,14 @@ namespace Evnelio
 
                 m_loadingBar.Draw(ScreenManager, gameTime, TransitionAlpha);
 
-                _spriteBatch.End();
+                spriteBatch.End();
 
                 // Second batch, additive, so the emblem glows over the bar.
-                _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
 
                 m_loadingRotator.Draw(ScreenManager, gameTime, TransitionAlpha);
 
-                _spriteBatch.End();
+                spriteBatch.End();
 
             }
         }

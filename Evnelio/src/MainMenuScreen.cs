@@ -1,8 +1,4 @@
-using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -78,7 +74,7 @@ namespace Evnelio
                     fileName = Global.fileName_options;
 
                     if (loadAction == null)
-                        loadAction = delegate(System.IO.Stream stream)
+                        loadAction = delegate(Stream stream)
                         {
                             using (StreamReader reader = new StreamReader(stream))
                             {

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 namespace Evnelio
 {
@@ -324,11 +320,11 @@ namespace Evnelio
         #region HELPER METHODS -----------//
         void TraceScreens()
         {
-            List<string> _screenNames = new List<string>();
+            List<string> screenNames = new List<string>();
 
             foreach (GameScreen screen in screens)
             {
-                _screenNames.Add(screen.GetType().Name);
+                screenNames.Add(screen.GetType().Name);
             }
 
         }
@@ -563,21 +559,20 @@ namespace Evnelio
         /// </summary>
         public void ReturnToStart()
         {
-            int num;
             if (isInitialized)
             {
-                for (num = 0; num < screens.Count; num++)
+                for (int i = 0; i < screens.Count; i++)
                 {
-                    screens[num].UnloadContent();
+                    screens[i].UnloadContent();
                 }
                 screens.Clear();
                 screensToUpdate.Clear();
             }
             Global.SaveDevice = null;
             // The start screen goes first so the message box sits above it and takes input.
-            AddScreen(new PressStartScreen(), new PlayerIndex?());
+            AddScreen(new PressStartScreen(), null);
             MessageBoxScreen messageBox = new MessageBoxScreen(LanguageXML.Strings[8], false);
-            AddScreen(messageBox, new PlayerIndex?());
+            AddScreen(messageBox, null);
             EndLoadingRotator();
         }
     }
