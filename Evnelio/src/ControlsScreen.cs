@@ -215,7 +215,7 @@ namespace Evnelio
                 {
                     // A mouse click only confirms when the cursor is over an entry; keyboard and
                     // pad confirms always apply.
-                    if(!input.IsMouseButtonClicked(0) || m_mouseHovering)
+                    if(!input.IsMouseButtonClicked(MouseButtons.LEFT_BUTTON) || m_mouseHovering)
                         OnSelectEntry((int)m_selectedEntry.X, (int)m_selectedEntry.Y, playerIndex);
                 }
                 else if (input.IsMenuCancel(ControllingPlayer, out playerIndex))

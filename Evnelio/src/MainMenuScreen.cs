@@ -394,7 +394,7 @@ namespace Evnelio
             {
                 // A mouse click selects an entry only while the pointer is over one. Gamepad and
                 // keyboard selection always go through.
-                if (!input.IsMouseButtonClicked(0) || m_mouseHovering)
+                if (!input.IsMouseButtonClicked(MouseButtons.LEFT_BUTTON) || m_mouseHovering)
                 {
                     OnSelectEntry((int)m_selectedEntry.X, (int)m_selectedEntry.Y, playerIndex);
                 }

@@ -113,7 +113,7 @@ namespace Evnelio
             {
                 // A mouse click selects only while MouseNavigation reported a hover this frame.
                 // Gamepad and keyboard select always go through.
-                if(!input.IsMouseButtonClicked(0) || m_mouseHovering)
+                if(!input.IsMouseButtonClicked(MouseButtons.LEFT_BUTTON) || m_mouseHovering)
                     OnSelectEntry((int)m_selectedEntry.X, (int)m_selectedEntry.Y, playerIndex);
             }
             else if (input.IsMenuCancel(ControllingPlayer, out playerIndex))

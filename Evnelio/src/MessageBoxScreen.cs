@@ -235,7 +235,7 @@ namespace Evnelio
                 // layout from the last frame.
                 if (Global.PointInRectangle(mousePos, m_buttonAGlow.Rectangle))
                 {
-                    if (input.IsMouseButtonClicked(0))
+                    if (input.IsMouseButtonClicked(MouseButtons.LEFT_BUTTON))
                     {
                         // On a mouse path playerIndex holds whatever the last keyboard or gamepad
                         // check wrote to it.
@@ -249,7 +249,7 @@ namespace Evnelio
                 }
                 else if (Global.PointInRectangle(mousePos, m_buttonBGlow.Rectangle))
                 {
-                    if (input.IsMouseButtonClicked(0))
+                    if (input.IsMouseButtonClicked(MouseButtons.LEFT_BUTTON))
                     {
                         if (Cancelled != null) { Cancelled(this, new PlayerIndexEventArgs(playerIndex)); }
                         ExitScreen();
